@@ -1,0 +1,13 @@
+namespace IF.AI.Assistant.Abstractions.Streaming;
+
+/// <summary>
+/// Records where the measured input came from.
+/// </summary>
+public enum InputSizeSource
+{
+    UserPrompt,
+
+    ToolOutput,
+
+    RawCompletion
+}

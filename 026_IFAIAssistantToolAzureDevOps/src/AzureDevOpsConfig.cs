@@ -1,0 +1,35 @@
+using IF.AI.Assistant.Tool.Abstractions;
+
+namespace IF.AI.Assistant.Tool.AzureDevOps;
+
+/// <summary>
+///     Configuration for Azure DevOps integration.
+/// </summary>
+public class AzureDevOpsConfig
+{
+    /// <summary>
+    ///     Azure DevOps organization name.
+    /// </summary>
+    public string? Organization { get; set; }
+
+    /// <summary>
+    ///     Default project name.
+    /// </summary>
+    public string? Project { get; set; }
+
+    /// <summary>
+    ///     Team name (optional).
+    /// </summary>
+    public string? Team { get; set; }
+
+    /// <summary>
+    ///     PAT (Personal Access Token) for authentication.
+    /// </summary>
+    public string? PAT { get; set; }
+
+    /// <summary>
+    ///     Whether AzureDevOps tools are enabled.
+    /// </summary>
+    public bool Enabled => !string.IsNullOrEmpty(Organization) && !string.IsNullOrEmpty(Project) &&
+                           !string.IsNullOrEmpty(PAT);
+}

@@ -1,0 +1,79 @@
+using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Tool.Abstractions;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace IF.AI.Assistant.Tool.AzureDevOps;
+
+/// <summary>
+///     Extensions for registering Azure DevOps tools.
+/// </summary>
+public static class AzureDevOpsServiceExtensions
+{
+    /// <summary>
+    ///     Registers Azure DevOps tools from IConfiguration.
+    /// </summary>
+    public static IServiceCollection AddAzureDevOps(this IServiceCollection services, IConfiguration configuration)
+    {
+        // Binds from the section passed in, so callers must hand in the Azure DevOps section
+        // itself, not the root.
+        var options = new AzureDevOpsOptions();
+        configuration.Bind(options);
+        return services.AddAzureDevOps(opts =>
+        {
+            opts.Organization = options.Organization;
+            opts.Project = options.Project;
+            opts.Team = options.Team;
+            opts.PAT = options.PAT;
+        });
+    }
+
+    /// <summary>
+    ///     Registers Azure DevOps tools directly.
+    /// </summary>
+    public static IServiceCollection AddAzureDevOps(this IServiceCollection services,
+        Action<AzureDevOpsOptions> configure)
+    {
+        var opts = new AzureDevOpsOptions();
+        configure(opts);
+
+        var config = new AzureDevOpsConfig
+        {
+            Organization = opts.Organization,
+            Project = opts.Project,
+            Team = opts.Team,
+            PAT = opts.PAT
+        };
+
+        // Missing organization, project or PAT silently skips registration, leaving no tools in
+        // the container.
+        if (!config.Enabled)
+        {
+            return services;
+        }
+
+        // Register individual tools
+        services.AddSingleton(config);
+        services.AddSingleton<AzureDevOpsToolsFactory>();
+        // Tools are created once per container; the factory owns the shared API client they all
+        // use.
+        services.AddSingleton<IEnumerable<ITool>>(sp => sp.GetRequiredService<AzureDevOpsToolsFactory>().CreateTools());
+
+        // Also register the first tool from the IReadOnlyList registration for single ITool consumers
+        services.AddSingleton<ITool>(sp =>
+            sp.GetRequiredService<IReadOnlyList<ITool>>().FirstOrDefault()!);
+
+        return services;
+    }
+}
+
+/// <summary>
+///     Configuration options for Azure DevOps.
+/// </summary>
+public class AzureDevOpsOptions
+{
+    public string? Organization { get; set; }
+    public string? Project { get; set; }
+    public string? Team { get; set; }
+    public string? PAT { get; set; }
+}
