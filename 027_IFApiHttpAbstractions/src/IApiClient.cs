@@ -1,0 +1,7 @@
+namespace IF.Api.Http.Abstractions
+{
+    public interface IApiClient
+    {
+        string BaseUrl { get; }
+    }
+}
