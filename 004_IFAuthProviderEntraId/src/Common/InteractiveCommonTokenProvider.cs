@@ -19,13 +19,19 @@ namespace IF.Auth.Provider.EntraId.Common
 
         private readonly Func<object> _handleFactory;
 
+        /// <summary>
+        /// An authority (e.g. "https://127.0.0.1:5443/common") replaces the library's default one and
+        /// skips instance discovery; null keeps the default.
+        /// </summary>
         public InteractiveCommonTokenProvider(string clientId, string redirectUri, string[] scopes,
-            IAuthChallengeHandler challengeHandler)
+            IAuthChallengeHandler challengeHandler, string authority = null)
         {
-            Application = PublicClientApplicationBuilder
+            var builder = PublicClientApplicationBuilder
                 .Create(clientId)
-                .WithRedirectUri(redirectUri)
-                .Build();
+                .WithRedirectUri(redirectUri);
+            if (authority != null)
+                builder = builder.WithAuthority(authority).WithInstanceDiscovery(false);
+            Application = builder.Build();
             Scopes = scopes;
             _customWebUi = new AuthChallengeHandlerAdapter(challengeHandler);
         }
