@@ -10,7 +10,7 @@ namespace IF.GALLENEX.App.Http.Api.Client
 {
     using System = global::System;
 
-    public partial class GALLENEXClient : global::IF.Api.Http.Abstractions.VersionedClientBase, IAPMClient
+    public partial class GALLENEXClient : global::IF.Api.Http.Abstractions.VersionedClientBase
     {
         public virtual async global::System.Threading.Tasks.Task<ServiceRenamePageViewModel> GetGridServiceRenamesAsync(global::System.Guid gridSecondaryId, global::System.Nullable<long> sinceVersion, global::System.Nullable<bool> includeRejected, string? cursor, global::System.Nullable<int> limit, global::System.Threading.CancellationToken cancellationToken)
         {
@@ -144,6 +144,9 @@ namespace IF.GALLENEX.App.Http.Api.Client
             }
         }
 
+        // MomentViewModel, GridMetricListViewModel, LogRowViewModel and GetLogAsync(..., CancellationToken) are declared nowhere:
+        // these operations stay out of the build until the contract that defines them is back.
+#if GALLENEX_CONTRACT_TYPES
         /// <summary>Effective grid moment as of a point in time.</summary>
         /// <returns>OK</returns>
         /// <exception cref="global::IF.Api.Http.Abstractions.ApiException">A server side error occurred.</exception>
@@ -434,5 +437,6 @@ namespace IF.GALLENEX.App.Http.Api.Client
         {
             return GetLogAsync(gridSecondaryId, spanId, global::System.Threading.CancellationToken.None);
         }
+#endif
     }
 }

@@ -1,6 +1,6 @@
-using System = global::System;
-
 namespace IF.GALLENEX.App.Http.Api.Client {
+    using System = global::System;
+
     
     /// <summary>
     /// AssistantClient Client (.NETStandard 2.0 Library)

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -29,6 +31,50 @@ namespace IF.Api.Http.Abstractions
 
         protected static void UpdateJsonSerializerSettings(JsonSerializerSettings settings)
         {
+        }
+
+        private static readonly Lazy<JsonSerializerSettings> _jsonSerializerSettings = new(() =>
+        {
+            var settings = new JsonSerializerSettings();
+            UpdateJsonSerializerSettings(settings);
+            return settings;
+        });
+
+        protected JsonSerializerSettings JsonSerializerSettings => _jsonSerializerSettings.Value;
+
+        protected readonly record struct ObjectResponseResult<T>(T Object, string Text);
+
+        protected virtual async Task<ObjectResponseResult<T>> ReadObjectResponseAsync<T>(HttpResponseMessage response,
+            IReadOnlyDictionary<string, IEnumerable<string>> headers, CancellationToken cancellationToken)
+        {
+            if (response?.Content == null)
+                return default;
+
+            var text = await ReadAsStringAsync(response.Content, cancellationToken).ConfigureAwait(false);
+            try
+            {
+                return new ObjectResponseResult<T>(JsonConvert.DeserializeObject<T>(text, JsonSerializerSettings), text);
+            }
+            catch (JsonException exception)
+            {
+                throw new ApiException("Could not deserialize the response body as " + typeof(T).FullName + ".",
+                    (int)response.StatusCode, text, headers, exception);
+            }
+        }
+
+        protected static Task<string> ReadAsStringAsync(HttpContent content, CancellationToken cancellationToken)
+        {
+            return content.ReadAsStringAsync(cancellationToken);
+        }
+
+        protected static string ConvertToString(object value, CultureInfo cultureInfo)
+        {
+            return value switch
+            {
+                null => "",
+                bool flag => flag ? "true" : "false",
+                _ => Convert.ToString(value, cultureInfo)
+            };
         }
 
         protected virtual void AddAccessToken(HttpRequestMessage request)
