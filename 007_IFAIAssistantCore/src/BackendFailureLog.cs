@@ -160,7 +160,7 @@ internal static class BackendFailureLog
         string? raw;
         try
         {
-            raw = backend?.ModelName();
+            raw = (backend as IModelNamedBackend)?.ModelName;
         }
         catch (Exception)
         {

@@ -33,4 +33,8 @@ public enum OperationTier
 	/// this tier is unconfigured.
 	/// </summary>
 	Heavy,
+	Fast,
+	Standard,
+	Advanced,
+	Local,
 }

@@ -41,4 +41,5 @@ public enum ResponseSource
 	/// Cost: Free, Latency: Instant
 	/// </summary>
 	Fallback,
+	Query,
 }

@@ -46,4 +46,11 @@ public enum ActionCategory
 
 	/// <summary>Voice operation.</summary>
 	Voice = 13,
+	Edit,
+	FileModified,
+	FileRead,
+	FileSystem,
+	FileWrite,
+	SearchedContent,
+	Task,
 }

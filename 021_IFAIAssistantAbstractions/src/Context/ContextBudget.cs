@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Context;
+namespace IF.AI.Assistant.Abstractions.Context;
 
 /// <summary>
 /// Only holds numbers; nothing here keeps the allocations consistent with Available.

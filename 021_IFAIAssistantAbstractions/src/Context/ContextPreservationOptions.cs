@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Context;
+namespace IF.AI.Assistant.Abstractions.Context;
 
 /// <summary>
 /// With the defaults, the summary may take up to 2000 of the 8000 history tokens, leaving 6000 for

@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Context;
+namespace IF.AI.Assistant.Abstractions.Context;
 
 /// <summary>
 /// ToPromptText wraps all three sections in a tag that marks the content as derived from the user

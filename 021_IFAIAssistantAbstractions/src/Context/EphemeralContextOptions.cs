@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Context;
+namespace IF.AI.Assistant.Abstractions.Context;
 
 public class EphemeralContextOptions
 {

@@ -16,4 +16,7 @@ public enum DirectiveUrgency
 
 	/// <summary>Critical.</summary>
 	Critical = 3,
+	Routine = 4,
+	Comfortable = 5,
+	Background = 6,
 }

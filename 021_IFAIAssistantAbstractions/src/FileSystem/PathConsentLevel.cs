@@ -10,4 +10,5 @@ public enum PathConsentLevel
 
 	/// <summary>Persisted across sessions.</summary>
 	Persistent = 1,
+	OneTime = 2,
 }

@@ -10,4 +10,5 @@ public enum WorkspaceKind
 
 	/// <summary>Internal workspace.</summary>
 	Internal = 1,
+	Virtual = 2,
 }

@@ -25,4 +25,11 @@ public enum WorkspaceType
 
 	/// <summary>Plain folder.</summary>
 	Folder = 6,
+	Git = 7,
+	DotNet = 8,
+	CSharp = 9,
+	JavaScript = 10,
+	Node = 11,
+	Python = 12,
+	General = 13,
 }

@@ -74,7 +74,10 @@ public enum MemoryCategory
     Preferences,
     Organization,
     Technical,
-    General
+    General,
+    Architecture,
+    Decision,
+    Constraint,
 }
 
 /// <summary>
@@ -113,5 +116,6 @@ public enum MemoryDuration
 
     ShortTerm,
 
-    LongTerm
+    LongTerm,
+    Permanent,
 }

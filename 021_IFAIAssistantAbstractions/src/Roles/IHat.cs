@@ -29,5 +29,6 @@ public enum HatTrustLevel
 
     Application,
 
-    User
+    User,
+    Standard,
 }

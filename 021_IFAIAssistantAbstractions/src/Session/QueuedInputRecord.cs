@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Session;
+namespace IF.AI.Assistant.Abstractions.Session;
 
 using System;
 using System.Text.Json.Serialization;

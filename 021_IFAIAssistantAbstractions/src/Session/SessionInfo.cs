@@ -1,6 +1,6 @@
 using System;
 
-namespace IF.Assistant.Abstractions.Session;
+namespace IF.AI.Assistant.Abstractions.Session;
 
 /// <summary>
 /// Describes a session file on disk.

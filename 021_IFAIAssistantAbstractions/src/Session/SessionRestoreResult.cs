@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Session;
+namespace IF.AI.Assistant.Abstractions.Session;
 
 /// <summary>Result of a session restore operation.</summary>
 public record SessionRestoreResult(

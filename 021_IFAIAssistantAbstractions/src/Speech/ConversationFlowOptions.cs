@@ -1,6 +1,6 @@
 using System;
 
-namespace IF.Assistant.Abstractions.Speech;
+namespace IF.AI.Assistant.Abstractions.Speech;
 
 /// <summary>
 /// Configuration options for conversation flow completion detection.

@@ -1,6 +1,6 @@
 using System;
 
-namespace IF.Assistant.Abstractions.Speech;
+namespace IF.AI.Assistant.Abstractions.Speech;
 
 /// <summary>
 /// Event args for streaming speech chunks during LLM generation.

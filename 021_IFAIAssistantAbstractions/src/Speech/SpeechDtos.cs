@@ -25,7 +25,8 @@ public enum ConversationState
     Thinking,
     Processing,
     Speaking,
-    Interrupted
+    Interrupted,
+    WaitingForMore,
 }
 
 public enum NoiseSuppressionLevel

@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Speech;
+namespace IF.AI.Assistant.Abstractions.Speech;
 
 /// <summary>
 /// Result of speech recognition operation.

@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Speech;
+namespace IF.AI.Assistant.Abstractions.Speech;
 
 /// <summary>
 /// Configurable options for voice-optimized chunking of TTS output.

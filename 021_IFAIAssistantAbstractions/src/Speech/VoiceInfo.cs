@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace IF.Assistant.Abstractions.Speech;
+namespace IF.AI.Assistant.Abstractions.Speech;
 
 /// <summary>
 /// Voice information for a speech synthesis voice.

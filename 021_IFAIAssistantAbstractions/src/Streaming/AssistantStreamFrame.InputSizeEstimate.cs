@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace IF.Assistant.Abstractions.Streaming;
+namespace IF.AI.Assistant.Abstractions.Streaming;
 
 /// <summary>
 /// Informational frame surfacing the local input-size guardrail's computed estimate,

@@ -1,4 +1,4 @@
-namespace IF.Assistant.Abstractions.Streaming;
+namespace IF.AI.Assistant.Abstractions.Streaming;
 
 /// <summary>
 /// Typed frame emitted while streaming an assistant turn. Preserves the

@@ -28,5 +28,9 @@ public enum OperationRisk
 
     Medium,
 
-    High
+    High,
+    ReadOnly,
+    Mutating,
+    Network,
+    Destructive,
 }

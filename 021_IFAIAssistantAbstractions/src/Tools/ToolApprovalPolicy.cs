@@ -11,5 +11,9 @@ public enum ToolApprovalPolicy
     /// </summary>
     AskOnce,
 
-    AlwaysDeny
+    AlwaysDeny,
+    AutoApprove,
+    AutoDeny,
+    RequireApproval,
+    Blocked,
 }
