@@ -33,8 +33,10 @@ public enum OperationTier
 	/// this tier is unconfigured.
 	/// </summary>
 	Heavy,
-	Fast,
-	Standard,
-	Advanced,
-	Local,
+
+	/// <summary>The agents' names for the ladder tiers, and the default chat tier.</summary>
+	Fast = Light,
+	Standard = Medium,
+	Advanced = Heavy,
+	Local = Medium,
 }
