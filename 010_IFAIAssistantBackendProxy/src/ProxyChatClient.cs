@@ -122,7 +122,7 @@ public sealed class ProxyChatClient : IDisposable
         Exception? inner = null)
     {
         var code = (int)status;
-        var reason = AssistantException.ReasonFor(code, body: null);
+        var reason = AssistantException.ReasonFor(code, errorCode: null);
         // With no Attempts (the 403 and final-answer paths) the failure counts as a single try.
         var count = attempts?.Count ?? 1;
 
@@ -158,7 +158,7 @@ public sealed class ProxyChatClient : IDisposable
             BackendFailureReason.RateLimited =>
                 $"The assistant service is receiving too many requests (it replied {status}). Try again in a minute.",
 
-            BackendFailureReason.Unauthorized =>
+            BackendFailureReason.NotAuthorized =>
                 $"The assistant service did not accept this app's credentials (it replied {status}).",
 
             _ => $"The assistant service rejected the request (it replied {status}).",

@@ -12,6 +12,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
+using Microsoft.SemanticKernel.Services;
 using IF.AI.Assistant.Abstractions;
 
 namespace IF.AI.Assistant.Backend.SemanticKernel;
@@ -209,7 +210,7 @@ public sealed class SemanticKernelBackend : IAssistantBackend, IVisionCapableBac
                 if (resolved.Count > 0)
                 {
                     // Each result carries the function and plugin name of the call it answers.
-                    var reply = new ChatMessageContent(AuthorRole.Tool);
+                    var reply = new ChatMessageContent(AuthorRole.Tool, content: null);
                     foreach (FunctionCallContent rc in resolved)
                         reply.Items.Add(new FunctionResultContent(rc.FunctionName, rc.PluginName, rc.Id, _lastRound[rc.Id!]));
                     // The tool message is placed directly after the assistant message whose calls
@@ -548,7 +549,7 @@ public sealed class SemanticKernelBackend : IAssistantBackend, IVisionCapableBac
                     // messages, which carry the same ToolCallId, match them.
                     if (message.ToolCalls is { Count: > 0 })
                     {
-                        var assistantWithCalls = new ChatMessageContent(AuthorRole.Assistant);
+                        var assistantWithCalls = new ChatMessageContent(AuthorRole.Assistant, content: null);
                         foreach (var tc in message.ToolCalls)
                         {
                             assistantWithCalls.Items.Add(new FunctionCallContent(
@@ -567,13 +568,13 @@ public sealed class SemanticKernelBackend : IAssistantBackend, IVisionCapableBac
                     chatHistory.AddSystemMessage(message.Content);
                     break;
                 case ChatRole.Tool:
-                    var toolMsg = new ChatMessageContent(AuthorRole.Tool);
+                    var toolMsg = new ChatMessageContent(AuthorRole.Tool, content: null);
                     // The function and plugin names are unknown here, so only the call id links
                     // this result to its call.
                     toolMsg.Items.Add(new FunctionResultContent(
                         functionName: null,
                         pluginName: null,
-                        id: message.ToolCallId,
+                        callId: message.ToolCallId,
                         result: message.Content));
                     chatHistory.Add(toolMsg);
                     break;

@@ -2,7 +2,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace IF.Assistant.Backend.Proxy;
+namespace IF.AI.Assistant.Backend.Proxy;
 
 /// <summary>
 /// Sends chat requests to the chat backend.

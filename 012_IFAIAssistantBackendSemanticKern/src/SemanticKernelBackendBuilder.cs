@@ -1,9 +1,9 @@
 using System;
-using IF.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions;
 using Microsoft.SemanticKernel;
 using Microsoft.Extensions.Logging;
 
-namespace IF.Assistant.Backend.SemanticKernel
+namespace IF.AI.Assistant.Backend.SemanticKernel
 {
     public sealed class SemanticKernelBackendBuilder
     {
