@@ -26,7 +26,7 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
         _httpClient = new HttpClient();
         // The trailing slash matters: relative request paths are appended after the organization
         // segment instead of replacing it.
-        _httpClient.BaseAddress = new Uri($"https://dev.azure.com/{_config.Organization}/");
+        _httpClient.BaseAddress = new Uri(new Uri(_config.BaseUrl), $"{_config.Organization}/");
 
         // Without a PAT no Authorization header is set, so every request goes out anonymous and
         // IsConnected reports false.
@@ -111,10 +111,11 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
         var type = GetParam(parameters, "workItemType") ?? "Task";
         var title = GetParam(parameters, "title");
         var description = GetParam(parameters, "description");
+        var assignedTo = GetParam(parameters, "assignedTo");
 
         var patch = new List<object>();
-        // Title and description are added only when present, so an empty patch array is sent when
-        // neither is given.
+        // Title, description and assignee are added only when present, so an empty patch array is
+        // sent when none is given.
         if (title != null)
         {
             patch.Add(new { op = "add", path = "/fields/System.Title", value = title });
@@ -123,6 +124,11 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
         if (description != null)
         {
             patch.Add(new { op = "add", path = "/fields/System.Description", value = description });
+        }
+
+        if (assignedTo != null)
+        {
+            patch.Add(new { op = "add", path = "/fields/System.AssignedTo", value = assignedTo });
         }
 
         var content = new StringContent(JsonSerializer.Serialize(patch), System.Text.Encoding.UTF8,
@@ -177,7 +183,7 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
         // Search lives on a separate host, so a short-lived client is built per call and disposed
         // when the method returns.
         using var searchClient = new HttpClient();
-        searchClient.BaseAddress = new Uri($"https://almsearch.dev.azure.com/{_config.Organization}/");
+        searchClient.BaseAddress = new Uri(new Uri(_config.SearchBaseUrl), $"{_config.Organization}/");
         // Reuses the main client's header object so the same Basic credentials go to the search
         // host.
         searchClient.DefaultRequestHeaders.Authorization = _httpClient.DefaultRequestHeaders.Authorization;

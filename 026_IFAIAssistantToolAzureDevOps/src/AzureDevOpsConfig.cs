@@ -28,6 +28,16 @@ public class AzureDevOpsConfig
     public string? PAT { get; set; }
 
     /// <summary>
+    ///     REST host; the organization is appended to it.
+    /// </summary>
+    public string BaseUrl { get; set; } = "https://dev.azure.com/";
+
+    /// <summary>
+    ///     Search REST host; the organization is appended to it.
+    /// </summary>
+    public string SearchBaseUrl { get; set; } = "https://almsearch.dev.azure.com/";
+
+    /// <summary>
     ///     Whether AzureDevOps tools are enabled.
     /// </summary>
     public bool Enabled => !string.IsNullOrEmpty(Organization) && !string.IsNullOrEmpty(Project) &&

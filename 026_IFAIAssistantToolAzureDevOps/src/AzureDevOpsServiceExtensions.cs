@@ -25,6 +25,8 @@ public static class AzureDevOpsServiceExtensions
             opts.Project = options.Project;
             opts.Team = options.Team;
             opts.PAT = options.PAT;
+            opts.BaseUrl = options.BaseUrl;
+            opts.SearchBaseUrl = options.SearchBaseUrl;
         });
     }
 
@@ -42,7 +44,9 @@ public static class AzureDevOpsServiceExtensions
             Organization = opts.Organization,
             Project = opts.Project,
             Team = opts.Team,
-            PAT = opts.PAT
+            PAT = opts.PAT,
+            BaseUrl = opts.BaseUrl,
+            SearchBaseUrl = opts.SearchBaseUrl
         };
 
         // Missing organization, project or PAT silently skips registration, leaving no tools in
@@ -56,12 +60,11 @@ public static class AzureDevOpsServiceExtensions
         services.AddSingleton(config);
         services.AddSingleton<AzureDevOpsToolsFactory>();
         // Tools are created once per container; the factory owns the shared API client they all
-        // use.
-        services.AddSingleton<IEnumerable<ITool>>(sp => sp.GetRequiredService<AzureDevOpsToolsFactory>().CreateTools());
-
-        // Also register the first tool from the IReadOnlyList registration for single ITool consumers
-        services.AddSingleton<ITool>(sp =>
-            sp.GetRequiredService<IReadOnlyList<ITool>>().FirstOrDefault()!);
+        // use. Each is its own ITool service, so GetServices<ITool>() lists them beside the others.
+        foreach (var index in Enumerable.Range(0, 3))
+        {
+            services.AddSingleton<ITool>(sp => sp.GetRequiredService<AzureDevOpsToolsFactory>().CreateTools().ElementAt(index));
+        }
 
         return services;
     }
@@ -76,4 +79,6 @@ public class AzureDevOpsOptions
     public string? Project { get; set; }
     public string? Team { get; set; }
     public string? PAT { get; set; }
+    public string BaseUrl { get; set; } = "https://dev.azure.com/";
+    public string SearchBaseUrl { get; set; } = "https://almsearch.dev.azure.com/";
 }

@@ -5,6 +5,27 @@ using IF.AI.Assistant.Tool.Abstractions;
 namespace IF.AI.Assistant.Tool.AzureDevOps;
 
 /// <summary>
+///     Parameters for pull request tool.
+/// </summary>
+public class PullRequestParameters : ToolParameters
+{
+    public string? Action { get; set; }
+    public string? Project { get; set; }
+    public string? Status { get; set; }
+    public int? Top { get; set; }
+    public int? PullRequestId { get; set; }
+    public string? RepositoryId { get; set; }
+    public string? SourceBranch { get; set; }
+    public string? TargetBranch { get; set; }
+    public string? Title { get; set; }
+    public string? Description { get; set; }
+    public bool? IsDraft { get; set; }
+    public string? Comment { get; set; }
+    public int? ThreadId { get; set; }
+    public string? FilePath { get; set; }
+}
+
+/// <summary>
 /// Tool for managing Azure DevOps pull requests.
 /// Supports listing, creating, and commenting on PRs. Note: Cannot approve PRs.
 /// </summary>

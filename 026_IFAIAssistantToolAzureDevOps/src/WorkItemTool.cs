@@ -5,6 +5,25 @@ using IF.AI.Assistant.Tool.Abstractions;
 namespace IF.AI.Assistant.Tool.AzureDevOps;
 
 /// <summary>
+///     Parameters for work item tool.
+/// </summary>
+public class WorkItemParameters : ToolParameters
+{
+    public string? Action { get; set; }
+    public string? Project { get; set; }
+    public int? Id { get; set; }
+    public string? Expand { get; set; }
+    public bool? IncludeCompleted { get; set; }
+    public int? Top { get; set; }
+    public string? Title { get; set; }
+    public string? Description { get; set; }
+    public string? WorkItemType { get; set; }
+    public string? AssignedTo { get; set; }
+    public string? State { get; set; }
+    public string? SearchText { get; set; }
+}
+
+/// <summary>
 /// Tool for managing Azure DevOps work items.
 /// Supports listing, getting, creating, and updating work items.
 /// </summary>
