@@ -170,6 +170,6 @@ public sealed class FolderNode
 	public int SubfolderCount { get; set; }
 }
 
-public sealed record AuditEntry;
+public sealed record AuditEntry(DateTimeOffset Timestamp, string Action, string Workspace, string? Category, string? Content, string Result);
 
-public sealed record WorkspaceConsent;
+public sealed record WorkspaceConsent(string WorkspacePath, string? RulesHash, DateTimeOffset GrantedAt, DateTimeOffset ExpiresAt);

@@ -1,5 +1,7 @@
 using System;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("IF.AI.Assistant.Core")]
+
 namespace IF.AI.Assistant.Abstractions.Session
 {
     /// <summary>
@@ -10,8 +12,8 @@ namespace IF.AI.Assistant.Abstractions.Session
     public sealed class SessionTarget
     {
         /// <summary>
-        /// Internal so only this assembly can issue targets; workspace, conversation and path may
-        /// be null.
+        /// Internal so only this assembly and the Core session manager can issue targets; workspace,
+        /// conversation and path may be null.
         /// </summary>
         internal SessionTarget(long generation, string existingPath, string pendingWorkspaceId, string pendingConversationId, object issuer)
         {
