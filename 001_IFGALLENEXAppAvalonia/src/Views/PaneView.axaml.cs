@@ -22,6 +22,30 @@ public partial class PaneView : UserControl
         InitializeComponent();
         Loaded += OnLoaded;
         DataContextChanged += OnDataContextChanged;
+        AddTabButton.Click += OnAddTabClick;
+        TabStrip.AddHandler(DragDrop.DragOverEvent, OnTabDragOver);
+        TabStrip.AddHandler(DragDrop.DropEvent, OnTabDrop);
+    }
+
+    private void OnAddTabClick(object? sender, RoutedEventArgs e)
+    {
+        if (DataContext is PaneViewModel pane && this.FindAncestorOfType<ShellView>() is { DataContext: MainWindowViewModel window })
+            window.NewTab(pane);
+    }
+
+    private void OnTabDragOver(object? sender, DragEventArgs e) =>
+        e.DragEffects = e.Data.Contains("ChatTab") ? DragDropEffects.Move : DragDropEffects.None;
+
+    // A tab dropped on another pane's tab strip moves there and becomes its active tab.
+    private void OnTabDrop(object? sender, DragEventArgs e)
+    {
+        if (e.Data.Get("ChatTab") is ChatTabViewModel tab && e.Data.Get("SourcePane") is PaneViewModel source
+            && DataContext is PaneViewModel target && source != target)
+        {
+            source.Tabs.Remove(tab);
+            target.Tabs.Add(tab);
+            target.ActiveTab = tab;
+        }
     }
 
     private void OnDataContextChanged(object? sender, EventArgs e)

@@ -31,14 +31,14 @@ public partial class PersonaConsentToast : UserControl
         InitializeComponent();
         _onDecision = onDecision;
 
-        if (FindControl<TextBlock>("PurposeText") is { } purposeText)
+        if (this.FindControl<TextBlock>("PurposeText") is { } purposeText)
         {
             // Blank or whitespace input falls back to default wording.
             purposeText.Text = string.IsNullOrWhiteSpace(purpose)
                 ? "This workspace defines a persona for Tessa."
                 : purpose;
         }
-        if (FindControl<TextBlock>("PayloadText") is { } payloadText)
+        if (this.FindControl<TextBlock>("PayloadText") is { } payloadText)
         {
             payloadText.Text = string.IsNullOrWhiteSpace(payloadPreview)
                 ? "(no file preview)"
@@ -46,13 +46,13 @@ public partial class PersonaConsentToast : UserControl
         }
 
         // Allow
-        if (FindControl<Button>("AllowButton") is { } allowBtn)
+        if (this.FindControl<Button>("AllowButton") is { } allowBtn)
         {
             allowBtn.Click += (_, _) => Decide(allow: true);
         }
 
         // Deny
-        if (FindControl<Button>("DenyButton") is { } denyBtn)
+        if (this.FindControl<Button>("DenyButton") is { } denyBtn)
         {
             denyBtn.Click += (_, _) => Decide(allow: false);
         }

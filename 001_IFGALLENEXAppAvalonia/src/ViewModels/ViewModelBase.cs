@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace IF.GALLENEX.App.Avalonia.ViewModels;
+
+public abstract class ViewModelBase : ObservableObject
+{
+}
