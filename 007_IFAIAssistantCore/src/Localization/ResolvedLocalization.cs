@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 
-namespace IF.Assistant.Core.Localization;
+namespace IF.AI.Assistant.Core.Localization;
 
 /// <summary>
 /// The outcome of resolving a workspace's localization, for
-/// <see cref="IF.Assistant.Abstractions.Workspace.WorkspaceContext.Localization"/> (SP-066).
+/// <see cref="IF.AI.Assistant.Abstractions.Workspace.WorkspaceContext.Localization"/> (SP-066).
 /// </summary>
 /// <remarks>
 /// <para><see cref="TrustedRules"/> is <strong>instruction authority granted by the human</strong>

@@ -1,14 +1,14 @@
 using System;
 using System.IO;
-using IF.Assistant.Abstractions.Consent;
-using IF.Assistant.Core.Agents.Autonomous;
-using IF.Assistant.Core.Consent;
-using IF.Assistant.Core.Security;
+using IF.AI.Assistant.Abstractions.Consent;
+using IF.AI.Assistant.Core.Agents.Autonomous;
+using IF.AI.Assistant.Core.Consent;
+using IF.AI.Assistant.Core.Security;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 
-namespace IF.Assistant.Core.Localization;
+namespace IF.AI.Assistant.Core.Localization;
 
 /// <summary>
 /// DI surface for hosts (SP-066): <see cref="WorkspaceLocalizationResolver"/>
@@ -47,7 +47,7 @@ public static class WorkspaceLocalizationServiceExtensions
         {
             var loggerFactory = sp.GetService<ILoggerFactory>();
             byte[] key = ConsentKeyProvider.GetOrCreateKey(
-                consentStorageDirectory, loggerFactory?.CreateLogger("IF.Assistant.SP066.ConsentKey"));
+                consentStorageDirectory, loggerFactory?.CreateLogger("IF.AI.Assistant.SP066.ConsentKey"));
             return new AuthenticatedConsentStore(
                 Path.Combine(consentStorageDirectory, "localization-consent.json"),
                 key,

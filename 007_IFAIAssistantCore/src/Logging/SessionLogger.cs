@@ -1,7 +1,7 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-namespace IF.Assistant.Core.Logging;
+namespace IF.AI.Assistant.Core.Logging;
 
 /// <summary>
 /// Logs conversation history in JSON format.

@@ -5,10 +5,10 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using IF.Assistant.Abstractions.Memory;
-using IF.Assistant.Core.Polyfills;
+using IF.AI.Assistant.Abstractions.Memory;
+using IF.AI.Assistant.Core.Polyfills;
 
-namespace IF.Assistant.Core.Memory;
+namespace IF.AI.Assistant.Core.Memory;
 
 /// <summary>
 /// File-based workspace memory that stores discoveries in the .context folder.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using IF.Assistant.Abstractions.Personality;
+using IF.AI.Assistant.Abstractions.Personality;
 
-namespace IF.Assistant.Core.Personality;
+namespace IF.AI.Assistant.Core.Personality;
 
 /// <summary>
 /// Default implementation of IPersonalityProvider.

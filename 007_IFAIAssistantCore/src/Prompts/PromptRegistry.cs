@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using IF.Assistant.Abstractions.Prompts;
+using IF.AI.Assistant.Abstractions.Prompts;
 
-namespace IF.Assistant.Core.Prompts;
+namespace IF.AI.Assistant.Core.Prompts;
 
 /// <summary>
 /// Central registry for AI prompts with language fallback support.

@@ -1,7 +1,7 @@
 using System;
-using IF.Assistant.Abstractions.Prompts;
+using IF.AI.Assistant.Abstractions.Prompts;
 
-namespace IF.Assistant.Core.Prompts;
+namespace IF.AI.Assistant.Core.Prompts;
 
 /// <summary>
 /// Static service for accessing prompts throughout the application.

@@ -1,17 +1,17 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Text;
-using IF.Assistant.Abstractions.Speech;
+using IF.AI.Assistant.Abstractions.Speech;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Polyfills;
 
-namespace IF.Assistant.Core.Speech;
+namespace IF.AI.Assistant.Core.Speech;
 
 /// <summary>
 /// Streaming speech synthesizer with concurrent prefetch.
 /// Chunks are synthesized in parallel while the current chunk plays.
-/// Supports three chunking modes: Paragraph (default), LegacySmart, and Buffered.
+/// Supports three chunking modes: Paragraph (default), Sentence, and None (buffered).
 /// </summary>
 public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
 {
@@ -108,7 +108,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
         {
             paragraphChunker = new ParagraphChunker(_options);
         }
-        else if (_options.Mode == ChunkingMode.LegacySmart)
+        else if (_options.Mode == ChunkingMode.Sentence)
         {
             smartChunker = new SmartChunker(_options, _logger);
         }
@@ -169,20 +169,20 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
             }, _stopCts.Token);
 
             // Collect text chunks and start synthesis immediately (prefetch)
-            var fullTextBuffer = _options.Mode == ChunkingMode.Buffered
+            var fullTextBuffer = _options.Mode == ChunkingMode.None
                 ? new System.Text.StringBuilder()
                 : null;
 
             await foreach (var chunk in textStream.WithCancellation(_stopCts.Token))
             {
-                if (_options.Mode == ChunkingMode.Buffered)
+                if (_options.Mode == ChunkingMode.None)
                 {
                     // Buffered: accumulate all text, no per-chunk synthesis
                     fullTextBuffer!.Append(chunk);
                 }
                 else
                 {
-                    // Paragraph or LegacySmart: chunk text at natural boundaries, then synthesize
+                    // Paragraph or Sentence: chunk text at natural boundaries, then synthesize
                     var textChunk = _options.Mode == ChunkingMode.Paragraph
                         ? paragraphChunker!.AddContent(chunk)
                         : smartChunker!.AddContent(chunk);
@@ -209,7 +209,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
 
             // Synthesize remaining text (if any)
             string? remainingText;
-            if (_options.Mode == ChunkingMode.Buffered)
+            if (_options.Mode == ChunkingMode.None)
             {
                 // Buffered mode sends the whole trimmed answer as one final chunk, so nothing is
                 // synthesized until the text stream ends.
@@ -379,26 +379,26 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
         {
             paragraphChunker = new ParagraphChunker(_options);
         }
-        else if (_options.Mode == ChunkingMode.LegacySmart)
+        else if (_options.Mode == ChunkingMode.Sentence)
         {
             smartChunker = new SmartChunker(_options, _logger);
         }
         else
         {
-            // ChunkingMode.Buffered
+            // ChunkingMode.None
             fullTextBuffer = new StringBuilder();
         }
 
         await foreach (var chunk in textStream.WithCancellation(ct))
         {
-            if (_options.Mode == ChunkingMode.Buffered)
+            if (_options.Mode == ChunkingMode.None)
             {
                 // Buffered mode: accumulate all text, no chunking
                 fullTextBuffer!.Append(chunk);
             }
             else
             {
-                // Paragraph or LegacySmart: chunk at natural boundaries
+                // Paragraph or Sentence: chunk at natural boundaries
                 var textChunk = _options.Mode == ChunkingMode.Paragraph
                     ? paragraphChunker!.AddContent(chunk)
                     : smartChunker!.AddContent(chunk);
@@ -415,7 +415,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
 
         // Flush remaining text
         string? remainingText;
-        if (_options.Mode == ChunkingMode.Buffered)
+        if (_options.Mode == ChunkingMode.None)
         {
             remainingText = fullTextBuffer!.ToString().Trim();
         }
@@ -514,7 +514,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
     /// Find the first natural sentence boundary in text.
     /// Returns -1 if none found.
     /// </summary>
-    private static int FindNaturalBreakPoint(string text, int minLength)
+    internal static int FindNaturalBreakPoint(string text, int minLength)
     {
         if (text.Length < minLength)
             return -1;
@@ -576,7 +576,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
     /// Find the best break point in text, preferring sentence ends, then commas/semicolons.
     /// Returns -1 if none found.
     /// </summary>
-    private static int FindBestBreakPoint(string text)
+    internal static int FindBestBreakPoint(string text)
     {
         if (text.Length < 2)
             return -1;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace IF.Assistant.Core.Roles.Hats;
+namespace IF.AI.Assistant.Core.Roles.Hats;
 
 /// <summary>
 /// Pair programmer hat for code generation and technical discussion.

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using IF.Assistant.Abstractions;
-using IF.Assistant.Abstractions.Roles;
+using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.Roles;
 
-namespace IF.Assistant.Core.Roles.Hats;
+namespace IF.AI.Assistant.Core.Roles.Hats;
 
 /// <summary>
 /// Base implementation for hats with default values.

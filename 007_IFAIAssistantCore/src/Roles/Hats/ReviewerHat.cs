@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace IF.Assistant.Core.Roles.Hats;
+namespace IF.AI.Assistant.Core.Roles.Hats;
 
 /// <summary>
 /// Code reviewer hat for PR and code review tasks.

@@ -1,10 +1,10 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using IF.Assistant.Abstractions;
-using IF.Assistant.Abstractions.Directives;
+using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.Directives;
 
-namespace IF.Assistant.Core.Tools.Mind;
+namespace IF.AI.Assistant.Core.Tools.Mind;
 
 /// <summary>
 /// Mind-side tool that asks the shell to open a NEW conversation on a workspace
@@ -50,8 +50,8 @@ public sealed class OpenConversationTool : ToolBase<OpenConversationParameters>
             parameters.Workspace,
             parameters.InitialMessage,
             parameters.Urgency,
-            sourceContext: null,
-            cancellationToken: cancellationToken).ConfigureAwait(false);
+            directiveId: null,
+            ct: cancellationToken).ConfigureAwait(false);
 
         return DirectiveOutcomeFormatter.Format(
             outcome,

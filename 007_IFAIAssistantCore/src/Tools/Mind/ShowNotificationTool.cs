@@ -1,10 +1,10 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using IF.Assistant.Abstractions;
-using IF.Assistant.Abstractions.Directives;
+using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.Directives;
 
-namespace IF.Assistant.Core.Tools.Mind;
+namespace IF.AI.Assistant.Core.Tools.Mind;
 
 /// <summary>
 /// Mind-side tool that asks the shell to surface a notification (toast, badge,
@@ -35,14 +35,14 @@ public sealed class ShowNotificationTool : ToolBase<ShowNotificationParameters>
         if (parameters is null || string.IsNullOrWhiteSpace(parameters.Text))
             return ToolResult.Failure("text is required.");
 
-        // Actions are null, so the notification carries no buttons, and echo is off.
+        // Actions are null, so the notification carries no buttons, and it replaces nothing.
         var outcome = await _directive.ShowNotificationAsync(
             parameters.Text,
             parameters.Urgency,
-            sourceContext: null,
-            echo: false,
+            directiveId: null,
+            shouldReplace: false,
             actions: null,
-            cancellationToken: cancellationToken).ConfigureAwait(false);
+            ct: cancellationToken).ConfigureAwait(false);
 
         return DirectiveOutcomeFormatter.Format(
             outcome,

@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using IF.Assistant.Abstractions;
-using IF.Assistant.Abstractions.FileSystem;
+using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.FileSystem;
 
-namespace IF.Assistant.Core.Tools.Mind;
+namespace IF.AI.Assistant.Core.Tools.Mind;
 
 /// <summary>
 /// Tool that spawns a train (a new active conversation) on a registered workspace.
@@ -17,13 +17,16 @@ public sealed class SpawnTrainTool : ToolBase<SpawnTrainParameters>
 {
     private readonly IAssistantMind _mind;
     private readonly IUnifiedWorkspaceManager? _workspaceManager;
+    private readonly int _maxSpawnedTrains;
 
     public SpawnTrainTool(
         IAssistantMind mind,
-        IUnifiedWorkspaceManager? workspaceManager = null)
+        IUnifiedWorkspaceManager? workspaceManager = null,
+        int maxSpawnedTrains = int.MaxValue)
     {
         _mind = mind ?? throw new ArgumentNullException(nameof(mind));
         _workspaceManager = workspaceManager;
+        _maxSpawnedTrains = maxSpawnedTrains;
     }
 
     public override string Name => "SpawnTrain";
@@ -90,6 +93,9 @@ public sealed class SpawnTrainTool : ToolBase<SpawnTrainParameters>
                 "Call ListTrains to see available workspaces (id, name, alias), " +
                 "or ask the user to register the workspace via the shell.");
         }
+
+        if (_mind.Trains.Count >= _maxSpawnedTrains)
+            return ToolResult.Failure($"Train limit reached ({_maxSpawnedTrains}). Close a train before spawning another.");
 
         var spawned = _mind.SpawnTrain(resolved);
         // The new train's id is found by matching object identity across the catalog, taking the

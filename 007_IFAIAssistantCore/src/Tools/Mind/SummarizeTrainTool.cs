@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using IF.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions;
 
-namespace IF.Assistant.Core.Tools.Mind;
+namespace IF.AI.Assistant.Core.Tools.Mind;
 
 /// <summary>
 /// Tool that returns a structured summary of a single train addressed by id.

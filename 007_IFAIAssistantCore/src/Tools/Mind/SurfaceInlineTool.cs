@@ -1,10 +1,10 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using IF.Assistant.Abstractions;
-using IF.Assistant.Abstractions.Directives;
+using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.Directives;
 
-namespace IF.Assistant.Core.Tools.Mind;
+namespace IF.AI.Assistant.Core.Tools.Mind;
 
 /// <summary>
 /// Mind-side tool that asks the shell to surface a message inline within a specific
@@ -48,7 +48,7 @@ public sealed class SurfaceInlineTool : ToolBase<SurfaceInlineParameters>
             parameters.Text,
             parameters.TrainId,
             actions: null,
-            cancellationToken: cancellationToken).ConfigureAwait(false);
+            ct: cancellationToken).ConfigureAwait(false);
 
         return DirectiveOutcomeFormatter.Format(
             outcome,
