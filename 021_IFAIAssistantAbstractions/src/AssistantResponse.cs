@@ -113,8 +113,15 @@ public sealed class TrainEventArgs(string trainId, IAssistant train, UnifiedWork
 	public UnifiedWorkspace Workspace { get; } = workspace;
 }
 
-/// <summary>A request to the cloud brain, sent as JSON.</summary>
-public sealed record CloudBrainRequest;
+/// <summary>A request to the cloud brain, sent as JSON: prompt, history and system prompt.</summary>
+public sealed record CloudBrainRequest
+{
+	public string Prompt { get; init; } = string.Empty;
+
+	public IReadOnlyList<ChatMessage> History { get; init; } = Array.Empty<ChatMessage>();
+
+	public string? SystemPrompt { get; init; }
+}
 
 /// <summary>One setting an adapter exposes.</summary>
 public sealed class ConfigurationOption(

@@ -208,7 +208,7 @@ public sealed class AssistantMind : IAssistantMind, IDisposable
             skillRouter: _composition.SkillRouter,
             skillExecutor: _composition.SkillExecutor,
             approvalManager: _composition.ApprovalManager,
-            toolAuditSink: _composition.ToolResultAuditSink);
+            toolResultAuditSink: _composition.ToolResultAuditSink);
 
         train.SetScopedWorkspace(workspace);
         train.RedactToolOutputPaths = _composition.RedactToolOutputPaths;
