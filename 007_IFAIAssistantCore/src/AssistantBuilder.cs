@@ -67,7 +67,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     /// <c>UseOllama()</c> extensions for happy-path discoverability.</param>
     /// <returns><see cref="IProviderBuilder{TParent}"/> with parent = <c>this</c>.</returns>
     public IProviderBuilder<AssistantBuilder> UseBackend(Backend backend)
-        => BackendRegistry.CreateProviderBuilder<AssistantBuilder>(backend, this);
+        => BackendRegistry.CreateProviderBuilder(backend, this);
 
     /// <summary>
     /// Sets the Cloud Brain client.

@@ -85,7 +85,7 @@ internal sealed class BackendRawCompletion : IRawCompletion
             // both options and a sink resolver exist; the context window may be null when no
             // resolver was given.
             InputSizeEstimator.EstimateAndMaybeEmit(
-                prompt, _options, _contextWindowResolver?.Invoke(), InputSizeSource.RawCompletion,
+                prompt, _options, _contextWindowResolver?.Invoke(), InputSizeSource.RawCompletion, toolName: null,
                 sink: _sinkResolver());
         }
 

@@ -93,7 +93,7 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
         // streaming path feed the same breaker.
         _circuitBreaker = new CircuitBreaker(
             failureThreshold: 3,
-            cooldownDuration: TimeSpan.FromSeconds(30),
+            recoveryTimeout: TimeSpan.FromSeconds(30),
             logger: logger);
     }
 
@@ -171,7 +171,7 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
                 var stream = await response.Content.ReadAsStreamAsync();
                 reader = new SseDataReader(
                     stream,
-                    maxResponseBytes: MaxResponseBodyBytes,
+                    maxTotalChars: MaxResponseBodyBytes,
                     maxLineChars: MaxStreamLineChars,
                     idleTimeout: StreamIdleTimeout);
             }

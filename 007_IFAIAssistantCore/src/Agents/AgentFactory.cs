@@ -125,7 +125,7 @@ namespace IF.AI.Assistant.Core.Agents
             var filteredTools = _permissionFilter.Filter(
                 baseTools,
                 spec.Permissions,
-                isSubAgent: spec.MaxDepth == 0);
+                excludeTaskTool: spec.MaxDepth == 0);
 
             // This label is both the approval context key and the fallback identity, so an empty
             // description gives "sub-agent:" plus the agent type.

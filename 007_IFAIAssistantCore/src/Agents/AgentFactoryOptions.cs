@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Polyfills;
 using IF.AI.Assistant.Abstractions.FileSystem;
-using IF.AI.Assistant.Internal;
 
 namespace IF.AI.Assistant.Core.Agents;
 

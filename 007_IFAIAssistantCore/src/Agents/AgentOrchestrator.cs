@@ -3,7 +3,6 @@ using IF.AI.Assistant.Core.Agents.Workflow;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Polyfills;
-using IF.AI.Assistant.Internal;
 
 namespace IF.AI.Assistant.Core.Agents;
 

@@ -162,7 +162,7 @@ public sealed class ContextStack
                 case ContextFormat.Xml:
                     AppendXmlFormat(sb, orderedEntries);
                     break;
-                case ContextFormat.PlainText:
+                case ContextFormat.Plain:
                     foreach (var entry in orderedEntries)
                         sb.AppendLine(entry.Content);
                     break;

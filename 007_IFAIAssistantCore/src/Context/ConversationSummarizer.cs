@@ -133,6 +133,7 @@ public sealed class ConversationSummarizer : IConversationSummarizer
                 Array.Empty<ChatMessage>(),
                 SummarizationSystemPrompt,
                 Array.Empty<ITool>(),
+                conversationId: null,
                 cancellationToken: cancellationToken);
 
             // The parsed summary carries only the three text sections; counters and timestamps are

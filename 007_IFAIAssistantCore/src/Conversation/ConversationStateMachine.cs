@@ -91,11 +91,11 @@ namespace IF.AI.Assistant.Core.Conversation
                         TransitionTo(ConversationState.Listening);
                         break;
 
-                    case ConversationState.AssistantSpeaking:
+                    case ConversationState.Speaking:
                         // User interrupted
                         TransitionTo(ConversationState.Interrupted);
                         // Passing through Interrupted makes StateChanged fire twice:
-                        // AssistantSpeaking to Interrupted, then Interrupted to Listening.
+                        // Speaking to Interrupted, then Interrupted to Listening.
                         TransitionTo(ConversationState.Listening);
                         break;
                 }
@@ -153,7 +153,7 @@ namespace IF.AI.Assistant.Core.Conversation
                         CompleteCurrentTurn();
                         return true;
 
-                    case TurnDecision.Maybe:
+                    case TurnDecision.MaybeComplete:
                         // Maybe keeps the text. New speech returns to Listening, and a later
                         // Complete or max-silence decision ends the turn.
                         if (_state != ConversationState.WaitingForMore)
@@ -162,7 +162,7 @@ namespace IF.AI.Assistant.Core.Conversation
                         }
                         return false;
 
-                    case TurnDecision.Continue:
+                    case TurnDecision.StillSpeaking:
                     default:
                         return false;
                 }
@@ -201,7 +201,7 @@ namespace IF.AI.Assistant.Core.Conversation
             {
                 // This is unconditional, so it also leaves Listening or Processing while text is
                 // still accumulated.
-                TransitionTo(ConversationState.AssistantSpeaking);
+                TransitionTo(ConversationState.Speaking);
             }
         }
 
@@ -212,7 +212,7 @@ namespace IF.AI.Assistant.Core.Conversation
         {
             lock (_lock)
             {
-                if (_state == ConversationState.AssistantSpeaking)
+                if (_state == ConversationState.Speaking)
                 {
                     TransitionTo(ConversationState.Idle);
                 }
@@ -229,7 +229,7 @@ namespace IF.AI.Assistant.Core.Conversation
                 if (_state == ConversationState.Processing)
                 {
                     // Assume assistant will speak next
-                    TransitionTo(ConversationState.AssistantSpeaking);
+                    TransitionTo(ConversationState.Speaking);
                 }
             }
         }

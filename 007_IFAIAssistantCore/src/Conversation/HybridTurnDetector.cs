@@ -75,7 +75,7 @@ namespace IF.AI.Assistant.Core.Conversation
             // only silence between the two thresholds is scored.
             if (string.IsNullOrWhiteSpace(transcript))
             {
-                return TurnDecision.Continue;
+                return TurnDecision.StillSpeaking;
             }
 
             // If silence has exceeded max threshold, force completion
@@ -87,7 +87,7 @@ namespace IF.AI.Assistant.Core.Conversation
             // If silence is below minimum, keep listening
             if (silenceDuration < _options.MinSilenceThreshold)
             {
-                return TurnDecision.Continue;
+                return TurnDecision.StillSpeaking;
             }
 
             // Calculate completion score
@@ -99,7 +99,7 @@ namespace IF.AI.Assistant.Core.Conversation
                 return TurnDecision.Complete;
             }
 
-            return completionScore >= _options.MaybeCompleteThreshold ? TurnDecision.Maybe : TurnDecision.Continue;
+            return completionScore >= _options.MaybeCompleteThreshold ? TurnDecision.MaybeComplete : TurnDecision.StillSpeaking;
         }
 
         /// <summary>

@@ -29,9 +29,9 @@ public class AssistantServiceOptions
     public string? WorkspaceName { get; set; }
 
     /// <summary>
-    /// Optional persona for tone and style. Defaults to Friendly.
+    /// Optional persona for tone and style. Defaults to Cadence, the friendly one.
     /// </summary>
-    public Persona? Persona { get; set; } = Persona.Friendly;
+    public Persona? Persona { get; set; } = IF.AI.Assistant.Abstractions.Personality.Persona.Cadence;
 
     /// <summary>
     /// Optional fallback endpoint for cloud-brain calls.

@@ -126,11 +126,11 @@ namespace IF.AI.Assistant.Core.Localization
                 return EntryOnly(entryBytes, traversal, consentPrompted: true);
             }
 
-            if (decision != null && decision.Outcome == ConsentOutcome.Approved)
+            if (decision != null && decision.Outcome == ConsentOutcome.Allow)
             {
                 // Only a persistent grant is stored; a session grant approves this call alone and
                 // the user is asked again next time.
-                if (decision.GrantScope == ConsentGrantScope.Persistent && _store != null)
+                if (decision.GrantScope == ConsentGrantScope.PersonalUser && _store != null)
                 {
                     try
                     {

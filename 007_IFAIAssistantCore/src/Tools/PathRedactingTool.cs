@@ -147,7 +147,7 @@ internal class PathRedactingTool : ITool
         // String results are always replaced, even when redaction changes nothing.
         if (result.Value is string text)
         {
-            result.Value = ToolOutputRedactor.Redact(text, _workspace);
+            result.Value = ToolOutputRedactor.Redact(text, _workspace, true);
         }
         else if (result.Value != null)
         {
@@ -156,7 +156,7 @@ internal class PathRedactingTool : ITool
             var raw = result.Value.ToString();
             // Only the ToString() text is checked; properties the type does not print are never
             // seen.
-            var scrubbed = ToolOutputRedactor.Redact(raw, _workspace);
+            var scrubbed = ToolOutputRedactor.Redact(raw, _workspace, true);
             // When something is redacted, the typed value is replaced by its redacted string, so
             // consumers expecting the original type get a string instead.
             if (!string.Equals(raw, scrubbed, System.StringComparison.Ordinal))
@@ -168,7 +168,7 @@ internal class PathRedactingTool : ITool
         // Error text can quote the same resolved paths as the value.
         if (!string.IsNullOrEmpty(result.Error))
         {
-            result.Error = ToolOutputRedactor.Redact(result.Error, _workspace);
+            result.Error = ToolOutputRedactor.Redact(result.Error, _workspace, true);
         }
 
         // The "context" metadata entry can carry the same paths.
@@ -181,7 +181,7 @@ internal class PathRedactingTool : ITool
             {
                 case string contextText:
                     metadata["context"] =
-                        ToolOutputRedactor.Redact(contextText, _workspace);
+                        ToolOutputRedactor.Redact(contextText, _workspace, true);
                     break;
             }
         }

@@ -198,10 +198,10 @@ public sealed class ToolApprovalManager
         switch (policy)
         {
             case ToolApprovalPolicy.AutoApprove:
-                return ApprovalDecision.Approved;
+                return ApprovalDecision.Approve;
 
             case ToolApprovalPolicy.AutoDeny:
-                return ApprovalDecision.Denied;
+                return ApprovalDecision.Deny;
 
             case ToolApprovalPolicy.RequireApproval:
                 // If the invocation comes from the top-level loop and there is no per-agent
@@ -212,12 +212,12 @@ public sealed class ToolApprovalManager
                     // tool should not be in both at once.
                     if (_sessionApproved.ContainsKey(toolName))
                     {
-                        return ApprovalDecision.Approved;
+                        return ApprovalDecision.Approve;
                     }
 
                     if (_sessionDenied.ContainsKey(toolName))
                     {
-                        return ApprovalDecision.Denied;
+                        return ApprovalDecision.Deny;
                     }
                 }
 
@@ -243,12 +243,12 @@ public sealed class ToolApprovalManager
         // call came from the top-level loop.
         if (outcome.RememberForSession && invocationOrigin == InvocationOrigin.TopLevel && agentContext is null)
         {
-            if (outcome.Decision == ApprovalDecision.Approved)
+            if (outcome.Decision == ApprovalDecision.Approve)
             {
                 // The caches use OrdinalIgnoreCase, so approving "Bash" also covers "bash".
                 _sessionApproved.TryAdd(toolName, 0);
             }
-            else if (outcome.Decision == ApprovalDecision.Denied)
+            else if (outcome.Decision == ApprovalDecision.Deny)
             {
                 _sessionDenied.TryAdd(toolName, 0);
             }

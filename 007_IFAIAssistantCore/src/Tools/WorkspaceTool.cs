@@ -220,7 +220,7 @@ namespace IF.AI.Assistant.Core.Tools
 
             // Persistent defaults to true in the parameters, so registration is remembered unless
             // the caller turns it off.
-            var level = persistent ? PathConsentLevel.Persistent : PathConsentLevel.Session;
+            var level = persistent ? PathConsentLevel.Persistent : PathConsentLevel.SessionOnly;
             var workspace = await _workspaceManager.RegisterExternalAsync(path, alias, level, ct).ConfigureAwait(false);
 
             var persistNote = persistent ? " (will be remembered)" : " (session only)";

@@ -163,7 +163,7 @@ namespace IF.AI.Assistant.Core.Tools
                         Path = parameters.Path,
                         Before = existingContent,
                         After = parameters.Content,
-                        Kind = fileExists ? ChangeKind.Modified : ChangeKind.Added
+                        Kind = fileExists ? ChangeKind.Modified : ChangeKind.Created
                     }
                 };
 

@@ -14,6 +14,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
     using IF.AI.Assistant.Abstractions;
     using IF.AI.Assistant.Abstractions.Session;
     using IF.AI.Assistant.Abstractions.Tools;
+    using IF.AI.Assistant.Abstractions.Trust;
     using IF.AI.Assistant.Core.Tools;
     using Microsoft.Extensions.Logging;
     using Microsoft.Extensions.Logging.Abstractions;

@@ -74,11 +74,11 @@ public sealed class BackendBackedAutonomousPlanner : IAutonomousPlanner
         // No history and no tools are passed: each planning step is a fresh single call, and the
         // model can only describe an action in JSON, never invoke one itself.
         var assistantResponse = await _backend.ProcessAsync(
-            message: userPrompt,
-            conversationHistory: Array.Empty<ChatMessage>(),
+            prompt: userPrompt,
+            history: Array.Empty<ChatMessage>(),
             systemPrompt: systemPrompt,
             tools: Array.Empty<ITool>(),
-            workingDirectory: null,
+            conversationId: null,
             cancellationToken: cancellationToken).ConfigureAwait(false);
 
         // Every failure path below returns a Finish decision instead of throwing, so one bad reply

@@ -40,19 +40,19 @@ public sealed class FocusConversationTool : ToolBase<FocusConversationParameters
             return ToolResult.Failure("conversationId is required.");
         }
 
-        // The tool always asks non-forcefully and with no justification; only the caller's urgency
-        // is passed through, leaving the shell free to decline.
+        // The tool always asks with no directive id and without replacing; only the caller's
+        // urgency is passed through, leaving the shell free to decline.
         var outcome = await _directive.FocusConversationAsync(
             parameters.ConversationId,
             parameters.Urgency,
-            justification: null,
-            forceful: false,
-            cancellationToken).ConfigureAwait(false);
+            directiveId: null,
+            shouldReplace: false,
+            ct: cancellationToken).ConfigureAwait(false);
 
         // Success, decline and failure outcomes are all turned into the tool result by the
         // formatter; the success text is used only when the shell focused the conversation.
         return DirectiveOutcomeFormatter.Format(
             outcome,
-            successSummary: $"Focused conversation '{parameters.ConversationId}'.");
+            honoredMessage: $"Focused conversation '{parameters.ConversationId}'.");
     }
 }

@@ -1,0 +1,17 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace IF.AI.Assistant.Core.Agents.Workflow;
+
+public enum WorkflowStatus { Running, Completed, Failed, Cancelled }
+
+/// <summary>What happens when a gate gets no decision before its timeout.</summary>
+public enum GateTimeoutPolicy { AutoApprove, Cancel }
+
+/// <summary>Saves and loads workflow state so a run can be resumed.</summary>
+public interface IWorkflowCheckpointer
+{
+    Task SaveAsync(Guid workflowRunId, WorkflowState state, CancellationToken cancellationToken = default);
+    Task<WorkflowState?> LoadAsync(Guid workflowRunId, CancellationToken cancellationToken = default);
+}
