@@ -9,6 +9,7 @@ using IF.AI.Assistant.Abstractions.Roles;
 using IF.AI.Assistant.Abstractions.Streaming;
 using IF.AI.Assistant.Core.Context;
 using IF.AI.Assistant.Core.Mind;
+using IF.AI.Assistant.Core.Roles.Hats;
 using IF.AI.Assistant.Core.Tools;
 using IF.AI.Assistant.Skills.Abstractions;
 using Microsoft.Extensions.Logging;
@@ -217,9 +218,9 @@ public sealed class Assistant : IAssistant, IDisposable
         }
     }
 
-    private async Task<AssistantResponse> RunTurnAsync(string text, IReadOnlyList<ContentPart>? parts, CancellationToken cancellationToken)
+    private async Task<AssistantResponse> RunTurnAsync(string text, IReadOnlyList<ContentPart>? parts, CancellationToken cancellationToken, ChatMessage? queued = null)
     {
-        var turn = await BeginTurnAsync(text, null, cancellationToken).ConfigureAwait(false);
+        var turn = await BeginTurnAsync(text, null, cancellationToken, queued).ConfigureAwait(false);
         try
         {
             var response = await RouteAsync(text, turn).ConfigureAwait(false)
@@ -264,10 +265,16 @@ public sealed class Assistant : IAssistant, IDisposable
 
     /// <summary>
     /// Waits for the previous turn, then fixes what this turn sends: backend, prompt, history and tools.
+    /// A queued message stays listed until its turn starts, and does not run once it was flushed.
     /// </summary>
-    private async Task<Turn> BeginTurnAsync(string text, Action<AssistantStreamFrame>? sink, CancellationToken cancellationToken)
+    private async Task<Turn> BeginTurnAsync(string text, Action<AssistantStreamFrame>? sink, CancellationToken cancellationToken, ChatMessage? queued = null)
     {
         await _turnLock.WaitAsync(cancellationToken).ConfigureAwait(false);
+        if (queued is not null && !(_queue.TryPeek(out var head) && ReferenceEquals(head, queued) && _queue.TryDequeue(out _)))
+        {
+            _turnLock.Release();
+            throw new OperationCanceledException("The queued input was flushed.");
+        }
         var turn = new Turn(this, CurrentBackend, CancellationTokenSource.CreateLinkedTokenSource(cancellationToken), sink);
         _currentTurn = turn.Cts;
         _frameSink = sink;
@@ -319,7 +326,13 @@ public sealed class Assistant : IAssistant, IDisposable
         if (_skillRouter is not null && _skillExecutor is not null && !string.IsNullOrWhiteSpace(text))
         {
             var decision = await _skillRouter.RouteAsync(
-                text, new SkillRoutingContext { ActiveHatId = _hatRack?.CurrentHat?.Id }, turn.Token).ConfigureAwait(false);
+                text,
+                new SkillRoutingContext
+                {
+                    ActiveHatId = _hatRack?.CurrentHat?.Id,
+                    PreferredSkillIds = (_hatRack?.CurrentHat as Hat)?.PreferredSkillIds ?? Array.Empty<string>(),
+                },
+                turn.Token).ConfigureAwait(false);
             if (decision.AgentId is not null || decision.RequiresWorkflow)
             {
                 var result = await _skillExecutor(decision, turn.Token).ConfigureAwait(false);
@@ -414,14 +427,16 @@ public sealed class Assistant : IAssistant, IDisposable
     {
         do
         {
-            while (_queue.TryDequeue(out var message))
+            while (_queue.TryPeek(out var message))
             {
                 try
                 {
-                    var parts = message.ContentParts?.ToList();
-                    await (parts is { Count: > 0 }
-                        ? RunTurnAsync(message.Content ?? TextOf(parts), parts, CancellationToken.None)
-                        : RunTurnAsync(message.Content ?? string.Empty, null, CancellationToken.None)).ConfigureAwait(false);
+                    var parts = message.ContentParts is { Count: > 0 } p ? p : null;
+                    await RunTurnAsync(parts is null ? message.Content : TextOf(parts), parts, CancellationToken.None, message).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException)
+                {
+                    // Interrupted or flushed.
                 }
                 catch (Exception ex)
                 {
