@@ -1,0 +1,87 @@
+using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Core.Agents;
+using IF.AI.Assistant.Core.Agents.Autonomous;
+using IF.AI.Assistant.Core.Memory;
+using IF.AI.Assistant.Core.Tools;
+
+namespace IF.AI.Assistant.Core.Tests;
+
+public class AgentAndMemoryTests
+{
+    private static (IAssistant Assistant, ScriptedBackend Backend) Build(ITool tool)
+    {
+        var backend = new ScriptedBackend();
+        return (new AssistantBuilder().WithBackend(backend).AddTool(tool).Build(), backend);
+    }
+
+    [Fact]
+    public async Task SubAgent_TaskToolRunsAnAgentOnTheAgentBackend()
+    {
+        var agentBackend = new ScriptedBackend { Reply = _ => "config is in appsettings.json" };
+        var factory = new AgentFactory(new AgentFactoryOptions { DefaultBackend = agentBackend });
+        var (assistant, backend) = Build(new TaskTool(new SubAgentRunner(factory, new AgentOrchestrator(factory))));
+        backend.Then("Task", """{"prompt":"find the config file"}""");
+
+        await assistant.ProcessAsync("where is the config?");
+
+        Assert.True(backend.Results[0].IsSuccess, backend.Results[0].Error);
+        Assert.Contains("appsettings.json", backend.Results[0].Value?.ToString());
+        Assert.Contains("find the config file", agentBackend.Seen[0].Prompt);
+    }
+
+    private sealed class AskingPlanner : IAutonomousPlanner
+    {
+        public Task<PlannerDecision> PlanNextAsync(string goal, IReadOnlyList<ITool> tools, AgentObservation? lastObservation,
+            AutonomousPlanningContext context, CancellationToken cancellationToken) =>
+            Task.FromResult(PlannerDecision.Ask("Delete the old docs?", ["yes", "no"]));
+    }
+
+    private sealed class StopObserver : IAutonomousRunObserver
+    {
+        public Task<AutonomousAnswer> AskAsync(AutonomousQuestion question, CancellationToken cancellationToken) =>
+            Task.FromResult(new AutonomousAnswer(question.QuestionId, AutonomousAnswerKind.Stop));
+    }
+
+    private sealed class RecordingAuditSink : IAuditSink
+    {
+        public List<AuditEvent> Events { get; } = new();
+
+        public Task EmitAsync(AuditEvent auditEvent, CancellationToken cancellationToken = default)
+        {
+            Events.Add(auditEvent);
+            return Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task AutonomousRun_StopsWhenTheUserAnswersStop()
+    {
+        var audit = new RecordingAuditSink();
+        var agent = new AutonomousAgent("run-1", new AgentSpec { Description = "tidy", Prompt = "tidy the docs" }, "tidy the docs",
+            [new TimeTool()], new AskingPlanner(), AutonomousRunOptions.Recommended(), audit, "tester", observer: new StopObserver());
+
+        var result = await agent.RunAsync();
+
+        Assert.Equal(AgentStatus.Failed, agent.Status);
+        Assert.Contains("stopped by the user", result.Error);
+        Assert.Contains(audit.Events, e => e.Decision == AuditDecision.StoppedByUser);
+    }
+
+    [Fact]
+    public async Task Memory_RemembersListsAndForgetsAFact()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var (assistant, backend) = Build(new MemoryTool(new LocalWorkspaceMemory(dir), new NullUserMemory(), null));
+        backend.Then("Memory", """{"action":"remember","fact":"The build runs with make"}""")
+            .Then("Memory", """{"action":"list"}""")
+            .Then("Memory", """{"action":"forget","topic":"build"}""")
+            .Then("Memory", """{"action":"recall","topic":"build"}""");
+
+        await assistant.ProcessAsync("remember how we build, then forget it");
+
+        Assert.All(backend.Results, r => Assert.True(r.IsSuccess, r.Error));
+        Assert.Contains("The build runs with make", backend.Results[1].Value?.ToString());
+        Assert.StartsWith("Forgot 1", backend.Results[2].Value?.ToString());
+        Assert.Equal("Nothing remembered about 'build'.", backend.Results[3].Value);
+    }
+}
