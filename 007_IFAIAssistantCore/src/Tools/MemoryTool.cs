@@ -186,6 +186,8 @@ public sealed class MemoryTool : ToolBase<MemoryParameters>
     {
         if (string.IsNullOrWhiteSpace(language) || !LanguagePreference.TryResolve(language, out var name, out _))
             return ToolResult.Failure($"'{language}' is not a recognized language.");
+        if (_userMemory is NullUserMemory)
+            return ToolResult.Failure("User memory is not available, so the preferred language cannot be saved.");
         await _userMemory.UpdateProfileAsync(profile => profile.PreferredLanguage = name, ct).ConfigureAwait(false);
         return ToolResult.Success($"Preferred language set to {name}.");
     }
