@@ -72,8 +72,7 @@ public sealed class Assistant : IAssistant, IDisposable
         _skillExecutor = skillExecutor;
         _approvalManager = approvalManager;
         _toolResultAuditSink = toolResultAuditSink;
-        // Reuses the wrappers a mind already laid on, so a mind's train is not wrapped twice.
-        _tools = AssistantMind.ApplyToolWrapping(tools ?? Array.Empty<ITool>(), approvalManager, toolResultAuditSink);
+        _tools = Wrap(tools ?? Array.Empty<ITool>());
         _contextStack = new ContextStack(options.SystemPrompt ?? string.Empty, options.ContextOptions);
         RawCompletion = new BackendRawCompletion(() => CurrentBackend, () => _contextStack.BasePrompt, options, null, () => _frameSink);
     }
@@ -126,12 +125,21 @@ public sealed class Assistant : IAssistant, IDisposable
             if (hat is not null)
             {
                 var disabled = new HashSet<string>(hat.DisabledTools, StringComparer.OrdinalIgnoreCase);
-                var extra = AssistantMind.ApplyToolWrapping(hat.AdditionalTools.ToList(), _approvalManager, _toolResultAuditSink);
+                var extra = Wrap(hat.AdditionalTools);
                 tools = _tools.Where(t => !disabled.Contains(t.Name)).Concat(extra).ToList();
             }
             return PathRedactingTool.WrapAll(tools, ScopedWorkspace, RedactToolOutputPaths);
         }
     }
+
+    /// <summary>
+    /// Lays the approval and audit wrappers on tools that have none yet; a mind's train gets its
+    /// tools already wrapped, and a second layer would ask for approval twice.
+    /// </summary>
+    private IReadOnlyList<ITool> Wrap(IEnumerable<ITool> tools) =>
+        tools.Select(t => t is PathRedactingTool or ApprovalGuardedTool or AuditedTool
+            ? t
+            : AssistantMind.ApplyToolWrapping(new[] { t }, _approvalManager, _toolResultAuditSink)[0]).ToList();
 
     public event EventHandler? DisplayNameChanged;
     public event EventHandler<QueueStateChangedEventArgs>? QueueStateChanged;

@@ -70,20 +70,20 @@ public class AssistantTests
     }
 
     [Fact]
-    public async Task ApprovalDeny_KeepsTheToolFromRunning_AndDenyAndStopEndsTheTurn()
+    public async Task Approval_IsAskedOncePerCall_DenyKeepsTheToolFromRunning_AndDenyAndStopEndsTheTurn()
     {
-        var backend = new ScriptedBackend().Then("GetCurrentTime", "{}");
-        var approval = new ToolApprovalManager(new Approver(ApprovalDecision.Deny, ApprovalDecision.DenyAndStop),
+        var backend = new ScriptedBackend().Then("GetCurrentTime", "{}").Then("GetCurrentTime", "{}");
+        var approval = new ToolApprovalManager(new Approver(ApprovalDecision.Approve, ApprovalDecision.Deny, ApprovalDecision.DenyAndStop),
             new() { ["GetCurrentTime"] = ToolApprovalPolicy.AlwaysAsk });
         var mind = new AssistantBuilder().WithBackend(backend).AddTool(new TimeTool()).BuildMind(approvalManager: approval);
-        var train = mind.SpawnTrain(new UnifiedWorkspace { Id = "ws", Name = "ws" });
+        var train = mind.SpawnTrain(new UnifiedWorkspace { Id = "ws", Name = "ws", Path = Path.GetTempPath() });
 
-        await train.ProcessAsync("time?");
+        await train.ProcessAsync("time twice?");
         backend.Then("GetCurrentTime", "{}");
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => train.ProcessAsync("time again"));
 
-        Assert.All(backend.Results, r => Assert.False(r.IsSuccess));
-        Assert.Contains("[SP046:DenyAndStop]", backend.Results[1].Error);
+        Assert.Equal([true, false, false], backend.Results.Select(r => r.IsSuccess));
+        Assert.Contains("[SP046:DenyAndStop]", backend.Results[2].Error);
         Assert.Equal(2, train.History.Count);
         Assert.Equal(AssistantState.Idle, train.State);
     }
