@@ -15,7 +15,7 @@ namespace IF.AI.Assistant.Adapter.Speech.Azure.Native
     /// This adapter uses the official Azure Speech SDK.
     /// Speaking capability enabled via optional IAudioPlayer dependency injection.
     /// </summary>
-    public sealed class NativeAzureTextToSpeech : ITextToSpeech, IConfigurableAdapter, IDisposable, IAsyncDisposable
+    public sealed class NativeAzureTextToSpeech : IVoiceSelectableTextToSpeech, IConfigurableAdapter, IDisposable, IAsyncDisposable
     {
         /// <summary>
         /// Language is read on every synthesis, so it is embedded in the SSML as well as set on the
@@ -178,13 +178,13 @@ namespace IF.AI.Assistant.Adapter.Speech.Azure.Native
             {
                 // VoiceInfo.StyleList may be null - guard against that
                 return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(result.Voices, v => new VoiceInfo(
-                    Id: v.ShortName,
-                    Name: v.Name,
-                    Locale: v.Locale,
-                    Gender: ParseGender(v.Gender),
-                    VoiceType: v.VoiceType.ToString(),
-                    LocaleName: v.LocalName,
-                    StyleList: v.StyleList is { } styles ? System.Linq.Enumerable.ToArray(styles) : Array.Empty<string>()
+                    shortName: v.ShortName,
+                    displayName: v.Name,
+                    locale: v.Locale,
+                    gender: ParseGender(v.Gender),
+                    voiceType: v.VoiceType.ToString(),
+                    localName: v.LocalName,
+                    styles: v.StyleList is { } styles ? System.Linq.Enumerable.ToArray(styles) : Array.Empty<string>()
                 )));
             }
 
@@ -205,11 +205,11 @@ namespace IF.AI.Assistant.Adapter.Speech.Azure.Native
         {
             return format switch
             {
-                SpeechOutputFormat.Raw => SpeechSynthesisOutputFormat.Raw16Khz16BitMonoPcm,
-                SpeechOutputFormat.Mp3 => SpeechSynthesisOutputFormat.Audio16Khz32KBitRateMonoMp3,
-                SpeechOutputFormat.Mp3HighQuality => SpeechSynthesisOutputFormat.Audio24Khz48KBitRateMonoMp3,
-                SpeechOutputFormat.RiffPcm => SpeechSynthesisOutputFormat.Riff16Khz16BitMonoPcm,
-                SpeechOutputFormat.RiffPcmHighQuality => SpeechSynthesisOutputFormat.Riff24Khz16BitMonoPcm,
+                SpeechOutputFormat.Raw16Khz16BitMonoPcm => SpeechSynthesisOutputFormat.Raw16Khz16BitMonoPcm,
+                SpeechOutputFormat.Audio16Khz32KBitRateMonoMp3 => SpeechSynthesisOutputFormat.Audio16Khz32KBitRateMonoMp3,
+                SpeechOutputFormat.Audio24Khz48KBitRateMonoMp3 => SpeechSynthesisOutputFormat.Audio24Khz48KBitRateMonoMp3,
+                SpeechOutputFormat.Riff16Khz16BitMonoPcm => SpeechSynthesisOutputFormat.Riff16Khz16BitMonoPcm,
+                SpeechOutputFormat.Riff24Khz16BitMonoPcm => SpeechSynthesisOutputFormat.Riff24Khz16BitMonoPcm,
                 _ => SpeechSynthesisOutputFormat.Audio16Khz32KBitRateMonoMp3
             };
         }
@@ -231,16 +231,16 @@ namespace IF.AI.Assistant.Adapter.Speech.Azure.Native
                     key: "OutputFormat",
                     description: "Audio output format for synthesized speech",
                     type: ConfigurationOptionType.Enum,
-                    defaultValue: SpeechOutputFormat.Mp3,
+                    defaultValue: SpeechOutputFormat.Audio16Khz32KBitRateMonoMp3,
                     currentValue: _config.OutputFormat,
                     isRequired: false,
                     allowedValues: new object[]
                     {
-                        SpeechOutputFormat.Raw,
-                        SpeechOutputFormat.Mp3,
-                        SpeechOutputFormat.Mp3HighQuality,
-                        SpeechOutputFormat.RiffPcm,
-                        SpeechOutputFormat.RiffPcmHighQuality
+                        SpeechOutputFormat.Raw16Khz16BitMonoPcm,
+                        SpeechOutputFormat.Audio16Khz32KBitRateMonoMp3,
+                        SpeechOutputFormat.Audio24Khz48KBitRateMonoMp3,
+                        SpeechOutputFormat.Riff16Khz16BitMonoPcm,
+                        SpeechOutputFormat.Riff24Khz16BitMonoPcm
                     }
                 )
             };
