@@ -4,6 +4,7 @@ using IF.AI.Assistant.Abstractions.Session;
 using IF.AI.Assistant.Abstractions.Streaming;
 using IF.AI.Assistant.Abstractions.Tools;
 using IF.AI.Assistant.Core.Commands;
+using IF.AI.Assistant.Core.Context;
 using IF.AI.Assistant.Core.Features;
 using IF.AI.Assistant.Core.Roles;
 using IF.AI.Assistant.Core.Roles.Hats;
@@ -157,5 +158,23 @@ public class AssistantTests
         while (assistant.History.Count < 2) await Task.Delay(10);
 
         Assert.Equal(["next", "thinking echo: next"], assistant.History.Select(m => m.Content));
+    }
+
+    [Fact]
+    public async Task MindTrain_PublishesItsWorkspace_AndRedactsTheWorkspaceRootFromToolOutput()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var backend = new ScriptedBackend().Then("Read", System.Text.Json.JsonSerializer.Serialize(new { path = Path.Combine(dir, "missing.txt") }));
+        var mind = new AssistantBuilder().WithBackend(backend).AddTool(new ReadTool(null)).BuildMind();
+        var workspace = new UnifiedWorkspace { Id = "ws", Name = "demo", Path = dir };
+        var train = Assert.IsType<Assistant>(mind.SpawnTrain(workspace));
+        using var publisher = new WorkspaceContextPublisher(train, workspace);
+
+        await train.ProcessAsync("read it");
+
+        Assert.Equal("demo", train.DisplayName);
+        Assert.Contains("Name: demo", backend.Seen[0].SystemPrompt);
+        Assert.Contains("{root}", backend.Results[0].Error);
+        Assert.DoesNotContain(dir, backend.Results[0].Error);
     }
 }
