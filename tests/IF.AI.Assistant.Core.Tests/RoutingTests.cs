@@ -85,4 +85,20 @@ public class RoutingTests
         Assert.Equal("thinking echo: latency is down?", failed.Content);
         Assert.Equal(2, backend.Seen.Count);
     }
+
+    [Fact]
+    public async Task ModelLadder_TheChatTierAsConfiguredAtEachTurnAnswers()
+    {
+        var light = new ScriptedBackend { Reply = _ => "light" };
+        var ladder = new ModelLadder(lightBackend: light);
+        var builder = new AssistantBuilder();
+        builder.State.ModelLadder = ladder;
+        var assistant = builder.Build();
+
+        var before = await assistant.ProcessAsync("one");
+        ladder.SetTier(OperationTier.Medium, new ScriptedBackend { Reply = _ => "medium" });
+        var after = await assistant.ProcessAsync("two");
+
+        Assert.Equal(("thinking light", "thinking medium"), (before.Content, after.Content));
+    }
 }
