@@ -84,7 +84,12 @@ public partial class MainWindowViewModel : ViewModelBase
         }
         if (Panes.All(p => p.Tabs.Count == 0)) NewTab(Panes[0]);
 
-        var workspaces = _workspaces is null ? [] : await _workspaces.ListAllAsync();
+        IReadOnlyList<UnifiedWorkspace> workspaces = [];
+        if (_workspaces is not null)
+        {
+            await _workspaces.InitializeAsync();
+            workspaces = await _workspaces.ListAllAsync();
+        }
         ActiveWorkspace = workspaces.FirstOrDefault(w => w.Origin == state?.Workspace && Directory.Exists(w.RootPath));
         if (ActiveWorkspace is null) OpenPicker(state?.Workspace);
     }
