@@ -5,6 +5,7 @@ using IF.AI.Assistant.Core;
 using Microsoft.Extensions.Configuration;
 using Azure.Identity;
 using Microsoft.SemanticKernel;
+using AssistantBackend = IF.AI.Assistant.Abstractions.Backend;
 
 namespace IF.AI.Assistant.Provider.Azure;
 
@@ -44,8 +45,8 @@ public static class AzureManagedOpenAIExtensions
                 CreateBackendFromOptions);
 
             // 3. SemanticKernel backend registration
-            if (!BackendRegistry.IsRegistered(Backend.SemanticKernel))
-                BackendRegistry.Register(Backend.SemanticKernel,
+            if (!BackendRegistry.IsRegistered(AssistantBackend.SemanticKernel))
+                BackendRegistry.Register(AssistantBackend.SemanticKernel,
                     builder => new SemanticKernelProviderBuilder(builder));
 
             // 4. AgentFramework backend registration
@@ -165,11 +166,14 @@ public static class AzureManagedOpenAIExtensions
     private static Abstractions.IAssistantBackend CreateSemanticKernelBackend(AzureManagedOpenAIOptions options)
     {
 #pragma warning disable SKEXP0010
-        var kernel = Kernel.CreateBuilder()
-            .AddAzureOpenAIChatCompletion(
-                options.DeploymentName,
-                options.Endpoint,
-                options.ApiKey)
+        // As in the Agent Framework branch, a set Credential is used instead of the ApiKey.
+        var kernelBuilder = Kernel.CreateBuilder();
+        var kernel = (options.Credential is not null
+                ? kernelBuilder.AddAzureOpenAIChatCompletion(options.DeploymentName, options.Endpoint, options.Credential)
+                : kernelBuilder.AddAzureOpenAIChatCompletion(
+                    options.DeploymentName,
+                    options.Endpoint,
+                    options.ApiKey))
             .Build();
 #pragma warning restore SKEXP0010
 

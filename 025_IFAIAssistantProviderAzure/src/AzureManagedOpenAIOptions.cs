@@ -1,6 +1,7 @@
 using Azure.AI.OpenAI;
 using Azure.Core;
 using Microsoft.Extensions.AI;
+using AssistantBackend = IF.AI.Assistant.Abstractions.Backend;
 
 namespace IF.AI.Assistant.Provider.Azure;
 
