@@ -1,4 +1,5 @@
 using IF.AI.Assistant.Abstractions.Personality;
+using IF.AI.Assistant.Core.Personality;
 
 namespace IF.AI.Assistant.Integration.ThirdParty.Tests;
 
@@ -28,5 +29,21 @@ public class VendorInstructionSourceTests
         var options = new ThirdPartyInstructionOptions { MaxBytes = 5 };
 
         Assert.Equal("ab\n\n<!-- vendor instructions truncated -->", new VendorInstructionSource(options).TryImport(workspace)?.Content);
+    }
+
+    [Fact]
+    public void Imported_conventions_reach_the_system_prompt_when_the_workspace_has_no_rules()
+    {
+        var workspace = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(workspace, "AGENTS.md"), "Use spaces.");
+        var imported = new VendorInstructionSource(new ThirdPartyInstructionOptions()).TryImport(workspace)!;
+
+        var prompt = new DefaultPersonalityProvider().BuildSystemPrompt(Persona.Cadence, new PersonalityContext
+        {
+            ImportedConventions = imported.Content,
+            ImportedConventionsSource = imported.SourceFile,
+        });
+
+        Assert.Contains("## Imported Conventions (AGENTS.md)\n\nUse spaces.", prompt.ReplaceLineEndings("\n"));
     }
 }

@@ -100,6 +100,12 @@ public sealed class DefaultPersonalityProvider : IPersonalityProvider
             prompt.AppendLine();
             prompt.AppendLine(context.WorkspaceRules);
         }
+        else if (!string.IsNullOrEmpty(context?.ImportedConventions))
+        {
+            prompt.AppendLine($"## Imported Conventions ({context.ImportedConventionsSource})");
+            prompt.AppendLine();
+            prompt.AppendLine(context.ImportedConventions);
+        }
 
         // TrimEnd strips the blank line left after the final section.
         return prompt.ToString().TrimEnd();
