@@ -76,7 +76,7 @@ public sealed class ExternalWorkspaceManager : IExternalWorkspaceManager
     public async Task<ExternalWorkspace> RegisterAsync(
         string path,
         string? alias = null,
-        PathConsentLevel consentLevel = PathConsentLevel.Session,
+        PathConsentLevel consentLevel = PathConsentLevel.SessionOnly,
         CancellationToken ct = default)
     {
         if (string.IsNullOrWhiteSpace(path))
@@ -128,7 +128,7 @@ public sealed class ExternalWorkspaceManager : IExternalWorkspaceManager
         }
 
         // Persist permanent registrations
-        if (consentLevel == PathConsentLevel.Permanent)
+        if (consentLevel == PathConsentLevel.Persistent)
         {
             await SavePersistedWorkspacesAsync(ct);
         }
@@ -152,7 +152,7 @@ public sealed class ExternalWorkspaceManager : IExternalWorkspaceManager
 
             // Captured inside the lock because the entry is gone from the list once the lock is
             // released.
-            wasPermanent = workspace.ConsentLevel == PathConsentLevel.Permanent;
+            wasPermanent = workspace.ConsentLevel == PathConsentLevel.Persistent;
             removed = _registeredWorkspaces.Remove(workspace);
         }
 
@@ -228,7 +228,7 @@ public sealed class ExternalWorkspaceManager : IExternalWorkspaceManager
                             Type = DetectWorkspaceType(stored.Path),
                             HasContext = Directory.Exists(Path.Combine(stored.Path, ".context")),
                             RegisteredAt = stored.RegisteredAt,
-                            ConsentLevel = PathConsentLevel.Permanent
+                            ConsentLevel = PathConsentLevel.Persistent
                         };
 
                         _registeredWorkspaces.Add(workspace);
@@ -252,7 +252,7 @@ public sealed class ExternalWorkspaceManager : IExternalWorkspaceManager
             // Snapshot under the lock so serialization and disk writes run without blocking other
             // callers.
             permanentWorkspaces = _registeredWorkspaces
-                .Where(w => w.ConsentLevel == PathConsentLevel.Permanent)
+                .Where(w => w.ConsentLevel == PathConsentLevel.Persistent)
                 .Select(w => new StoredWorkspace
                 {
                     Path = w.Path,

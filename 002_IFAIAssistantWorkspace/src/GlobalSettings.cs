@@ -22,9 +22,9 @@ public class GlobalSettings
     /// <summary>
     /// Initializes a new instance of the GlobalSettings class.
     /// </summary>
-    /// <param name="fileName">JSON file name (e.g., "registered_repos.json").</param>
+    /// <param name="filename">JSON file name (e.g., "registered_repos.json").</param>
     /// <param name="globalPath">Optional custom global path (defaults to ~/.ifa/global).</param>
-    public GlobalSettings(string fileName, string? globalPath = null)
+    public GlobalSettings(string filename, string? globalPath = null)
     {
         // Used as given without ~ expansion, unlike ExternalWorkspaceManager.
         var globalDir = globalPath
@@ -32,7 +32,7 @@ public class GlobalSettings
                 Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
                 ".ifa",
                 "global");
-        _settingsPath = Path.Combine(globalDir, fileName);
+        _settingsPath = Path.Combine(globalDir, filename);
     }
 
     /// <summary>

@@ -936,7 +936,7 @@ public sealed class UnifiedWorkspaceManager : IUnifiedWorkspaceManager
         return WorkspaceType.General;
     }
 
-    private static string ExpandPath(string path)
+    internal static string ExpandPath(string path)
     {
         // Only a leading "~/" or "~\" is expanded; the home-based result is not passed through
         // GetFullPath, unlike other paths.
