@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using IF.AI.Assistant.Abstractions.FileSystem;
+using IF.AI.Assistant.Workspace;
 using IF.GALLENEX.App.Avalonia.ViewModels;
 using IF.GALLENEX.App.Avalonia.Views;
 using Microsoft.Extensions.DependencyInjection;
@@ -20,7 +21,8 @@ public partial class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var services = new ServiceCollection()
-                .AddLogging(logging => logging.AddSimpleConsole());
+                .AddLogging(logging => logging.AddSimpleConsole())
+                .AddWorkspace();
             ServiceLocator.Instance = services.BuildServiceProvider();
 
             var login = new LoginWindow();

@@ -10,6 +10,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using IF.AI.Assistant.Abstractions.FileSystem;
+using IF.AI.Assistant.Workspace;
 using IF.GALLENEX.App.Avalonia;
 using IF.GALLENEX.App.Avalonia.Services.Auth;
 using IF.GALLENEX.App.Avalonia.ViewModels;
@@ -25,30 +26,6 @@ public static class TestApp
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 }
 
-// The workspace list the picker reads (002's manager is not in the build yet).
-internal sealed class Workspaces : IUnifiedWorkspaceManager
-{
-    public List<UnifiedWorkspace> All { get; } = [];
-    public Task<IReadOnlyList<UnifiedWorkspace>> ListAllAsync(CancellationToken ct = default) => Task.FromResult<IReadOnlyList<UnifiedWorkspace>>(All.ToList());
-    public Task<UnifiedWorkspace> RegisterExternalAsync(string path, string? alias = null, PathConsentLevel consentLevel = PathConsentLevel.Persistent, CancellationToken ct = default)
-    {
-        All.Add(new UnifiedWorkspace { Name = Path.GetFileName(path), Path = path });
-        return Task.FromResult(All[^1]);
-    }
-    public IReadOnlyList<UnifiedWorkspace> ReferenceWorkspaces => [];
-    public Task<bool> UnregisterExternalAsync(string n, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<UnifiedWorkspace> CreateInternalAsync(string n, string? d = null, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<bool> DeleteInternalAsync(string n, CancellationToken ct = default) => throw new NotSupportedException();
-    public bool IsPathAllowed(string p) => throw new NotSupportedException();
-    public bool IsPathWritable(string p) => throw new NotSupportedException();
-    public UnifiedWorkspace? GetWorkspaceForPath(string p) => throw new NotSupportedException();
-    public Task<UnifiedWorkspace> AddReferenceAsync(string p, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<bool> RemoveReferenceAsync(string p, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task<UnifiedWorkspace> RenameAsync(string n, string m, CancellationToken ct = default) => throw new NotSupportedException();
-    public Task InitializeAsync(CancellationToken ct = default) => Task.CompletedTask;
-    public string ResolvePath(UnifiedWorkspace w, string r) => throw new NotSupportedException();
-}
-
 // One class, so the tests (which share the settings folder variable) run one after another.
 public class DesktopJobTests
 {
@@ -62,13 +39,16 @@ public class DesktopJobTests
         return dir;
     }
 
-    private static (ShellWindow, MainWindowViewModel) OpenShell(IUnifiedWorkspaceManager workspaces)
+    private static IUnifiedWorkspaceManager Workspaces(string folder) =>
+        new UnifiedWorkspaceManager(new WorkingDirectoryOptions { RootPath = Path.Combine(folder, "assistant") });
+
+    private static async Task<(ShellWindow, MainWindowViewModel)> OpenShell(IUnifiedWorkspaceManager workspaces)
     {
         var vm = new MainWindowViewModel(workspaces);
         var shell = new ShellWindow { DataContext = vm };
         shell.FindControl<ContentControl>("ContentArea")!.Content = new ShellView();
         shell.Show();
-        vm.RestoreAsync().GetAwaiter().GetResult();
+        await vm.RestoreAsync();
         Dispatcher.UIThread.RunJobs();
         return (shell, vm);
     }
@@ -120,43 +100,43 @@ public class DesktopJobTests
     }
 
     [AvaloniaFact]
-    public void Workspace_picker_lists_adds_selects_cancels_and_opens_from_the_title_chip()
+    public async Task Workspace_picker_lists_adds_selects_cancels_and_opens_from_the_title_chip()
     {
         var folder = NewFolder();
-        var workspaces = new Workspaces();
-        workspaces.All.Add(new UnifiedWorkspace { Name = "gone-later", Path = Path.Combine(folder, "missing") });
-        var (shell, vm) = OpenShell(workspaces);
+        var added = Directory.CreateDirectory(Path.Combine(folder, "alpha")).FullName;
+        var (shell, vm) = await OpenShell(Workspaces(folder));
 
         // Nothing saved yet: the picker is open; a folder is added and then picked from the list.
         Assert.NotNull(vm.Picker);
-        vm.Picker.PickFolder = () => Task.FromResult<string?>(folder);
-        vm.Picker.AddWorkspaceCommand.Execute(null);
-        Assert.Equal(2, vm.Picker.Workspaces.Count);
+        var listed = vm.Picker.Workspaces.Count;
+        vm.Picker.PickFolder = () => Task.FromResult<string?>(added);
+        await vm.Picker.AddWorkspaceCommand.ExecuteAsync(null);
+        Assert.Equal(listed + 1, vm.Picker.Workspaces.Count);
         Dispatcher.UIThread.RunJobs();
-        Click(shell, Find<Button>(shell, b => b.Classes.Contains("workspace-pick") && b.CommandParameter is UnifiedWorkspace { Path: var p } && p == folder));
+        Click(shell, Find<Button>(shell, b => b.Classes.Contains("workspace-pick") && b.CommandParameter is UnifiedWorkspace { Name: "alpha" }));
         Assert.Null(vm.Picker);
-        Assert.Equal(Path.GetFileName(folder), vm.Title);
+        Assert.Equal("alpha", vm.Title);
 
         // The title chip opens the picker with the current workspace marked; cancel keeps it.
         Click(shell, Find<Button>(shell, b => b.Classes.Contains("workspace-chip")));
-        Assert.Equal(folder, vm.Picker!.CurrentOriginStr);
+        Assert.Equal(vm.ActiveWorkspace!.Origin, vm.Picker!.CurrentOriginStr);
         vm.Picker.CancelCommand.Execute(null);
         Assert.Null(vm.Picker);
-        Assert.Equal(folder, vm.ActiveWorkspace!.Path);
+        Assert.Equal("alpha", vm.ActiveWorkspace!.Name);
 
-        // Saved, then restored: a workspace whose folder is gone opens the picker with that error.
-        vm.ActiveWorkspace = workspaces.All[0];
-        vm.SaveTabStateOnShutdownAsync().Wait();
-        var restored = new MainWindowViewModel(workspaces);
-        restored.RestoreAsync().Wait();
-        Assert.Equal(workspaces.All[0].Origin, restored.Picker!.CancelError);
+        // Saved, then restored after its folder is gone: the picker opens and says so.
+        await vm.SaveTabStateOnShutdownAsync();
+        Directory.Delete(added);
+        var restored = new MainWindowViewModel(Workspaces(folder));
+        await restored.RestoreAsync();
+        Assert.Equal(vm.ActiveWorkspace.Origin, restored.Picker!.CancelError);
     }
 
     [AvaloniaFact]
-    public void Panes_and_tabs_open_close_move_zoom_and_come_back_after_close()
+    public async Task Panes_and_tabs_open_close_move_zoom_and_come_back_after_close()
     {
-        NewFolder();
-        var (shell, vm) = OpenShell(new Workspaces());
+        var folder = NewFolder();
+        var (shell, vm) = await OpenShell(Workspaces(folder));
         vm.Picker!.CancelCommand.Execute(null);
         var (left, right) = (vm.Panes[0], vm.Panes[1]);
         var leftView = shell.GetVisualDescendants().OfType<PaneView>().First(p => p.DataContext == left);
@@ -195,7 +175,7 @@ public class DesktopJobTests
         right.ActiveTab = moved;
         shell.Close();
         Dispatcher.UIThread.RunJobs();
-        var (_, next) = OpenShell(new Workspaces());
+        var (_, next) = await OpenShell(Workspaces(folder));
         Assert.Empty(next.Panes[0].Tabs);
         Assert.Equal(right.Tabs.Select(t => t.TabId), next.Panes[1].Tabs.Select(t => t.TabId));
         Assert.Equal(moved.TabId, next.Panes[1].ActiveTab!.TabId);
