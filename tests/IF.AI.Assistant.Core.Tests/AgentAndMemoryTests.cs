@@ -1,9 +1,12 @@
 using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.Consent;
 using IF.AI.Assistant.Core.Agents;
 using IF.AI.Assistant.Core.Agents.Autonomous;
 using IF.AI.Assistant.Core.Agents.Workflow;
 using IF.AI.Assistant.Core.Memory;
 using IF.AI.Assistant.Core.Tools;
+using IF.AI.Assistant.Memory.Local;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace IF.AI.Assistant.Core.Tests;
 
@@ -103,5 +106,35 @@ public class AgentAndMemoryTests
         Assert.True(plan.AllSucceeded && build.AllSucceeded);
         Assert.StartsWith("build it", backend.Seen[1].Prompt);
         Assert.Contains("ship on Friday", backend.Seen[1].Prompt);
+    }
+
+    private sealed class Broker(params ConsentOutcome[] outcomes) : IConsentBroker
+    {
+        private readonly Queue<ConsentOutcome> _outcomes = new(outcomes);
+
+        public Task<ConsentDecision> RequestConsentAsync(ConsentRequest request, CancellationToken cancellationToken = default) =>
+            Task.FromResult(new ConsentDecision { Outcome = _outcomes.Dequeue() });
+    }
+
+    [Fact]
+    public async Task UserMemory_SavesOnlyWithConsent_ListsAndForgetsTheFact()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var userMemory = new LocalUserMemory(new LocalUserMemoryOptions { StoragePath = Path.Combine(dir, "memory") }, NullLogger.Instance);
+        var tool = new MemoryTool(new LocalWorkspaceMemory(Path.Combine(dir, "repo")), userMemory,
+            new Broker(ConsentOutcome.DenySkip, ConsentOutcome.Allow));
+        var (assistant, backend) = Build(tool);
+        const string remember = """{"action":"remember","scope":"user","fact":"I prefer tabs"}""";
+        backend.Then("Memory", remember).Then("Memory", remember)
+            .Then("Memory", """{"action":"list"}""")
+            .Then("Memory", """{"action":"forget","topic":"tabs"}""")
+            .Then("Memory", """{"action":"recall","topic":"tabs"}""");
+
+        await assistant.ProcessAsync("remember that I prefer tabs, then forget it");
+
+        Assert.Equal([false, true, true, true, true], backend.Results.Select(r => r.IsSuccess));
+        Assert.Contains("I prefer tabs (user,", backend.Results[2].Value?.ToString());
+        Assert.StartsWith("Forgot 1", backend.Results[3].Value?.ToString());
+        Assert.Equal("Nothing remembered about 'tabs'.", backend.Results[4].Value);
     }
 }
