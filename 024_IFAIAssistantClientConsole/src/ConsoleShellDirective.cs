@@ -85,9 +85,9 @@ public sealed class ConsoleShellDirective : IShellDirective
             // Any urgency not listed, including Normal, falls back to the neutral "[*] " prefix.
             var prefix = urgency switch
             {
-                DirectiveUrgency.Urgent => "[!!] ",
-                DirectiveUrgency.Attention => "[!] ",
-                DirectiveUrgency.Advisory => "[-] ",
+                DirectiveUrgency.Critical => "[!!] ",
+                DirectiveUrgency.High => "[!] ",
+                DirectiveUrgency.Ambient => "[-] ",
                 _ => "[*] ",
             };
             System.Console.Write(prefix);

@@ -202,7 +202,10 @@ public class VoiceFeature : AssistantFeatureBase
 
         try
         {
-            var voices = await tts.GetAvailableVoicesAsync(speechLocale);
+            // The voice members live on IVoiceSelectableTextToSpeech; a TTS without them lands in
+            // the catch below and keeps its voice.
+            var selectable = (IVoiceSelectableTextToSpeech)tts;
+            var voices = await selectable.GetAvailableVoicesAsync(speechLocale);
             // Exact match first in wording, but the Contains test also lets a partial name such as
             // "Ava" match a longer name.
             var matchedVoice = voices.FirstOrDefault(v =>
@@ -217,7 +220,7 @@ public class VoiceFeature : AssistantFeatureBase
                 {
                     // Align to exact Azure voice name (casing fix)
                     currentVoiceName = matchedVoice.ShortName;
-                    tts.SetVoice(currentVoiceName);
+                    selectable.SetVoice(currentVoiceName);
                     voiceSettings.Set("voiceName", currentVoiceName);
                     if (speechConfig != null) speechConfig.VoiceName = currentVoiceName;
                 }
@@ -228,7 +231,7 @@ public class VoiceFeature : AssistantFeatureBase
                 var fallback = voices.FirstOrDefault()?.ShortName ?? "en-US-AvaNeural";
                 Log($"Voice '{currentVoiceName}' not found for locale '{speechLocale}', using {fallback}");
                 currentVoiceName = fallback;
-                tts.SetVoice(currentVoiceName);
+                selectable.SetVoice(currentVoiceName);
                 voiceSettings.Set("voiceName", currentVoiceName);
                 if (speechConfig != null) speechConfig.VoiceName = currentVoiceName;
             }
