@@ -155,7 +155,7 @@ public class AssistantTests
         assistant.Interrupt(InterruptReason.UserSignaled);
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => running);
         backend.Gate.SetResult();
-        while (assistant.History.Count < 2) await Task.Delay(10);
+        for (var i = 0; i < 500 && assistant.History.Count < 2; i++) await Task.Delay(10);
 
         Assert.Equal(["next", "thinking echo: next"], assistant.History.Select(m => m.Content));
     }
