@@ -108,7 +108,9 @@ public static class VoiceFeatureExtensions
                 EnableAutoGainControl = true,
                 SilenceTimeoutMs = 2000,
                 InitialSilenceTimeoutMs = 5000,
-                ProfanityFilter = ProfanityOption.Masked
+                ProfanityFilter = ProfanityOption.Masked,
+                // IAudioPlayer.PlayAsync takes WAV, so the synthesizer is asked for RIFF audio.
+                OutputFormat = SpeechOutputFormat.Riff24Khz16BitMonoPcm
             };
         });
 

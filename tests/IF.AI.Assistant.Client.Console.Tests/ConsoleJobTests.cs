@@ -1,0 +1,102 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using IF.AI.Assistant.Client.Console;
+
+namespace IF.AI.Assistant.Client.Console.Tests;
+
+/// <summary>
+/// Each test runs the console program (Program.Main, its appsettings.json and its composition) on typed
+/// input, against the LLM stand-in (stubs/LlmServer) started in-process, with its data in a temp folder.
+/// </summary>
+public sealed class ConsoleJobTests
+{
+    private static readonly Lazy<int> StandInPort = new(() =>
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        new Thread(() => Assembly.Load("LlmServer").EntryPoint!.Invoke(null, [new[] { port.ToString() }])) { IsBackground = true }.Start();
+        for (var i = 0; i < 100; i++, Thread.Sleep(50))
+        {
+            try { using var client = new TcpClient("127.0.0.1", port); return port; }
+            catch (SocketException) { }
+        }
+        throw new TimeoutException("The LLM stand-in did not start.");
+    });
+
+    private readonly string _dir = Directory.CreateTempSubdirectory("console-").FullName;
+
+    private async Task<string> RunAsync(params string[] lines)
+    {
+        var workspace = Directory.CreateDirectory(Path.Combine(_dir, "ws")).FullName;
+        var output = new StringWriter();
+        System.Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
+        System.Console.SetOut(output);
+        await Program.Main([
+            $"--LLM:Endpoint=http://127.0.0.1:{StandInPort.Value}/",
+            $"--Workspaces:RootPath={_dir}/root",
+            $"--Workspaces:AutoRegister:0:Path={workspace}",
+            $"--Sessions:WorkingDirectory={_dir}/sessions",
+            $"--Memory:StoragePath={_dir}/memory",
+        ]);
+        return output.ToString();
+    }
+
+    [Fact]
+    public async Task Chat_streams_answers_keeps_history_clears_and_says_goodbye()
+    {
+        var output = await RunAsync("hello there", "second turn", "/context", "clear", "/context", "quit", "never read");
+
+        Assert.Contains("You said: hello there", output);
+        Assert.Contains("You said: second turn", output);
+        Assert.Contains("History: 4 messages", output);
+        Assert.Contains("History cleared", output);
+        Assert.Contains("History: 0 messages", output);
+        Assert.EndsWith("Goodbye!" + Environment.NewLine, output);
+        Assert.DoesNotContain("never read", output);
+    }
+
+    [Fact]
+    public async Task Commands_are_handled_and_wrong_ones_reported()
+    {
+        var image = Path.Combine(_dir, "dot.png");
+        await File.WriteAllBytesAsync(image, [0x89, 0x50, 0x4E, 0x47]);
+
+        var output = await RunAsync(
+            "/hat coder", "/context", "/hat off", "/hat list",
+            $"/image {image} what is it", "/image missing.png", "/paste", "/voice", "/bogus", "",
+            "first", "/session new", "second", "/sessions", "/session restore 2", "/context", "/session restore 9", "exit");
+
+        Assert.Contains("Now wearing: Pair Programmer", output);
+        Assert.Contains("Active context scopes: current-hat (coder)", output);
+        Assert.Contains("Removed Pair Programmer hat", output);
+        Assert.Contains("  security - Security Analyst", output);
+        Assert.Contains("You said: what is it [1 image(s)]", output);
+        Assert.Contains("Image not found: missing.png", output);
+        Assert.Contains("No image found on the clipboard.", output);
+        Assert.Contains("Voice services not available", output);
+        Assert.Contains("Unknown command: /bogus", output);
+        Assert.Contains("Started new session. History cleared.", output);
+        Assert.Contains("Sessions (2):", output);
+        Assert.Contains("\"second\"", output);
+        Assert.Contains("Restored session 2 (4 messages).", output);
+        Assert.Contains("History: 4 messages", output);
+        Assert.Contains("Error: There is no session 9; 2 saved.", output);
+        Assert.Contains("Goodbye!", output);
+    }
+
+    [Fact]
+    public async Task A_tool_the_model_calls_runs_in_the_workspace()
+    {
+        Directory.CreateDirectory(Path.Combine(_dir, "ws"));
+        await File.WriteAllTextAsync(Path.Combine(_dir, "ws", "note.txt"), "alpha-note");
+
+        var output = await RunAsync("call read {\"path\":\"note.txt\"}", "quit");
+
+        Assert.Contains("[tool: Read]", output);
+        Assert.Contains("Tool Read returned:", output);
+        Assert.Contains("alpha-note", output);
+    }
+}
