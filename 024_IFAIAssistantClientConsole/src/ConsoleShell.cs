@@ -34,6 +34,7 @@ public sealed class ConsoleShell : ISpeechControl
     /// <summary>Typed lines and recognized utterances, in the order they arrive; null ends the input.</summary>
     private readonly Channel<string?> _input = Channel.CreateUnbounded<string?>();
     private CancellationTokenSource? _spinner;
+    private Task _spinnerTask = Task.CompletedTask;
     private volatile bool _isMuted;
 
     public ConsoleShell(
@@ -225,7 +226,7 @@ public sealed class ConsoleShell : ISpeechControl
         {
             _ = _textToSpeech!.SpeakAsync(_options.ThinkingSound, cancellationToken);
         }
-        var spinner = StartSpinner();
+        StartSpinner();
         var answer = new StringBuilder();
         try
         {
@@ -237,7 +238,6 @@ public sealed class ConsoleShell : ISpeechControl
                 if (answer.Length == 0)
                 {
                     StopSpinner();
-                    await spinner;
                     if (speech != null && !string.IsNullOrEmpty(_options.ThinkingSound))
                     {
                         await _textToSpeech!.StopSpeakingAsync();
@@ -252,7 +252,6 @@ public sealed class ConsoleShell : ISpeechControl
         catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
         {
             StopSpinner();
-            await spinner;
             System.Console.WriteLine($"Error: {ex.Message}");
             return;
         }
@@ -344,14 +343,14 @@ public sealed class ConsoleShell : ISpeechControl
         _input.Writer.TryWrite(text);
     }
 
-    private Task StartSpinner()
+    private void StartSpinner()
     {
         if (!_options.ShowProgressIndicator || System.Console.IsOutputRedirected)
         {
-            return Task.CompletedTask;
+            return;
         }
         var cts = _spinner = new CancellationTokenSource();
-        return Task.Run(async () =>
+        _spinnerTask = Task.Run(async () =>
         {
             try
             {
@@ -369,5 +368,10 @@ public sealed class ConsoleShell : ISpeechControl
         });
     }
 
-    private void StopSpinner() => Interlocked.Exchange(ref _spinner, null)?.Cancel();
+    /// <summary>Stops the spinner and waits until it has erased itself, so the next write starts clean.</summary>
+    private void StopSpinner()
+    {
+        Interlocked.Exchange(ref _spinner, null)?.Cancel();
+        _spinnerTask.Wait();
+    }
 }

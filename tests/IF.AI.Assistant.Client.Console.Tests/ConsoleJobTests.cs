@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using IF.AI.Assistant.Abstractions.Speech;
+using IF.AI.Assistant.Adapter.Speech.Azure.Native;
 using IF.AI.Assistant.Client.Console;
 
 namespace IF.AI.Assistant.Client.Console.Tests;
@@ -28,20 +30,39 @@ public sealed class ConsoleJobTests
 
     private readonly string _dir = Directory.CreateTempSubdirectory("console-").FullName;
 
-    private async Task<string> RunAsync(params string[] lines)
+    private readonly StringWriter _output = new();
+
+    private Task<string> RunAsync(params string[] lines) => RunAsync(new StringReader(string.Join("\n", lines) + "\n"));
+
+    private async Task<string> RunAsync(TextReader input, params string[] settings)
     {
         var workspace = Directory.CreateDirectory(Path.Combine(_dir, "ws")).FullName;
-        var output = new StringWriter();
-        System.Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
-        System.Console.SetOut(output);
+        System.Console.SetIn(input);
+        System.Console.SetOut(_output);
         await Program.Main([
             $"--LLM:Endpoint=http://127.0.0.1:{StandInPort.Value}/",
             $"--Workspaces:RootPath={_dir}/root",
             $"--Workspaces:AutoRegister:0:Path={workspace}",
             $"--Sessions:WorkingDirectory={_dir}/sessions",
             $"--Memory:StoragePath={_dir}/memory",
+            .. settings,
         ]);
-        return output.ToString();
+        return _output.ToString();
+    }
+
+    /// <summary>Typed input that waits until the output shows a text, then types its lines.</summary>
+    private sealed class TypeAfter(StringWriter output, string text, params string[] lines) : TextReader
+    {
+        private int _next = -1;
+
+        public override string? ReadLine()
+        {
+            if (_next < 0)
+            {
+                SpinWait.SpinUntil(() => output.ToString().Contains(text), TimeSpan.FromSeconds(20));
+            }
+            return ++_next < lines.Length ? lines[_next] : null;
+        }
     }
 
     [Fact]
@@ -98,5 +119,22 @@ public sealed class ConsoleJobTests
         Assert.Contains("[tool: Read]", output);
         Assert.Contains("Tool Read returned:", output);
         Assert.Contains("alpha-note", output);
+    }
+
+    [Fact]
+    public async Task Spoken_input_is_answered_and_voice_switches_off()
+    {
+        var microphone = Path.Combine(_dir, "microphone.wav");
+        var tts = new NativeAzureTextToSpeech(new SpeechConfiguration { ApiKey = "k", Region = "r", OutputFormat = SpeechOutputFormat.Riff16Khz16BitMonoPcm });
+        await File.WriteAllBytesAsync(microphone, await tts.SynthesizeToAudioAsync("hello by voice"));
+        Environment.SetEnvironmentVariable("SPEECH_MICROPHONE_WAV", microphone);
+
+        var output = await RunAsync(
+            new TypeAfter(_output, "You said: hello by voice", "/voice off", "quit"),
+            "--Voice:Enabled=true", "--Voice:ApiKey=k", "--Voice:Region=r", "--Voice:VoiceName=en-US-JennyNeural");
+
+        Assert.Contains("> hello by voice" + Environment.NewLine, output);
+        Assert.Contains("You said: hello by voice", output);
+        Assert.Contains("Voice disabled", output);
     }
 }
