@@ -9,12 +9,17 @@ using Avalonia.LogicalTree;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Avalonia.Controls.Notifications;
 using IF.AI.Assistant.Abstractions.FileSystem;
+using IF.AI.Assistant.Tests;
 using IF.AI.Assistant.Workspace;
 using IF.GALLENEX.App.Avalonia;
+using IF.GALLENEX.App.Avalonia.Services;
 using IF.GALLENEX.App.Avalonia.Services.Auth;
 using IF.GALLENEX.App.Avalonia.ViewModels;
 using IF.GALLENEX.App.Avalonia.Views;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 
 [assembly: AvaloniaTestApplication(typeof(DCS.Tests.TestApp))]
@@ -179,5 +184,112 @@ public class DesktopJobTests
         Assert.Empty(next.Panes[0].Tabs);
         Assert.Equal(right.Tabs.Select(t => t.TabId), next.Panes[1].Tabs.Select(t => t.TabId));
         Assert.Equal(moved.TabId, next.Panes[1].ActiveTab!.TabId);
+    }
+
+    // The program's services against the LLM stand-in; the main shell open on workspace "alpha".
+    private static async Task<(ServiceProvider, ShellWindow, MainWindowViewModel)> StartWithAssistant()
+    {
+        var folder = NewFolder();
+        var alpha = Directory.CreateDirectory(Path.Combine(folder, "alpha")).FullName;
+        var sp = App.BuildServices(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["LLM:Provider"] = "AzureManagedOpenAI", ["LLM:Endpoint"] = LlmStandIn.BaseUrl, ["LLM:DeploymentName"] = "stand-in",
+            ["LLM:ApiKey"] = "key", ["LLM:Backend"] = "AgentFramework",
+            ["Workspaces:RootPath"] = Path.Combine(folder, "assistant"), ["Memory:StoragePath"] = Path.Combine(folder, "memory"),
+        }).Build());
+        var shell = App.OpenShell(sp);
+        var vm = (MainWindowViewModel)shell.DataContext!;
+        await Until(() => vm.Picker is { IsLoading: false });
+        vm.Picker!.PickFolder = () => Task.FromResult<string?>(alpha);
+        await vm.Picker.AddWorkspaceCommand.ExecuteAsync(null);
+        vm.Picker.SelectWorkspaceCommand.Execute(vm.Picker.Workspaces.Single(w => w.Name == "alpha"));
+        return (sp, shell, vm);
+    }
+
+    private static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; !done(); i++)
+        {
+            Assert.True(i < 500, "timed out");
+            await Task.Delay(20);
+            Dispatcher.UIThread.RunJobs();
+        }
+    }
+
+    private static Task Say(ChatTabViewModel tab, string message)
+    {
+        tab.Draft = message;
+        return tab.SendCommand.ExecuteAsync(null);
+    }
+
+    [AvaloniaFact]
+    public async Task A_chat_turn_streams_into_the_tab_and_Esc_cancels_the_running_answer()
+    {
+        var (sp, shell, vm) = await StartWithAssistant();
+        var tab = vm.Panes[0].ActiveTab!;
+        var pieces = 0;
+        tab.Transcript.CollectionChanged += (_, e) => pieces += e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace ? 1 : 0;
+
+        await Say(tab, "hello there");
+        Assert.Equal(["hello there", "You said: hello there"], tab.Transcript);
+        Assert.True(pieces > 1);
+        Assert.Same(tab, sp.GetRequiredService<IConversationRegistry>().Lookup(tab.Shell!.TrainId)!.Tab);
+
+        var running = Say(tab, "again");
+        shell.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        await running;
+        Assert.Equal("", tab.Transcript[^1]);
+    }
+
+    [AvaloniaFact]
+    public async Task Directives_show_toasts_and_open_a_chat_window_and_a_consent_toast_passes_the_choice_back()
+    {
+        var (sp, shell, vm) = await StartWithAssistant();
+        var tab = vm.Panes[0].ActiveTab!;
+        var windows = sp.GetRequiredService<IWindowManager>();
+        var closedAll = false;
+        windows.LastWindowClosed += () => closedAll = true;
+
+        await Say(tab, "call ShowNotification {\"text\":\"Build finished\",\"urgency\":\"High\"}");
+        var card = shell.GetVisualDescendants().OfType<NotificationCard>().Single();
+        Assert.Equal(NotificationType.Warning, card.NotificationType);
+        Assert.Contains(card.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Build finished");
+
+        var remember = Say(tab, "call Memory {\"action\":\"remember\",\"scope\":\"user\",\"fact\":\"I like tabs\"}");
+        await Until(() => shell.GetVisualDescendants().OfType<MemoryConsentToast>().Any());
+        var toast = shell.GetVisualDescendants().OfType<MemoryConsentToast>().Single();
+        Assert.Equal("I like tabs", toast.FindControl<TextBlock>("FactText")!.Text);
+        toast.FindControl<Button>("AllowButton")!.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+        await remember;
+        Assert.StartsWith("Tool Memory returned:", tab.Transcript[^1]);
+        Assert.DoesNotContain("consent", tab.Transcript[^1]);
+
+        // The chat window of the workspace opens with the first message and answers it; closing every window ends the app.
+        await Say(tab, "call OpenConversation {\"workspace\":\"alpha\",\"initialMessage\":\"hi\"}");
+        var chatId = "chat:" + vm.ActiveWorkspace!.Id;
+        Assert.Equal(2, windows.WindowCount);
+        var chat = (MainWindowViewModel)windows.GetOrOpen(chatId, () => throw new InvalidOperationException()).DataContext!;
+        await Until(() => chat.Panes[0].ActiveTab!.Transcript is [_, "You said: hi"]);
+        shell.Close();
+        windows.GetOrOpen(chatId, () => throw new InvalidOperationException()).Close();
+        await Until(() => closedAll);
+    }
+
+    [Fact]
+    public void The_workspace_guard_keeps_paths_in_the_root_and_refuses_a_link_out_of_it()
+    {
+        var dir = Directory.CreateTempSubdirectory("guard").FullName;
+        var root = Directory.CreateDirectory(Path.Combine(dir, "root")).FullName;
+        var outside = Directory.CreateDirectory(Path.Combine(dir, "outside")).FullName;
+        var link = Directory.CreateSymbolicLink(Path.Combine(root, "link"), outside).FullName;
+        var guard = new WorkspaceGuard();
+        var allowed = guard.Canonicalize(root);
+
+        Assert.True(guard.IsWithinAllowedRoot(guard.Canonicalize(Path.Combine(root, "sub", "file.txt")), allowed));
+        Assert.False(guard.IsWithinAllowedRoot(guard.Canonicalize(Path.Combine(root, "..", "outside")), allowed));
+        Assert.Equal(outside, guard.Canonicalize(link).Value);
+        Assert.False(guard.IsWithinAllowedRoot(guard.Canonicalize(Path.Combine(link, "new.txt")), allowed));
+        Assert.False(guard.IsSafeToFollow(new DirectoryInfo(link), allowed));
+        Assert.True(guard.IsSafeToFollow(new DirectoryInfo(root), allowed));
     }
 }

@@ -6,7 +6,7 @@ namespace IF.GALLENEX.App.Avalonia.ViewModels;
 
 /// <summary>
 /// One chat tab: a transcript and a composer. The assistant joins through <see cref="Ask"/>; until it is
-/// set, a message is not sent.
+/// set, a message is not sent. A failed answer shows its error in the transcript.
 /// </summary>
 public partial class ChatTabViewModel : ViewModelBase
 {
@@ -34,6 +34,9 @@ public partial class ChatTabViewModel : ViewModelBase
     /// <summary>Streams the answer to a message (the seam where the assistant's conversation joins).</summary>
     public Func<string, CancellationToken, IAsyncEnumerable<string>>? Ask { get; set; }
 
+    /// <summary>The train of the mind this tab talks to, once the first message has built it.</summary>
+    public AvaloniaShell? Shell { get; set; }
+
     [RelayCommand]
     private async Task Send()
     {
@@ -50,6 +53,7 @@ public partial class ChatTabViewModel : ViewModelBase
                 Transcript[line] += chunk;
         }
         catch (OperationCanceledException) { }
+        catch (Exception ex) { Transcript[line] += ex.Message; }
         finally { _answer = null; }
     }
 

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using IF.AI.Assistant.Abstractions.FileSystem;
@@ -9,17 +10,27 @@ namespace IF.GALLENEX.App.Avalonia.ViewModels;
 
 /// <summary>
 /// The shell: the active workspace, the workspace picker and two panes of tabs. The tabs and the
-/// workspace are saved on shutdown (tabs.json) and restored by <see cref="RestoreAsync"/>.
+/// workspace are saved on shutdown (tabs.json) and restored by <see cref="RestoreAsync"/>. Each tab's chat
+/// is a train of the mind for the active workspace, built at its first message.
 /// </summary>
 public partial class MainWindowViewModel : ViewModelBase
 {
     private const string StateFile = "tabs.json";
 
-    private readonly IUnifiedWorkspaceManager? _workspaces;
+    public const string MainInstanceId = "main";
 
-    public MainWindowViewModel(IUnifiedWorkspaceManager? workspaces)
+    private readonly IUnifiedWorkspaceManager? _workspaces;
+    private readonly IShellFactory? _shells;
+    private readonly IConversationRegistry? _conversations;
+    private readonly string _instanceId;
+
+    public MainWindowViewModel(IUnifiedWorkspaceManager? workspaces, IShellFactory? shells = null,
+        IConversationRegistry? conversations = null, string instanceId = MainInstanceId)
     {
         _workspaces = workspaces;
+        _shells = shells;
+        _conversations = conversations;
+        _instanceId = instanceId;
     }
 
     public ObservableCollection<PaneViewModel> Panes { get; } = [new(), new()];
@@ -45,9 +56,26 @@ public partial class MainWindowViewModel : ViewModelBase
     public ChatTabViewModel NewTab(PaneViewModel pane, string? tabId = null, string title = "New chat")
     {
         var tab = new ChatTabViewModel(tabId, title);
+        if (_shells is not null) tab.Ask = (message, ct) => AskAsync(tab, message, ct);
         pane.Tabs.Add(tab);
         pane.ActiveTab = tab;
         return tab;
+    }
+
+    /// <summary>With no workspace chosen yet, the picker opens and the message goes unanswered.</summary>
+    private async IAsyncEnumerable<string> AskAsync(ChatTabViewModel tab, string message, [EnumeratorCancellation] CancellationToken ct)
+    {
+        if (tab.Shell is null)
+        {
+            if (ActiveWorkspace is null)
+            {
+                OpenPicker(null);
+                yield break;
+            }
+            tab.Shell = await _shells!.BuildAsync(ActiveWorkspace, ct);
+            _conversations?.Register(tab.Shell.TrainId, tab, _instanceId);
+        }
+        await foreach (var chunk in tab.Shell.ProcessStreamingAsync(message, ct)) yield return chunk;
     }
 
     [RelayCommand]
@@ -55,6 +83,11 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         target.Tab.CancelCommand.Execute(null);
         target.Pane.Tabs.Remove(target.Tab);
+        if (target.Tab.Shell is { } shell)
+        {
+            _conversations?.Unregister(shell.TrainId);
+            shell.Dispose();
+        }
     }
 
     private sealed record TabState(string TabId, string Title);
@@ -63,8 +96,10 @@ public partial class MainWindowViewModel : ViewModelBase
 
     private sealed record ShellState(string? Workspace, List<PaneState> Panes);
 
+    /// <summary>Only the main window's tabs are saved; a workspace's chat window starts afresh.</summary>
     public Task SaveTabStateOnShutdownAsync()
     {
+        if (_instanceId != MainInstanceId) return Task.CompletedTask;
         LocalSettings.Write(StateFile, new ShellState(ActiveWorkspace?.Origin,
             Panes.Select(p => new PaneState(p.Tabs.Select(t => new TabState(t.TabId, t.Title)).ToList(), p.ActiveTab?.TabId)).ToList()));
         return Task.CompletedTask;
