@@ -15,3 +15,12 @@ public interface IWorkflowCheckpointer
     Task SaveAsync(Guid workflowRunId, WorkflowState state, CancellationToken cancellationToken = default);
     Task<WorkflowState?> LoadAsync(Guid workflowRunId, CancellationToken cancellationToken = default);
 }
+
+/// <summary>How the workflow engine processes a node.</summary>
+public enum NodeType { Agent, Aggregator, Gate, Router }
+
+/// <summary>Asks a human (or a policy) to resolve an approval gate.</summary>
+public interface IApprovalHandler
+{
+    Task<GateApprovalDecision> RequestApprovalAsync(string nodeId, string description, WorkflowState currentState, CancellationToken cancellationToken = default);
+}

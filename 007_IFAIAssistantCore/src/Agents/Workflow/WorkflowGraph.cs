@@ -1,7 +1,7 @@
-using IF.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions;
 using Microsoft.Extensions.Logging.Abstractions;
 
-namespace IF.Assistant.Core.Agents.Workflow;
+namespace IF.AI.Assistant.Core.Agents.Workflow;
 
 /// <summary>
 /// Immutable representation of a workflow's directed acyclic graph (DAG) structure.

@@ -1,8 +1,8 @@
-using IF.Assistant.Core.Agents.Orchestration;
+using IF.AI.Assistant.Core.Agents;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 
-namespace IF.Assistant.Core.Agents.Workflow;
+namespace IF.AI.Assistant.Core.Agents.Workflow;
 
 /// <summary>
 /// Executes a <see cref="WorkflowGraph"/> using the <see cref="IAgentOrchestrator"/>
