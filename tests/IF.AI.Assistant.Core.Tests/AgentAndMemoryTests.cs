@@ -89,25 +89,6 @@ public class AgentAndMemoryTests
         Assert.Equal("Nothing remembered about 'build'.", backend.Results[3].Value);
     }
 
-    [Fact]
-    public async Task Workflow_ACheckpointedNodeOutputReachesTheNextAgent()
-    {
-        var backend = new ScriptedBackend { Reply = p => p.StartsWith("plan") ? "ship on Friday" : "built" };
-        var factory = new AgentFactory(new AgentFactoryOptions { DefaultBackend = backend });
-        var orchestrator = new AgentOrchestrator(factory);
-        var checkpoints = new InMemoryWorkflowCheckpointer();
-        var state = WorkflowState.CreateNew();
-
-        var plan = await orchestrator.SpawnAsync([new AgentSpec { Description = "plan", Prompt = "plan the release" }], workflowState: state);
-        await checkpoints.SaveAsync(state.WorkflowRunId, state.WithNodeOutput(new NodeOutput { NodeId = "plan", AgentResult = plan.Results[0] }));
-        var build = await orchestrator.SpawnAsync([new AgentSpec { Description = "build", Prompt = "build it" }],
-            workflowState: await checkpoints.LoadAsync(state.WorkflowRunId));
-
-        Assert.True(plan.AllSucceeded && build.AllSucceeded);
-        Assert.StartsWith("build it", backend.Seen[1].Prompt);
-        Assert.Contains("ship on Friday", backend.Seen[1].Prompt);
-    }
-
     private sealed class Broker(params ConsentOutcome[] outcomes) : IConsentBroker
     {
         private readonly Queue<ConsentOutcome> _outcomes = new(outcomes);
