@@ -26,7 +26,7 @@ public sealed class ToastService : IToastService, IConsentBroker
     public Task ShowAsync(string text, DirectiveUrgency urgency = DirectiveUrgency.Background, SurfacingActions? actions = null, CancellationToken ct = default) =>
         Dispatcher.UIThread.InvokeAsync(() =>
         {
-            var content = new StackPanel { Spacing = 8, MaxWidth = 360 };
+            var content = new StackPanel { Spacing = 8, MaxWidth = 360, Margin = new(12) };
             content.Children.Add(new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap });
             var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right };
             foreach (var action in actions?.Actions ?? [])
@@ -50,11 +50,16 @@ public sealed class ToastService : IToastService, IConsentBroker
         void Decide(bool allow) => choice.TrySetResult(allow
             ? new ConsentDecision { Outcome = ConsentOutcome.Allow, GrantScope = ConsentGrantScope.PersonalUser }
             : new ConsentDecision { Outcome = ConsentOutcome.DenyKeepFallback });
-        await Dispatcher.UIThread.InvokeAsync(() => Manager.Show(request.Category == ConsentCategory.Memory
-                ? new MemoryConsentToast(request.PayloadPreview ?? "", Decide)
-                : new PersonaConsentToast(request.Purpose, request.PayloadPreview, Decide),
-            NotificationType.Information, TimeSpan.Zero, onClose: () => Decide(false)));
-        using var cancel = cancellationToken.Register(() => choice.TrySetCanceled(cancellationToken));
+        var toast = await Dispatcher.UIThread.InvokeAsync<Control>(() => request.Category == ConsentCategory.Memory
+            ? new MemoryConsentToast(request.PayloadPreview ?? "", Decide)
+            : new PersonaConsentToast(request.Purpose, request.PayloadPreview, Decide));
+        await Dispatcher.UIThread.InvokeAsync(() => Manager.Show(toast, NotificationType.Information, TimeSpan.Zero, onClose: () => Decide(false)));
+        // A request given up (e.g. the answer cancelled with Esc) takes its toast away.
+        using var cancel = cancellationToken.Register(() =>
+        {
+            choice.TrySetCanceled(cancellationToken);
+            Dispatcher.UIThread.Post(() => Manager.Close(toast));
+        });
         return await choice.Task;
     }
 }
