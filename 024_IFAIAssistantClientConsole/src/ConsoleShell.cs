@@ -1,9 +1,11 @@
 using System.Text;
 using System.Threading.Channels;
 using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.Consent;
 using IF.AI.Assistant.Abstractions.Roles;
 using IF.AI.Assistant.Abstractions.Session;
 using IF.AI.Assistant.Abstractions.Speech;
+using IF.AI.Assistant.Abstractions.Tools;
 using IF.AI.Assistant.Core;
 using IF.AI.Assistant.Core.Commands;
 using IF.AI.Assistant.Core.Conversation;
@@ -16,9 +18,10 @@ namespace IF.AI.Assistant.Client.Console;
 /// The console front end of one train: reads lines from <see cref="System.Console.In"/> (and, with
 /// speech to text, what the user says), runs commands through <see cref="AssistantCommandHandler"/>,
 /// streams answers to <see cref="System.Console.Out"/>, speaks them when voice is on, and records each
-/// exchange in the session. Failures are printed, never thrown.
+/// exchange in the session. Tool approvals and consent are asked on the console and answered by the
+/// next input. Failures are printed, never thrown.
 /// </summary>
-public sealed class ConsoleShell : ISpeechControl
+public sealed class ConsoleShell : ISpeechControl, IApprovalPresenter, IConsentBroker
 {
     private readonly IAssistant _assistant;
     private readonly ConsoleShellOptions _options;
@@ -88,6 +91,33 @@ public sealed class ConsoleShell : ISpeechControl
     public void Unmute() => _isMuted = false;
 
     public void StopSpeaking() => _ = _synthesizer?.StopAsync();
+
+    public async Task<ApprovalOutcome> RequestAsync(ApprovalRequest request, CancellationToken cancellationToken = default) =>
+        await AskAsync($"Allow {request.ToolName} ({request.Risk} risk): {request.ParameterSummary}? [y]es / [n]o / [a]lways this session / [s]top", cancellationToken) switch
+        {
+            'y' => new(ApprovalDecision.Approve),
+            'a' => new(ApprovalDecision.Approve, RememberForSession: true),
+            's' => new(ApprovalDecision.DenyAndStop),
+            _ => new(ApprovalDecision.Deny),
+        };
+
+    public async Task<ConsentDecision> RequestConsentAsync(ConsentRequest request, CancellationToken cancellationToken = default) =>
+        await AskAsync($"{request.Purpose}{Environment.NewLine}  {request.PayloadPreview}{Environment.NewLine}Allow? [y]es / [n]o", cancellationToken) == 'y'
+            ? new ConsentDecision { Outcome = ConsentOutcome.Allow, GrantScope = request.TtlHint.IsSession ? ConsentGrantScope.Session : ConsentGrantScope.PersonalUser }
+            : ConsentDecision.DenySkip(remember: false);
+
+    /// <summary>Prints a question and returns the first letter of the next input (typed or spoken); the end of the input stays for the prompt loop.</summary>
+    private async Task<char?> AskAsync(string question, CancellationToken cancellationToken)
+    {
+        StopSpinner();
+        System.Console.Write(question + " ");
+        var answer = await _input.Reader.ReadAsync(cancellationToken);
+        if (answer == null)
+        {
+            _input.Writer.TryWrite(null);
+        }
+        return answer?.Trim().ToLowerInvariant().FirstOrDefault();
+    }
 
     /// <summary>Runs the prompt loop until quit/exit/goodbye, the end of the input or cancellation.</summary>
     public async Task RunAsync(CancellationToken cancellationToken = default)

@@ -59,7 +59,9 @@ public sealed class ConsoleJobTests
         {
             if (_next < 0)
             {
-                SpinWait.SpinUntil(() => output.ToString().Contains(text), TimeSpan.FromSeconds(20));
+                // Console.Out (the synchronized wrapper the logger and the shell write through) is locked, so the
+                // output is not read while another thread appends to it.
+                SpinWait.SpinUntil(() => { lock (System.Console.Out) return output.ToString().Contains(text); }, TimeSpan.FromSeconds(20));
             }
             return ++_next < lines.Length ? lines[_next] : null;
         }
@@ -119,6 +121,27 @@ public sealed class ConsoleJobTests
         Assert.Contains("[tool: Read]", output);
         Assert.Contains("Tool Read returned:", output);
         Assert.Contains("alpha-note", output);
+    }
+
+    [Fact]
+    public async Task A_write_the_user_denies_is_refused_and_leaves_no_file()
+    {
+        var output = await RunAsync("call write {\"path\":\"a.txt\",\"content\":\"x\"}", "n", "quit");
+
+        Assert.Contains("Allow Write (Mutating risk)", output);
+        Assert.Contains("user declined approval for 'Write'", output);
+        Assert.False(File.Exists(Path.Combine(_dir, "ws", "a.txt")));
+    }
+
+    [Fact]
+    public async Task A_user_fact_is_saved_with_consent_and_listed()
+    {
+        var output = await RunAsync(
+            "call memory {\"action\":\"remember\",\"scope\":\"user\",\"fact\":\"User likes green tea\"}", "y", "y",
+            "call memory {\"action\":\"list\"}", "y", "quit");
+
+        Assert.Contains("Save facts about you in your user memory", output);
+        Assert.Contains("- User likes green tea (user, General)", output);
     }
 
     [Fact]

@@ -1,9 +1,12 @@
 using IF.AI.Assistant.Abstractions;
+using IF.AI.Assistant.Abstractions.Consent;
 using IF.AI.Assistant.Abstractions.Directives;
 using IF.AI.Assistant.Abstractions.FileSystem;
 using IF.AI.Assistant.Abstractions.Roles;
 using IF.AI.Assistant.Abstractions.Session;
 using IF.AI.Assistant.Abstractions.Speech;
+using IF.AI.Assistant.Abstractions.Tools;
+using IF.AI.Assistant.Core.Tools;
 using IF.AI.Assistant.Workspace;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -69,6 +72,14 @@ public static class ConsoleShellFeatureExtensions
         // DI factory resolves so the host's first IAssistant.SpawnTrain
         // call sees the directive port already populated.
         services.TryAddSingleton<IShellDirective, ConsoleShellDirective>();
+
+        // The shell asks for tool approvals and consent. It is built from the mind, which is built with
+        // the approval manager, so the manager reaches the shell through a port that resolves it at the
+        // first request. The consent broker replaces the deny-all fall-through of AddCoreTools.
+        services.AddSingleton<ShellPort>();
+        services.AddSingleton<IConsentBroker>(sp => sp.GetRequiredService<ShellPort>());
+        services.AddSingleton<IApprovalPresenter>(sp => sp.GetRequiredService<ShellPort>());
+        services.AddToolApproval();
 
         // Register ConsoleShell as a singleton
         services.AddSingleton(sp =>
@@ -138,5 +149,14 @@ public static class ConsoleShellFeatureExtensions
         });
 
         return services;
+    }
+
+    private sealed class ShellPort(IServiceProvider sp) : IApprovalPresenter, IConsentBroker
+    {
+        public Task<ApprovalOutcome> RequestAsync(ApprovalRequest request, CancellationToken cancellationToken = default) =>
+            sp.GetRequiredService<ConsoleShell>().RequestAsync(request, cancellationToken);
+
+        public Task<ConsentDecision> RequestConsentAsync(ConsentRequest request, CancellationToken cancellationToken = default) =>
+            sp.GetRequiredService<ConsoleShell>().RequestConsentAsync(request, cancellationToken);
     }
 }
