@@ -31,6 +31,7 @@ public static class Program
             .AddCommandLine(args)
             .Build();
         AzureManagedOpenAIExtensions.EnsureRegistered();
+        AzureManagedAnthropicExtensions.EnsureRegistered();
 
         var services = new ServiceCollection()
             .AddLogging(b => b.AddConfiguration(cfg.GetSection("Logging")).AddConsole())
