@@ -221,17 +221,8 @@ public sealed class ConsoleShell : ISpeechControl, IApprovalPresenter, IConsentB
                 System.Console.WriteLine($"Image not found: {result.ImagePath}");
                 return;
             }
-            var mediaType = Path.GetExtension(result.ImagePath).ToLowerInvariant() switch
-            {
-                ".jpg" or ".jpeg" => "image/jpeg",
-                ".gif" => "image/gif",
-                ".webp" => "image/webp",
-                ".bmp" => "image/bmp",
-                _ => "image/png",
-            };
             var prompt = result.ImagePrompt ?? "Describe this image.";
-            var data = Convert.ToBase64String(await File.ReadAllBytesAsync(result.ImagePath, cancellationToken));
-            await ChatAsync(prompt, [new TextContent(prompt), new ImageContent(data, mediaType)], cancellationToken);
+            await ChatAsync(prompt, [new TextContent(prompt), await ImageContent.FromFileAsync(result.ImagePath, cancellationToken)], cancellationToken);
         }
         else if (result.IsPasteCommand)
         {
