@@ -1,9 +1,7 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using IF.AI.Assistant.Abstractions.Speech;
 using IF.AI.Assistant.Adapter.Speech.Azure.Native;
 using IF.AI.Assistant.Client.Console;
+using IF.AI.Assistant.Tests;
 
 namespace IF.AI.Assistant.Client.Console.Tests;
 
@@ -13,21 +11,6 @@ namespace IF.AI.Assistant.Client.Console.Tests;
 /// </summary>
 public sealed class ConsoleJobTests
 {
-    private static readonly Lazy<int> StandInPort = new(() =>
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        new Thread(() => Assembly.Load("LlmServer").EntryPoint!.Invoke(null, [new[] { port.ToString() }])) { IsBackground = true }.Start();
-        for (var i = 0; i < 100; i++, Thread.Sleep(50))
-        {
-            try { using var client = new TcpClient("127.0.0.1", port); return port; }
-            catch (SocketException) { }
-        }
-        throw new TimeoutException("The LLM stand-in did not start.");
-    });
-
     private readonly string _dir = Directory.CreateTempSubdirectory("console-").FullName;
 
     private readonly StringWriter _output = new();
@@ -40,7 +23,7 @@ public sealed class ConsoleJobTests
         System.Console.SetIn(input);
         System.Console.SetOut(_output);
         await Program.Main([
-            $"--LLM:Endpoint=http://127.0.0.1:{StandInPort.Value}/",
+            $"--LLM:Endpoint={LlmStandIn.BaseUrl}",
             $"--Workspaces:RootPath={_dir}/root",
             $"--Workspaces:AutoRegister:0:Path={workspace}",
             $"--Sessions:WorkingDirectory={_dir}/sessions",
