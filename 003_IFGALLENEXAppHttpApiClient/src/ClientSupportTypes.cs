@@ -32,42 +32,6 @@ namespace IF.GALLENEX.App.Http.Api.Client
         public System.Collections.Generic.IDictionary<string, System.Collections.Generic.ICollection<string>> Errors { get; set; }
     }
 
-    /// <summary>A file sent by an operation: its content stream with the reply's status and headers.</summary>
-    public class FileResponse : System.IDisposable
-    {
-        public FileResponse(int statusCode, System.Collections.Generic.IReadOnlyDictionary<string, System.Collections.Generic.IEnumerable<string>> headers, System.IO.Stream stream)
-        {
-            StatusCode = statusCode;
-            Headers = headers;
-            Stream = stream;
-        }
-
-        public int StatusCode { get; }
-
-        public System.Collections.Generic.IReadOnlyDictionary<string, System.Collections.Generic.IEnumerable<string>> Headers { get; }
-
-        public System.IO.Stream Stream { get; }
-
-        public void Dispose() => Stream.Dispose();
-    }
-
-    /// <summary>A file to upload in a multipart form field.</summary>
-    public class FileParameter
-    {
-        public FileParameter(System.IO.Stream data, string fileName = null, string contentType = null)
-        {
-            Data = data;
-            FileName = fileName;
-            ContentType = contentType;
-        }
-
-        public System.IO.Stream Data { get; }
-
-        public string FileName { get; }
-
-        public string ContentType { get; }
-    }
-
     /// <summary>Reads and writes a date without its time of day.</summary>
     public class DateFormatConverter : Newtonsoft.Json.Converters.IsoDateTimeConverter
     {
