@@ -12,11 +12,7 @@ namespace IF.AI.Assistant.Core.Tests;
 
 public class AgentAndMemoryTests
 {
-    private static (IAssistant Assistant, ScriptedBackend Backend) Build(ITool tool)
-    {
-        var backend = new ScriptedBackend();
-        return (new AssistantBuilder().WithBackend(backend).AddTool(tool).Build(), backend);
-    }
+    private static (IAssistant Assistant, ScriptedBackend Backend) Build(ITool tool) => AssistantTests.Build(b => b.AddTool(tool));
 
     [Fact]
     public async Task SubAgent_TaskToolRunsAnAgentOnTheAgentBackend()

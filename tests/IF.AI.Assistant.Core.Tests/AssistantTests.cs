@@ -15,7 +15,7 @@ namespace IF.AI.Assistant.Core.Tests;
 
 public class AssistantTests
 {
-    private static (IAssistant Assistant, ScriptedBackend Backend) Build(Action<AssistantBuilder>? configure = null)
+    internal static (IAssistant Assistant, ScriptedBackend Backend) Build(Action<AssistantBuilder>? configure = null)
     {
         var backend = new ScriptedBackend();
         var builder = new AssistantBuilder().WithBackend(backend).WithSystemPrompt("You are terse.").AddTool(new TimeTool());
