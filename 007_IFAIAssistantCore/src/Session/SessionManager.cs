@@ -49,7 +49,7 @@ public sealed class SessionManager : ISessionManager
         }, cancellationToken);
 
     public async Task<IReadOnlyList<SessionMessage>> RestoreLastSessionAsync(CancellationToken cancellationToken = default) =>
-        (await ListSessionsAsync().ConfigureAwait(false)).Count == 0 ? [] : await RestoreSessionAsync(1, cancellationToken).ConfigureAwait(false);
+        await ListSessionsAsync().ConfigureAwait(false) is [var newest, ..] ? await RestoreFileAsync(newest.FilePath, cancellationToken).ConfigureAwait(false) : [];
 
     /// <summary>Restores the session at a 1-based position of <see cref="ListSessionsAsync"/> (newest first).</summary>
     public async Task<IReadOnlyList<SessionMessage>> RestoreSessionAsync(int index, CancellationToken cancellationToken = default)
