@@ -159,21 +159,21 @@ public sealed class ModelLadder : IModelLadder
 	{
 		lock (_lock)
 		{
-			if (requestedTier >= OperationTier.Heavy && _heavyBackend != null && _heavyBackend is IVisionCapableBackend { SupportsVision: true })
+			if (requestedTier >= OperationTier.Heavy && _heavyBackend is IVisionCapableBackend { SupportsVision: true })
 			{
 				backend = _heavyBackend;
 				resolvedTier = OperationTier.Heavy;
 				return true;
 			}
 
-			if (requestedTier >= OperationTier.Medium && _mediumBackend != null && _mediumBackend is IVisionCapableBackend { SupportsVision: true })
+			if (requestedTier >= OperationTier.Medium && _mediumBackend is IVisionCapableBackend { SupportsVision: true })
 			{
 				backend = _mediumBackend;
 				resolvedTier = OperationTier.Medium;
 				return true;
 			}
 
-			if (_lightBackend != null && _lightBackend is IVisionCapableBackend { SupportsVision: true })
+			if (_lightBackend is IVisionCapableBackend { SupportsVision: true })
 			{
 				backend = _lightBackend;
 				resolvedTier = OperationTier.Light;
