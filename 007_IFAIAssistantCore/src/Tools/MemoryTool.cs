@@ -47,7 +47,8 @@ public sealed class MemoryTool : ToolBase<MemoryParameters>
     {
         try
         {
-            var result = p.Action?.Trim().ToLowerInvariant() switch
+            var action = p.Action?.Trim().ToLowerInvariant();
+            var result = action switch
             {
                 "remember" or "save" or "store" => await RememberAsync(p, cancellationToken).ConfigureAwait(false),
                 "recall" or "search" or "find" => Recall(p.Topic),
@@ -60,7 +61,7 @@ public sealed class MemoryTool : ToolBase<MemoryParameters>
                 "set-language" => await SetLanguageAsync(p.Fact ?? p.Topic, cancellationToken).ConfigureAwait(false),
                 _ => ToolResult.Failure($"Unknown action '{p.Action}'. Actions: remember, recall, list, forget, track, status, update, done, set-language."),
             };
-            if (result.IsSuccess && _onMemoryChanged != null && p.Action?.Trim().ToLowerInvariant() is "remember" or "save" or "store" or "forget" or "track" or "update" or "done")
+            if (result.IsSuccess && _onMemoryChanged != null && action is "remember" or "save" or "store" or "forget" or "track" or "update" or "done")
                 await _onMemoryChanged().ConfigureAwait(false);
             return result;
         }
