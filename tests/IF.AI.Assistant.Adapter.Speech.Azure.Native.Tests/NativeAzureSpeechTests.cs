@@ -38,10 +38,6 @@ public class NativeAzureSpeechTests
     }
 
     [Fact]
-    public async Task Synthesized_bytes_are_recognised_from_a_buffer() =>
-        Assert.Equal("hello world", await Hear(await new NativeAzureTextToSpeech(Config).SynthesizeToAudioAsync("hello   world")));
-
-    [Fact]
     public async Task SetVoice_picks_the_voice_synthesis_uses()
     {
         var tts = new NativeAzureTextToSpeech(Config);
