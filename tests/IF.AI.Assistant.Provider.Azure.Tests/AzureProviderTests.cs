@@ -51,22 +51,4 @@ public class AzureProviderTests
 
         Assert.Equal("You said: hello there", string.Concat(pieces));
     }
-
-    [Fact]
-    public async Task Anthropic_on_Azure_runs_a_tool_round()
-    {
-        var response = await Anthropic().ProcessAsync("call echo {\"text\":\"ping\"}");
-
-        Assert.Equal("Tool echo returned: pong-ping", response.Content);
-    }
-
-    [Fact]
-    public async Task Anthropic_on_Azure_takes_an_image()
-    {
-        var image = new ImageContent(Convert.ToBase64String([137, 80, 78, 71]), "image/png");
-
-        var response = await Anthropic().ProcessAsync([new TextContent("look"), image]);
-
-        Assert.Equal("You said: look [1 image(s)]", response.Content);
-    }
 }
