@@ -12,8 +12,6 @@ namespace IF.AI.Assistant.Core.Polyfills
 
         public static Task<string> ReadAllTextAsync(string path, CancellationToken ct = default) => File.ReadAllTextAsync(path, ct);
 
-        public static Task<string> ReadAllTextAsync(string path, Encoding encoding, CancellationToken ct = default) => File.ReadAllTextAsync(path, encoding, ct);
-
         public static Task<string[]> ReadAllLinesAsync(string path, CancellationToken ct = default) => File.ReadAllLinesAsync(path, ct);
 
         public static Task WriteAllTextAsync(string path, string? contents, CancellationToken ct = default) => File.WriteAllTextAsync(path, contents, ct);
