@@ -87,7 +87,7 @@ public sealed class LocalUserMemory : IUserMemory
         if (validation is not null)
         {
             await _auditLogger.LogAsync("remember", sourceWorkspace, category.ToString(),
-                null, validation.Error.ToString(), ct);
+                null, validation.Error?.ToString() ?? "rejected", ct);
             return validation;
         }
 

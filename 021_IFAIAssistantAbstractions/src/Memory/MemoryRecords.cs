@@ -40,7 +40,7 @@ public sealed record ResolvedFact
 }
 
 /// <summary>The result of a memory write.</summary>
-public sealed record MemoryWriteResult(bool Success, MemoryWriteError Error, string Message, UserFact? Replaced = null)
+public sealed record MemoryWriteResult(bool Success, MemoryWriteError? Error, string Message, UserFact? Replaced = null)
 {
 	public static MemoryWriteResult Ok(string message, UserFact? replaced = null) => new(true, MemoryWriteError.None, message, replaced);
 
