@@ -143,4 +143,17 @@ public sealed class ConsoleJobTests
         Assert.Contains("You said: hello by voice", output);
         Assert.Contains("Voice disabled", output);
     }
+
+    [Fact]
+    public async Task A_voice_chosen_through_the_voice_tool_is_kept_for_the_next_start()
+    {
+        Environment.SetEnvironmentVariable("HOME", _dir);
+        Environment.SetEnvironmentVariable("SPEECH_MICROPHONE_WAV", null);
+        string[] voice = ["--Voice:Enabled=true", "--Voice:ApiKey=k", "--Voice:Region=r"];
+
+        await RunAsync(new StringReader("call Voice {\"action\":\"set\",\"voiceName\":\"en-US-GuyNeural\"}\ny\nquit\n"), voice);
+        var output = await RunAsync(new StringReader("call Voice {\"action\":\"current\"}\ny\nquit\n"), voice);
+
+        Assert.Contains("Current voice: en-US-GuyNeural", output);
+    }
 }
