@@ -1,7 +1,7 @@
+using System = global::System;
+
 namespace IF.GALLENEX.App.Http.Api.Client
 {
-    using System = global::System;
-
     public partial class GeneralClient : global::IF.Api.Http.Abstractions.VersionedClientBase, IGeneralClient
     {
         /// <summary>

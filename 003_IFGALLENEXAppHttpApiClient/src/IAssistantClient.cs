@@ -1,6 +1,6 @@
-namespace IF.GALLENEX.App.Http.Api.Client {
-    using System = global::System;
+using System = global::System;
 
+namespace IF.GALLENEX.App.Http.Api.Client {
     
     /// <summary>
     /// AssistantClient Client (.NETStandard 2.0 Library)
