@@ -1,5 +1,4 @@
 using IF.AI.Assistant.Abstractions.Speech;
-using Microsoft.Extensions.Logging;
 using NAudio.Wave;
 using MmException = NAudio.MmException;
 
@@ -11,11 +10,8 @@ namespace IF.AI.Assistant.Adapter.Audio.NAudio;
 /// </summary>
 public sealed class NAudioPlayer : IAudioPlayer
 {
-    private readonly ILogger<NAudioPlayer>? _logger;
     private WaveOutEvent? _output;
     private bool _disposed;
-
-    public NAudioPlayer(ILogger<NAudioPlayer>? logger = null) => _logger = logger;
 
     /// <inheritdoc />
     public bool IsPlaying => _output?.PlaybackState == PlaybackState.Playing;
@@ -44,7 +40,6 @@ public sealed class NAudioPlayer : IAudioPlayer
         }
         catch (Exception ex) when (ex is DllNotFoundException or EntryPointNotFoundException or MmException)
         {
-            _logger?.LogError(ex, "No audio output device could be opened");
             throw new PlatformNotSupportedException("No audio output device could be opened (NAudio's WaveOut plays on Windows only).", ex);
         }
 

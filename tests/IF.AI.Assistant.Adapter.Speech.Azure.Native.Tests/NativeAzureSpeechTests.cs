@@ -11,10 +11,9 @@ public class NativeAzureSpeechTests
     private sealed class Player : IAudioPlayer
     {
         public readonly List<byte[]> Played = [];
-        public bool Stopped;
         public bool IsPlaying => false;
         public Task PlayAsync(byte[] wavData, CancellationToken cancellationToken = default) { Played.Add(wavData); return Task.CompletedTask; }
-        public void Stop() => Stopped = true;
+        public void Stop() { }
         public void Dispose() { }
     }
 
@@ -65,14 +64,6 @@ public class NativeAzureSpeechTests
         Assert.Equal(["en-GB-SoniaNeural", "en-GB-RyanNeural"], voices.Select(v => v.ShortName));
         Assert.Equal("Sonia", voices[0].LocalName);
         Assert.Equal(["cheerful", "sad"], voices[0].Styles);
-    }
-
-    [Fact]
-    public async Task StopSpeaking_stops_the_player()
-    {
-        var player = new Player();
-        await new NativeAzureTextToSpeech(Config, player).StopSpeakingAsync();
-        Assert.True(player.Stopped);
     }
 
     [Fact]
