@@ -114,4 +114,20 @@ public class AgentAndMemoryTests
         Assert.StartsWith("Forgot 1", backend.Results[3].Value?.ToString());
         Assert.Equal("Nothing remembered about 'tabs'.", backend.Results[4].Value);
     }
+
+    [Fact]
+    public async Task UserMemory_KeepToThisWorkspace_StoresTheFactInTheWorkspaceOnly()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var userMemory = new LocalUserMemory(new LocalUserMemoryOptions { StoragePath = Path.Combine(dir, "memory") }, NullLogger.Instance);
+        var workspaceMemory = new LocalWorkspaceMemory(Path.Combine(dir, "repo"));
+        var (assistant, backend) = Build(new MemoryTool(workspaceMemory, userMemory, new Broker(ConsentOutcome.DenyKeepFallback)));
+        backend.Then("Memory", """{"action":"remember","scope":"user","fact":"I prefer tabs"}""");
+
+        await assistant.ProcessAsync("remember that I prefer tabs");
+
+        Assert.True(backend.Results[0].IsSuccess, backend.Results[0].Error);
+        Assert.Contains("I prefer tabs", workspaceMemory.Recall("tabs"));
+        Assert.Empty(userMemory.Recall("tabs"));
+    }
 }

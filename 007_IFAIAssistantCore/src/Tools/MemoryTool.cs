@@ -113,6 +113,11 @@ public sealed class MemoryTool : ToolBase<MemoryParameters>
                 PayloadPreview = p.Fact,
                 GrantScope = workspace,
             }, ct).ConfigureAwait(false);
+            if (decision.Outcome == ConsentOutcome.DenyKeepFallback)
+            {
+                _memory.Remember(p.Fact, ParseDuration(p.Duration));
+                return ToolResult.Success($"Kept in this workspace only (not in user memory): {p.Fact}");
+            }
             if (decision.Outcome != ConsentOutcome.Allow)
                 return ToolResult.Failure("The user did not consent to saving facts in user memory. Nothing was stored.");
             await _userMemory.GrantConsentAsync(workspace, RulesHash(_memory.Rules), ct).ConfigureAwait(false);
