@@ -6,7 +6,7 @@ namespace IF.GALLENEX.App.Avalonia.Services;
 /// <summary>Small JSON files in the user's application data folder (…/DCS).</summary>
 internal static class LocalSettings
 {
-    public static string Folder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DCS");
+    public static string Folder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "DCS");
 
     /// <summary>A missing or unreadable file reads as default.</summary>
     public static T? Read<T>(string file)
