@@ -94,7 +94,7 @@ public static class WorkspaceServiceExtensions
                     "WorkspaceManager must be initialized before resolving IHatStatePersister");
             }
             // The current role is kept in "current-hat.json" inside the working directory.
-            return new FileHatStatePersister(workingDirectory.WorkspacePath, "current-hat.json");
+            return new FileHatStatePersister(workingDirectory, "current-hat.json");
         });
 
         return services;

@@ -1,18 +1,19 @@
 using System.Text.Json;
+using IF.AI.Assistant.Abstractions.FileSystem;
 using IF.AI.Assistant.Abstractions.Roles;
 
 namespace IF.AI.Assistant.Core.Roles;
 
 /// <summary>
-/// Keeps the worn hat id in a small JSON file (<c>{"hatId":"coder"}</c>) inside a directory.
+/// Keeps the worn hat id in a small JSON file (<c>{"hatId":"coder"}</c>) inside the workspace path of a working directory.
 /// </summary>
 public sealed class FileHatStatePersister : IHatStatePersister
 {
     private readonly string _path;
 
-    public FileHatStatePersister(string directory, string fileName)
+    public FileHatStatePersister(IWorkingDirectory workingDirectory, string fileName)
     {
-        _path = Path.Combine(directory, fileName);
+        _path = Path.Combine(workingDirectory.WorkspacePath, fileName);
     }
 
     public async Task SaveCurrentHatAsync(string hatId, CancellationToken ct = default)
