@@ -2,6 +2,9 @@
 // (POST .../openai/deployments/{name}/chat/completions, also plain .../v1/chat/completions) and the Anthropic
 // Messages API on Azure AI Foundry (POST {BaseUrl}/v1/messages). No model runs here; each reply is computed
 // from the request, as plain JSON or, with "stream": true, as server-sent events. Any api key is accepted.
+// It also answers the assistant service behind the proxy backend (010) in 010's shapes: POST .../proxy/chat
+// (one JSON reply, energyState "Full") and POST .../proxy/chat/stream ({"content": …} frames, or the reply as one frame
+// for a tool call).
 //
 // Start: dotnet stubs/LlmServer/bin/Debug/net10.0/LlmServer.dll [port]   (listens on 127.0.0.1, default port 5199)
 //
@@ -36,12 +39,14 @@ static async Task Handle(HttpListenerContext ctx)
     {
         var path = ctx.Request.Url!.AbsolutePath.TrimEnd('/');
         var anthropic = path.EndsWith("/v1/messages");
-        if (ctx.Request.HttpMethod != "POST" || !(anthropic || path.EndsWith("/chat/completions")))
+        var proxy = Regex.IsMatch(path, "/proxy/chat(/stream)?$");
+        if (ctx.Request.HttpMethod != "POST" || !(anthropic || proxy || path.EndsWith("/chat/completions")))
         {
             await Send(res, 404, new JsonObject { ["error"] = new JsonObject { ["message"] = $"No route {ctx.Request.HttpMethod} {path}" } });
             return;
         }
         var req = JsonNode.Parse(ctx.Request.InputStream)!.AsObject();
+        if (proxy) req = FromProxy(req, path.EndsWith("/stream"));
         var model = Regex.Match(path, "/deployments/([^/]+)/") is { Success: true } d ? d.Groups[1].Value : (string?)req["model"] ?? "stand-in";
         var messages = req["messages"]!.AsArray();
         var (text, tool, toolArgs) = Answer(req, messages, anthropic);
@@ -49,6 +54,23 @@ static async Task Handle(HttpListenerContext ctx)
         var usageOut = Math.Max(1, ((text ?? tool + toolArgs)!.Length) / 4);
         var stream = (bool?)req["stream"] == true;
         var id = Guid.NewGuid().ToString("N");
+        if (proxy)
+        {
+            var reply = new JsonObject
+            {
+                ["status"] = text != null ? "completed" : "requires_tool_calls", ["content"] = text, ["model"] = model, ["energyState"] = "Full",
+                ["usage"] = new JsonObject { ["promptTokens"] = usageIn, ["completionTokens"] = usageOut, ["totalTokens"] = usageIn + usageOut },
+            };
+            if (tool != null) reply["pendingToolCalls"] = new JsonArray(new JsonObject { ["id"] = "call_" + id, ["name"] = tool, ["arguments"] = toolArgs });
+            if (!stream)
+            {
+                await Send(res, 200, reply);
+                return;
+            }
+            var frames = text != null ? Pieces(text).Select(piece => new JsonObject { ["content"] = piece }) : [reply];
+            await SendEvents(res, frames.Select(f => $"data: {f.ToJsonString()}\n\n").Append("data: [DONE]\n\n"));
+            return;
+        }
         if (anthropic)
         {
             JsonObject block = text != null
@@ -129,6 +151,28 @@ static async Task Handle(HttpListenerContext ctx)
     {
         try { await Send(res, 400, new JsonObject { ["error"] = new JsonObject { ["message"] = ex.Message } }); } catch { }
     }
+}
+
+// 010's request as a chat-completions one: its history, then the prompt (and its parts) as the user message before
+// the tool round the history ends with, and its client tools and tool choice.
+static JsonObject FromProxy(JsonObject req, bool stream)
+{
+    var messages = new JsonArray();
+    foreach (var m in req["history"]?.AsArray() ?? [])
+        messages.Add(new JsonObject
+        {
+            ["role"] = m!["role"]?.DeepClone(), ["content"] = (m["contentParts"] ?? m["content"])?.DeepClone(), ["tool_call_id"] = m["toolCallId"]?.DeepClone(),
+            ["tool_calls"] = new JsonArray([.. (m["toolCalls"]?.AsArray() ?? []).Select(c => new JsonObject
+                { ["id"] = c!["id"]?.DeepClone(), ["function"] = new JsonObject { ["name"] = c["name"]?.DeepClone() } })]),
+        });
+    var at = messages.Count;
+    while (at > 0 && ((string?)messages[at - 1]!["role"] == "tool" || messages[at - 1]!["tool_calls"]!.AsArray().Count > 0)) at--;
+    messages.Insert(at, new JsonObject { ["role"] = "user", ["content"] = (req["promptContentParts"] ?? req["prompt"])?.DeepClone() });
+    return new JsonObject
+    {
+        ["messages"] = messages, ["stream"] = stream, ["tool_choice"] = req["toolChoice"]?.DeepClone(),
+        ["tools"] = new JsonArray([.. (req["clientTools"]?.AsArray() ?? []).Select(t => new JsonObject { ["function"] = new JsonObject { ["name"] = t!["name"]?.DeepClone() } })]),
+    };
 }
 
 // Walks the conversation once: a tool result is pending until a message of another kind follows it.
