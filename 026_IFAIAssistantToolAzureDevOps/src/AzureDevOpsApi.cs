@@ -62,39 +62,63 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
 
         return operation switch
         {
-            "wit_my_work_items" => await GetMyWorkItemsAsync(project, cancellationToken),
+            "wit_my_work_items" => await GetMyWorkItemsAsync(project, GetBoolParam(parameters, "includeCompleted"),
+                GetIntParam(parameters, "top", 20), cancellationToken),
             "wit_get_work_item" => await GetWorkItemAsync(GetIntParam(parameters, "id"), cancellationToken),
             "wit_create_work_item" => await CreateWorkItemAsync(project, parameters, cancellationToken),
             "wit_update_work_item" => await UpdateWorkItemAsync(GetIntParam(parameters, "id"), parameters,
                 cancellationToken),
             "search_workitem" => await SearchWorkItemsAsync(project, GetParam(parameters, "searchText"),
-                cancellationToken),
+                GetIntParam(parameters, "top", 20), cancellationToken),
             "pipelines_get_builds" => await GetBuildsAsync(project, parameters, cancellationToken),
             "pipelines_get_build_status" => await GetBuildStatusAsync(project, GetIntParam(parameters, "buildId"),
                 cancellationToken),
+            "pipelines_get_build_log" => await GetBuildLogsAsync(project, GetIntParam(parameters, "buildId"),
+                cancellationToken),
             "pipelines_get_build_definitions" => await GetBuildDefinitionsAsync(project, cancellationToken),
             "pipelines_run_pipeline" => await RunPipelineAsync(project, GetIntParam(parameters, "pipelineId"),
-                cancellationToken),
+                GetParam(parameters, "branch"), cancellationToken),
             "repo_list_pull_requests" => await GetPullRequestsAsync(project, parameters, cancellationToken),
             "repo_get_pull_request" => await GetPullRequestAsync(project, GetParam(parameters, "repositoryId"),
                 GetIntParam(parameters, "pullRequestId"), cancellationToken),
+            "repo_create_pull_request" => await CreatePullRequestAsync(project, parameters, cancellationToken),
             "repo_list_threads" => await GetPullRequestThreadsAsync(GetParam(parameters, "repositoryId"),
                 GetIntParam(parameters, "pullRequestId"), cancellationToken),
+            "repo_create_thread" => await CreatePullRequestThreadAsync(project, GetParam(parameters, "repositoryId"),
+                GetIntParam(parameters, "pullRequestId"), parameters, cancellationToken),
+            "repo_reply_to_comment" => await ReplyToThreadAsync(project, GetParam(parameters, "repositoryId"),
+                GetIntParam(parameters, "pullRequestId"), GetIntParam(parameters, "threadId"),
+                GetParam(parameters, "content"), cancellationToken),
             _ => JsonDocument.Parse("{}")
         };
     }
 
-    private async Task<JsonDocument> GetMyWorkItemsAsync(string project, CancellationToken ct)
+    private async Task<JsonDocument> GetMyWorkItemsAsync(string project, bool includeCompleted, int top,
+        CancellationToken ct)
     {
+        // Closed and Done items are left out unless completed ones are asked for.
+        var open = includeCompleted ? "" : " AND [System.State] <> 'Closed' AND [System.State] <> 'Done'";
         var query = new
         {
             query =
-                "SELECT [System.Id] FROM WorkItems WHERE [System.AssignedTo] = @Me AND [System.State] <> 'Closed' AND [System.State] <> 'Done' ORDER BY [System.ChangedDate] DESC"
+                $"SELECT [System.Id] FROM WorkItems WHERE [System.AssignedTo] = @Me{open} ORDER BY [System.ChangedDate] DESC"
         };
         var content = new StringContent(JsonSerializer.Serialize(query), System.Text.Encoding.UTF8, "application/json");
-        // The WIQL query returns only IDs; item fields must be fetched separately.
-        var response = await _httpClient.PostAsync($"{project}/_apis/wit/wiql?api-version=7.1", content, ct);
-        return await ParseResponseAsync(response, ct);
+        var response = await _httpClient.PostAsync($"{project}/_apis/wit/wiql?$top={top}&api-version=7.1", content,
+            ct);
+        var wiql = await ParseResponseAsync(response, ct);
+        // The WIQL query returns only IDs, so the listed items' fields are fetched by id; an error
+        // or an empty list is returned as it is.
+        if (!wiql.RootElement.TryGetProperty("workItems", out var items) || items.GetArrayLength() == 0)
+        {
+            return wiql;
+        }
+
+        var ids = string.Join(",", items.EnumerateArray().Select(i => i.GetProperty("id").GetInt32()));
+        var fields = await _httpClient.GetAsync(
+            $"_apis/wit/workitems?ids={ids}&fields=System.Id,System.Title,System.State,System.WorkItemType&api-version=7.1",
+            ct);
+        return await ParseResponseAsync(fields, ct);
     }
 
     private async Task<JsonDocument> GetWorkItemAsync(int id, CancellationToken ct)
@@ -174,10 +198,12 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
         return await ParseResponseAsync(response, ct);
     }
 
-    private async Task<JsonDocument> SearchWorkItemsAsync(string project, string? searchText, CancellationToken ct)
+    private async Task<JsonDocument> SearchWorkItemsAsync(string project, string? searchText, int top,
+        CancellationToken ct)
     {
-        // At most 20 hits are requested; a null searchText is serialized as JSON null.
-        var searchBody = new { searchText, top = 20 };
+        // At most "top" hits (20 when not given) are requested; a null searchText is serialized as
+        // JSON null.
+        var searchBody = new { searchText, top };
         var content = new StringContent(JsonSerializer.Serialize(searchBody), System.Text.Encoding.UTF8,
             "application/json");
         // Search lives on a separate host, so a short-lived client is built per call and disposed
@@ -207,17 +233,27 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
         return await ParseResponseAsync(response, ct);
     }
 
+    private async Task<JsonDocument> GetBuildLogsAsync(string project, int buildId, CancellationToken ct)
+    {
+        // Lists the build's logs (id and type each), not their text.
+        var response = await _httpClient.GetAsync($"{project}/_apis/build/builds/{buildId}/logs?api-version=7.1", ct);
+        return await ParseResponseAsync(response, ct);
+    }
+
     private async Task<JsonDocument> GetBuildDefinitionsAsync(string project, CancellationToken ct)
     {
         var response = await _httpClient.GetAsync($"{project}/_apis/build/definitions?api-version=7.1", ct);
         return await ParseResponseAsync(response, ct);
     }
 
-    private async Task<JsonDocument> RunPipelineAsync(string project, int pipelineId, CancellationToken ct)
+    private async Task<JsonDocument> RunPipelineAsync(string project, int pipelineId, string? branch,
+        CancellationToken ct)
     {
-        // An empty resources object starts the run with the pipeline's default settings; no branch
-        // is sent from here.
-        var runBody = new { resources = new { } };
+        // Without a branch an empty resources object starts the run on the pipeline's default
+        // branch; a branch name is prefixed with "refs/heads/", like the pull request refs.
+        object runBody = branch == null
+            ? new { resources = new { } }
+            : new { resources = new { repositories = new { self = new { refName = $"refs/heads/{branch}" } } } };
         var content = new StringContent(JsonSerializer.Serialize(runBody), System.Text.Encoding.UTF8,
             "application/json");
         var response =
@@ -257,12 +293,68 @@ public sealed class AzureDevOpsApi : IExternalApi, IAsyncDisposable
         return await ParseResponseAsync(response, ct);
     }
 
+    private async Task<JsonDocument> CreatePullRequestAsync(string project, Dictionary<string, object> parameters,
+        CancellationToken ct)
+    {
+        var pullRequest = new
+        {
+            sourceRefName = GetParam(parameters, "sourceRefName"),
+            targetRefName = GetParam(parameters, "targetRefName"),
+            title = GetParam(parameters, "title"),
+            description = GetParam(parameters, "description"),
+            isDraft = GetBoolParam(parameters, "isDraft")
+        };
+        var content = new StringContent(JsonSerializer.Serialize(pullRequest), System.Text.Encoding.UTF8,
+            "application/json");
+        var response = await _httpClient.PostAsync(
+            $"{project}/_apis/git/repositories/{GetParam(parameters, "repositoryId")}/pullrequests?api-version=7.1",
+            content, ct);
+        return await ParseResponseAsync(response, ct);
+    }
+
     private async Task<JsonDocument> GetPullRequestThreadsAsync(string? repositoryId, int pullRequestId,
         CancellationToken ct)
     {
         // Thread listing is not scoped to a project segment, unlike reading a single pull request.
         var response = await _httpClient.GetAsync(
             $"_apis/git/repositories/{repositoryId}/pullrequests/{pullRequestId}/threads?api-version=7.1", ct);
+        return await ParseResponseAsync(response, ct);
+    }
+
+    private async Task<JsonDocument> CreatePullRequestThreadAsync(string project, string? repositoryId,
+        int pullRequestId, Dictionary<string, object> parameters, CancellationToken ct)
+    {
+        // The thread opens with one text comment (commentType 1) that has no parent.
+        var thread = new Dictionary<string, object?>
+        {
+            ["comments"] = new[] { new { parentCommentId = 0, content = GetParam(parameters, "content"), commentType = 1 } },
+            ["status"] = GetParam(parameters, "status")
+        };
+        // Only a comment on a file gets a thread context; a general comment is sent without one.
+        var filePath = GetParam(parameters, "filePath");
+        if (filePath != null)
+        {
+            thread["threadContext"] = new { filePath };
+        }
+
+        var content = new StringContent(JsonSerializer.Serialize(thread), System.Text.Encoding.UTF8,
+            "application/json");
+        var response = await _httpClient.PostAsync(
+            $"{project}/_apis/git/repositories/{repositoryId}/pullrequests/{pullRequestId}/threads?api-version=7.1",
+            content, ct);
+        return await ParseResponseAsync(response, ct);
+    }
+
+    private async Task<JsonDocument> ReplyToThreadAsync(string project, string? repositoryId, int pullRequestId,
+        int threadId, string? text, CancellationToken ct)
+    {
+        // The reply answers the thread's first comment, which the service numbers 1.
+        var comment = new { parentCommentId = 1, content = text, commentType = 1 };
+        var content = new StringContent(JsonSerializer.Serialize(comment), System.Text.Encoding.UTF8,
+            "application/json");
+        var response = await _httpClient.PostAsync(
+            $"{project}/_apis/git/repositories/{repositoryId}/pullrequests/{pullRequestId}/threads/{threadId}/comments?api-version=7.1",
+            content, ct);
         return await ParseResponseAsync(response, ct);
     }
 

@@ -117,8 +117,6 @@ public sealed class PipelineTool : BaseTool<PipelineParameters>
             ["buildId"] = p.BuildId.Value
         };
 
-        // The API has no case for this operation and returns an empty object, so the formatter
-        // prints only its header.
         var result = await _api.CallAsync("pipelines_get_build_log", parameters, ct);
         return FormatLogsResult(result);
     }

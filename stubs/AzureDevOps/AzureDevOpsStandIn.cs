@@ -1,6 +1,7 @@
 // Stand-in for the Azure DevOps REST services (dev.azure.com and almsearch.dev.azure.com) that
 // 026 IF.AI.Assistant.Tool.AzureDevOps calls. Work items, build definitions, builds (queued pipeline
-// runs), pull requests and their threads are kept in memory, filled only by what is posted to it.
+// runs, each with one log), pull requests and their threads (with replies) are kept in memory, filled
+// only by what is posted to it.
 // Run: dotnet AzureDevOps.StandIn.dll [port=5080] [user=me]. "@Me" in WIQL and "me" in pull request
 // searches mean the Basic-auth user name when one is sent, else that user.
 using System.Net;
@@ -91,6 +92,8 @@ public sealed class AzureDevOpsStandIn
                     : hits.OrderBy(w => Field(w, order.Groups[1].Value), StringComparer.Ordinal);
             }
 
+            hits = hits.Take(int.TryParse(q["$top"], out var top) ? top : int.MaxValue);
+
             // Like the service, WIQL answers with ids only.
             return (200, new JsonObject
             {
@@ -113,6 +116,24 @@ public sealed class AzureDevOpsStandIn
             };
             _workItems.Add(item);
             return Patch(item, body!.AsArray());
+        }
+
+        if (At("GET", "wit/workitems"))
+        {
+            // Work items by ids, in the order asked, with only the fields named (all when none are).
+            var items = q["ids"]!.Split(',').Select(int.Parse).Select(id => _workItems.FirstOrDefault(w => (int)w["id"]! == id)).ToArray();
+            if (items.Any(w => w is null))
+            {
+                return Error(404, "A work item asked for does not exist.");
+            }
+
+            var names = q["fields"]?.Split(',');
+            return List(items.Select(w => names is null ? w! : new JsonObject
+            {
+                ["id"] = (int)w!["id"]!,
+                ["fields"] = new JsonObject(names.Where(n => w["fields"]![n] is not null)
+                    .Select(n => KeyValuePair.Create(n, w["fields"]![n]!.DeepClone())))
+            }));
         }
 
         if (At("GET", @"wit/workitems/(\d+)") || At("PATCH", @"wit/workitems/(\d+)"))
@@ -164,6 +185,17 @@ public sealed class AzureDevOpsStandIn
         {
             var build = _builds.FirstOrDefault(b => (int)b["id"]! == Id() && InProject(b));
             return build is null ? Error(404, $"Build {Id()} not found.") : (200, build.DeepClone());
+        }
+
+        if (At("GET", @"build/builds/(\d+)/logs"))
+        {
+            // A held build has one log, its job's, created when the build was queued.
+            var build = _builds.FirstOrDefault(b => (int)b["id"]! == Id() && InProject(b));
+            return build is null ? Error(404, $"Build {Id()} not found.") : List([new JsonObject
+            {
+                ["id"] = 1, ["type"] = "Container", ["createdOn"] = (string?)build["queueTime"],
+                ["url"] = $"{req.Url.GetLeftPart(UriPartial.Path)}/1"
+            }]);
         }
 
         if (At("POST", @"pipelines/(\d+)/runs"))
@@ -244,6 +276,22 @@ public sealed class AzureDevOpsStandIn
 
             _threads[pr].Add(thread);
             return (200, thread.DeepClone());
+        }
+
+        if (At("POST", @"git/repositories/([^/]+)/pullrequests/(\d+)/threads/(\d+)/comments"))
+        {
+            var thread = Pr() is { } pr ? _threads[pr].FirstOrDefault(t => (int)t["id"]! == Id(3)) : null;
+            if (thread is null)
+            {
+                return Error(404, $"Thread {Id(3)} not found.");
+            }
+
+            var comments = (thread["comments"] ??= new JsonArray()).AsArray();
+            var comment = body!.DeepClone().AsObject();
+            comment["id"] = comments.Count + 1;
+            comment["author"] = Person(user);
+            comments.Add(comment);
+            return (200, comment.DeepClone());
         }
 
         return Error(404, $"No route for {req.HttpMethod} {req.Url.AbsolutePath}.");

@@ -53,13 +53,15 @@ public class AzureDevOpsToolTests
             { Action = "create", WorkItemType = "Bug", Title = title, AssignedTo = assignedTo, Description = description }),
             @"Created work item #(\d+)").Groups[1].Value);
 
-    // Seeds the stand-in through the service's own REST calls (what the tools cannot create).
-    private static async Task<JsonNode> Post(string path, string json, string user = "")
+    // Seeds and reads the stand-in through the service's own REST calls (what the tools cannot create or show);
+    // without json it is a GET.
+    private static async Task<JsonNode> Post(string path, string? json, string user = "")
     {
         using var http = new HttpClient();
         http.DefaultRequestHeaders.Authorization =
             new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.ASCII.GetBytes($"{user}:pat")));
-        var response = await http.PostAsync($"{Url}org/{path}", new StringContent(json, Encoding.UTF8, "application/json"));
+        var response = json is null ? await http.GetAsync($"{Url}org/{path}")
+            : await http.PostAsync($"{Url}org/{path}", new StringContent(json, Encoding.UTF8, "application/json"));
         return JsonNode.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync())!;
     }
 
@@ -109,17 +111,18 @@ public class AzureDevOpsToolTests
     }
 
     [Fact]
-    public async Task WorkItemMine_ListsOnlyOpenItemsAssignedToMe()
+    public async Task WorkItemMine_ListsOpenItemsAssignedToMe_DoneOnlyWhenCompletedAreIncluded()
     {
         var mine = await Create("Mine", Me);
         var done = await Create("Mine but done", Me);
         var other = await Create("Someone else's", "bob@example.com");
         await Run(new WorkItemParameters { Action = "update", Id = done, State = "Done" });
 
-        var text = await Run(new WorkItemParameters { Action = "mine" });
-        Assert.Contains($"{{\"id\":{mine}}}", text);
-        Assert.DoesNotContain($"{{\"id\":{done}}}", text);
-        Assert.DoesNotContain($"{{\"id\":{other}}}", text);
+        var open = await Run(new WorkItemParameters { Action = "mine" });
+        Assert.Contains($"[Bug] #{mine}: Mine (New)", open);
+        Assert.DoesNotContain($"#{done}:", open);
+        Assert.DoesNotContain($"#{other}:", open);
+        Assert.Contains($"[Bug] #{done}: Mine but done (Done)", await Run(new WorkItemParameters { Action = "mine", IncludeCompleted = true }));
     }
 
     [Fact]
@@ -161,11 +164,22 @@ public class AzureDevOpsToolTests
     public async Task PipelineStatus_ShowsTheBuild()
     {
         var (id, name) = await Definition("Release");
+        var run = await Run(new PipelineParameters { Action = "run", PipelineId = id, Branch = "release/1", Confirmed = true });
+        var buildId = int.Parse(Regex.Match(run, @"Run ID: (\d+)").Groups[1].Value);
+
+        Assert.Contains($"== Build #{buildId} ==\nPipeline: {name}\nStatus: INPROGRESS\nBranch: release/1",
+            await Run(new PipelineParameters { Action = "status", BuildId = buildId }));
+    }
+
+    [Fact]
+    public async Task PipelineLogs_ListsTheBuildsLog()
+    {
+        var (id, _) = await Definition("Lint");
         var run = await Run(new PipelineParameters { Action = "run", PipelineId = id, Confirmed = true });
         var buildId = int.Parse(Regex.Match(run, @"Run ID: (\d+)").Groups[1].Value);
 
-        Assert.Contains($"== Build #{buildId} ==\nPipeline: {name}\nStatus: INPROGRESS\nBranch: main",
-            await Run(new PipelineParameters { Action = "status", BuildId = buildId }));
+        Assert.Equal("== Build Logs ==\n  Log 1: Container\n\nUse buildId and logId to get specific log content.",
+            await Run(new PipelineParameters { Action = "logs", BuildId = buildId }));
     }
 
     private static async Task<int> PullRequest(string title, string creator, string reviewer) =>
@@ -205,6 +219,28 @@ public class AzureDevOpsToolTests
 
         Assert.Contains("Thread #1 on /src/a.cs [active]\n    carol@example.com: Please rename",
             await Run(new PullRequestParameters { Action = "threads", RepositoryId = "web", PullRequestId = id }));
+    }
+
+    [Fact]
+    public async Task PullRequestCreate_IsListedAsMine()
+    {
+        var created = await Run(new PullRequestParameters { Action = "create", RepositoryId = "api", SourceBranch = "feature/y", Title = "Add endpoint", IsDraft = true });
+        var id = Regex.Match(created, @"^Created pull request #([1-9]\d*)$").Groups[1].Value;
+
+        Assert.Contains($"[DRAFT] #{id} (api): Add endpoint [active]", await Run(new PullRequestParameters { Action = "mine" }));
+    }
+
+    [Fact]
+    public async Task PullRequestComment_ThenReply_AddsToTheThread()
+    {
+        var id = await PullRequest("Naming", "", "bob@example.com");
+        await Run(new PullRequestParameters { Action = "comment", RepositoryId = "web", PullRequestId = id, Comment = "Rename this" });
+        await Run(new PullRequestParameters { Action = "comment", RepositoryId = "web", PullRequestId = id, ThreadId = 1, Comment = "Renamed" });
+
+        Assert.Contains($"Thread #1 [Active]\n    {Me}: Rename this",
+            await Run(new PullRequestParameters { Action = "threads", RepositoryId = "web", PullRequestId = id }));
+        var comments = (await Post($"proj/_apis/git/repositories/web/pullrequests/{id}/threads", null))["value"]![0]!["comments"]!;
+        Assert.Equal(["Rename this", "Renamed"], comments.AsArray().Select(c => (string?)c!["content"]));
     }
 
     [Fact]
