@@ -55,7 +55,7 @@ public class AzureDevOpsToolTests
 
     // Seeds and reads the stand-in through the service's own REST calls (what the tools cannot create or show);
     // without json it is a GET.
-    private static async Task<JsonNode> Post(string path, string? json, string user = "")
+    private static async Task<JsonNode> Rest(string path, string? json, string user = "")
     {
         using var http = new HttpClient();
         http.DefaultRequestHeaders.Authorization =
@@ -66,7 +66,7 @@ public class AzureDevOpsToolTests
     }
 
     private static async Task<(int Id, string Name)> Definition(string name) =>
-        ((int)(await Post("proj/_apis/build/definitions", $$"""{"name":"{{name}}","path":"\\Ops"}"""))["id"]!, name);
+        ((int)(await Rest("proj/_apis/build/definitions", $$"""{"name":"{{name}}","path":"\\Ops"}"""))["id"]!, name);
 
     [Fact]
     public void Registration_AddsTheThreeToolsBesideTheOthers()
@@ -183,7 +183,7 @@ public class AzureDevOpsToolTests
     }
 
     private static async Task<int> PullRequest(string title, string creator, string reviewer) =>
-        (int)(await Post("proj/_apis/git/repositories/web/pullrequests",
+        (int)(await Rest("proj/_apis/git/repositories/web/pullrequests",
             $$"""{"title":"{{title}}","sourceRefName":"refs/heads/feature/x","targetRefName":"refs/heads/main","reviewers":[{"id":"{{reviewer}}"}]}""",
             creator))["pullRequestId"]!;
 
@@ -214,7 +214,7 @@ public class AzureDevOpsToolTests
     public async Task PullRequestThreads_ListsThreadsWithFirstComment()
     {
         var id = await PullRequest("Docs", "", "bob@example.com");
-        await Post($"_apis/git/repositories/web/pullrequests/{id}/threads",
+        await Rest($"_apis/git/repositories/web/pullrequests/{id}/threads",
             """{"comments":[{"content":"Please rename"}],"threadContext":{"filePath":"/src/a.cs"}}""", "carol@example.com");
 
         Assert.Contains("Thread #1 on /src/a.cs [active]\n    carol@example.com: Please rename",
@@ -239,7 +239,7 @@ public class AzureDevOpsToolTests
 
         Assert.Contains($"Thread #1 [Active]\n    {Me}: Rename this",
             await Run(new PullRequestParameters { Action = "threads", RepositoryId = "web", PullRequestId = id }));
-        var comments = (await Post($"proj/_apis/git/repositories/web/pullrequests/{id}/threads", null))["value"]![0]!["comments"]!;
+        var comments = (await Rest($"proj/_apis/git/repositories/web/pullrequests/{id}/threads", null))["value"]![0]!["comments"]!;
         Assert.Equal(["Rename this", "Renamed"], comments.AsArray().Select(c => (string?)c!["content"]));
     }
 
