@@ -105,7 +105,16 @@ public sealed class ExternalWorkspaceManager : IExternalWorkspaceManager
 
             if (existing != null)
             {
-                return existing; // Already registered
+                if (consentLevel != PathConsentLevel.Persistent ||
+                    existing.ConsentLevel == PathConsentLevel.Persistent ||
+                    !string.Equals(existing.Path, absolutePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    return existing; // Already registered
+                }
+
+                // A session entry for the same path is replaced below by a persistent one.
+                _registeredWorkspaces.Remove(existing);
+                alias ??= existing.Alias;
             }
 
             // Name and type detection touch the file system while the lock is held, so slow disks
