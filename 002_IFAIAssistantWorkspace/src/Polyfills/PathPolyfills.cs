@@ -33,7 +33,8 @@ internal static class PathPolyfills
         var relativeToUri = new Uri(relativeTo);
         var pathUri = new Uri(path);
 
-        if (relativeToUri.Scheme != pathUri.Scheme)
+        if (relativeToUri.Scheme != pathUri.Scheme ||
+            !string.Equals(Path.GetPathRoot(relativeTo), Path.GetPathRoot(path), StringComparison.OrdinalIgnoreCase))
         {
             // Paths are on different drives (Windows) - return absolute path
             return path;
