@@ -176,6 +176,7 @@ public sealed class UnifiedWorkspaceManager : IUnifiedWorkspaceManager
     {
         bool removed;
         bool shouldSave;
+        bool referenceRemoved;
         lock (_lock)
         {
             var workspace = _externalWorkspaces.FirstOrDefault(w =>
@@ -190,11 +191,17 @@ public sealed class UnifiedWorkspaceManager : IUnifiedWorkspaceManager
             // list afterwards.
             shouldSave = workspace.ConsentLevel == PathConsentLevel.Persistent;
             removed = _externalWorkspaces.Remove(workspace);
+            referenceRemoved = removed && _referenceWorkspaces.RemoveAll(w => w.Id == workspace.Id) > 0;
         }
 
         if (removed && shouldSave)
         {
             await SaveExternalWorkspacesAsync(ct);
+        }
+
+        if (referenceRemoved)
+        {
+            await SaveReferenceWorkspacesAsync(ct);
         }
 
         return removed;
