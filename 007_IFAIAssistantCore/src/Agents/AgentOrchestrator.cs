@@ -83,10 +83,19 @@ public sealed class AgentOrchestrator : IAgentOrchestrator, IDisposable
             var results = await Task.WhenAll(
                 specList.Select(async spec =>
                 {
-                    // A cancelled wait throws before the try, so Release runs only for slots that
-                    // were actually taken. A cancellation here is not caught by ExecuteAgentAsync
-                    // and faults the WhenAll.
-                    await _concurrencyLimiter.WaitAsync(effectiveCt);
+                    // A cancelled wait leaves before the try, so Release runs only for slots that
+                    // were actually taken. A FailFast cancellation here yields a Cancelled result;
+                    // a caller cancellation faults the WhenAll.
+                    try
+                    {
+                        await _concurrencyLimiter.WaitAsync(effectiveCt);
+                    }
+                    catch (OperationCanceledException) when (
+                        failFastCts?.IsCancellationRequested == true && !cancellationToken.IsCancellationRequested)
+                    {
+                        return AgentResult.Cancelled(
+                            $"cancelled-{Guid.NewGuid().ToString("N").Substring(0, 6)}", spec);
+                    }
                     try
                     {
                         return await ExecuteAgentAsync(spec, failFastCts, effectiveCt, workflowState);
