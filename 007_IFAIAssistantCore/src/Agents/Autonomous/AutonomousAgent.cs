@@ -378,7 +378,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
 
                         // The distinct-action limit counts unique tool-plus-parameter
                         // fingerprints, not calls. Repeating one call never grows it.
-                        if (user.DistinctActions.Count >= _options.MaxDistinctActions)
+                        if (user.DistinctActions.Count > _options.MaxDistinctActions)
                         {
                             return await HaltAsync(
                                 $"Max distinct actions reached ({user.DistinctActions.Count} >= {_options.MaxDistinctActions}).",
@@ -453,6 +453,16 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                         {
                             return await HaltAsync(
                                 $"Loop detector: tool '{decision.ToolName}' invoked 3 times in a row with the same fingerprint.",
+                                AuditDecision.HaltedByLoop,
+                                callerToken);
+                        }
+
+                        // Only a call that would add a new fingerprint is refused at the limit;
+                        // the planner may still finish or repeat an earlier call.
+                        if (!user.DistinctActions.Contains(fingerprint) && user.DistinctActions.Count >= _options.MaxDistinctActions)
+                        {
+                            return await HaltAsync(
+                                $"Max distinct actions reached ({user.DistinctActions.Count} >= {_options.MaxDistinctActions}).",
                                 AuditDecision.HaltedByLoop,
                                 callerToken);
                         }
