@@ -147,7 +147,7 @@ public sealed record AutonomousRunState
         // Only the cleaned text and options are kept here. Problem has already run the same check
         // and refused a question that breaks a rule.
         AutonomousQuestionText.TryClean(
-            new AutonomousQuestionRequest(PendingQuestion.Text, PendingQuestion.Options),
+            new AutonomousQuestionRequest(PendingQuestion.Text, PendingQuestion.Options ?? Array.Empty<string>()),
             out string question, out IReadOnlyList<string>? options, out _);
 
         List<AutonomousUserExchange> exchanges = new(Exchanges.Count);
