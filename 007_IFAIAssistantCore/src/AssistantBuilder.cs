@@ -27,6 +27,8 @@ public sealed class AssistantBuilder : IAssistantBuilder
     private ILoggerFactory _loggerFactory = NullLoggerFactory.Instance;
     private readonly List<ITool> _tools = new();
     private readonly AssistantOptions _options = new();
+    private string? _promptBeforeTools;
+    private string? _promptWithTools;
     private IPersonalityProvider _personalityProvider = new DefaultPersonalityProvider();
     private readonly AssistantBuilderState _state = new();
     private IAssistantBackend? _backend;
@@ -567,6 +569,10 @@ public sealed class AssistantBuilder : IAssistantBuilder
 
         // Auto-generate system prompt from registered tools.
         // Must happen AFTER personality prompt is set so tool instructions are appended.
+        if (_promptWithTools != null && _options.SystemPrompt == _promptWithTools)
+        {
+            _options.SystemPrompt = _promptBeforeTools;
+        }
         _options.SystemPrompt ??= "You are a helpful assistant.";
         if (_tools.Count > 0)
         {
@@ -574,7 +580,9 @@ public sealed class AssistantBuilder : IAssistantBuilder
             // A blank line separates the prompt from the tool section. With a single tool, the
             // appended text is a "## Available Tools" heading, an intro line, and one line such as
             // "- **search**: Finds files".
+            _promptBeforeTools = _options.SystemPrompt;
             _options.SystemPrompt = _options.SystemPrompt + "\n\n" + toolInstructions;
+            _promptWithTools = _options.SystemPrompt;
         }
 
         // Create Cloud Brain client if endpoint configured but no custom client provided
