@@ -28,6 +28,8 @@ namespace IF.AI.Assistant.Core.Context
         /// </summary>
         private ConversationSummary _currentSummary;
         private int _lastSummarizedIndex;
+        private int _generation;
+        private readonly object _stateLock = new();
         private readonly SemaphoreSlim _summarizationLock = new(1, 1);
 
         public ContextPreservationManager(
@@ -155,7 +157,7 @@ namespace IF.AI.Assistant.Core.Context
             // Check if we need to re-derive the entire summary (epoch boundary)
             var existingSummary = _currentSummary;
             // At the epoch limit the existing summary is not passed on, so the summarizer starts
-            // without it; only the new message range is sent.
+            // without it; all messages up to the new index are sent.
             var isEpochRederive = existingSummary != null &&
                                  existingSummary.IncrementCount >= _options.SummaryEpochSize;
 
@@ -165,6 +167,7 @@ namespace IF.AI.Assistant.Core.Context
                     "Epoch boundary reached (increment #{Count}), will re-derive summary",
                     existingSummary.IncrementCount);
                 existingSummary = null; // Force re-derive from scratch
+                messages = fullHistory.Take(summarizedUpTo).ToList();
             }
 
             // This is not awaited. The caller returns at once, and failures are handled inside the
@@ -177,8 +180,12 @@ namespace IF.AI.Assistant.Core.Context
         /// </summary>
         public void Reset()
         {
-            _currentSummary = null;
-            _lastSummarizedIndex = 0;
+            lock (_stateLock)
+            {
+                _generation++;
+                _currentSummary = null;
+                _lastSummarizedIndex = 0;
+            }
         }
 
         private async Task SummarizeInBackgroundAsync(
@@ -190,6 +197,7 @@ namespace IF.AI.Assistant.Core.Context
         {
             // With a zero timeout, a request made while a summarization is running is dropped, not
             // queued. The wait sits outside the try so Release runs only after a successful wait.
+            var generation = Volatile.Read(ref _generation);
             if (!await _summarizationLock.WaitAsync(0, cancellationToken))
             {
                 _logger.LogDebug("Summarization already in progress, skipping");
@@ -205,8 +213,13 @@ namespace IF.AI.Assistant.Core.Context
                     cancellationToken);
 
                 // Summary and index are updated together, and only after the summarizer returns.
-                _currentSummary = updatedSummary;
-                _lastSummarizedIndex = summarizedUpTo;
+                lock (_stateLock)
+                {
+                    if (generation != _generation)
+                        return;
+                    _currentSummary = updatedSummary;
+                    _lastSummarizedIndex = summarizedUpTo;
+                }
 
                 // ContextCompacted is raised from the background task while the semaphore is still
                 // held.
