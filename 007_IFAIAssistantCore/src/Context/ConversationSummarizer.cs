@@ -91,7 +91,7 @@ public sealed class ConversationSummarizer : IConversationSummarizer
         @"(?:eyJ[A-Za-z0-9_-]{10,}\.eyJ[A-Za-z0-9_-]{10,}\.?[A-Za-z0-9_-]*)|" +  // JWTs
         @"(?:sk-[a-zA-Z0-9]{20,})|" +                                      // OpenAI API keys
         @"(?:ghp_[a-zA-Z0-9]{36})|" +                                      // GitHub PATs
-        @"(?:(?:password|secret|token|api_key|apikey)\s*[:=]\s*[""']?\S{8,})", // Generic key-value pairs
+        @"(?i:(?:password|secret|token|api_key|apikey)\s*[:=]\s*[""']?\S{8,})", // Generic key-value pairs
         RegexOptions.Compiled);
 
     /// <summary>
@@ -140,6 +140,13 @@ public sealed class ConversationSummarizer : IConversationSummarizer
             // rebuilt from the previous summary here, since the model output cannot be relied on
             // for them.
             var summary = ParseSummaryResponse(response.Content);
+            if (string.IsNullOrWhiteSpace(summary.KeyFacts) &&
+                string.IsNullOrWhiteSpace(summary.Narrative) &&
+                string.IsNullOrWhiteSpace(summary.Constraints))
+            {
+                _logger.LogWarning("LLM summary response had no recognised sections, falling back to rule-based extraction");
+                return RuleBasedSummarizer.Summarize(existingSummary, messagesToSummarize);
+            }
             summary.MessageCount = (existingSummary?.MessageCount ?? 0) + messagesToSummarize.Count;
             summary.IncrementCount = (existingSummary?.IncrementCount ?? 0) + 1;
             summary.LastUpdated = DateTimeOffset.UtcNow;
@@ -223,8 +230,8 @@ public sealed class ConversationSummarizer : IConversationSummarizer
     public static ConversationSummary ParseSummaryResponse(string response)
     {
         var summary = new ConversationSummary();
-        // A blank response gives an empty summary rather than throwing; the caller then fills the
-        // counters as usual.
+        // A blank response gives an empty summary rather than throwing; the caller then decides
+        // how to proceed.
         if (string.IsNullOrWhiteSpace(response)) return summary;
 
         // Each section runs lazily up to the next expected header or the end of text, so a missing
