@@ -108,8 +108,12 @@ namespace IF.AI.Assistant.Core.Conversation
                 }
                 _lastSegmentTime = now;
 
-                // IsFinal is stored but not used when joining; every stored segment is part of the
-                // utterance.
+                // An interim segment is replaced by the next result for the same phrase, so every
+                // stored segment is part of the utterance.
+                if (_segments.Count > 0 && !_segments[_segments.Count - 1].IsFinal)
+                {
+                    _segments.RemoveAt(_segments.Count - 1);
+                }
                 _segments.Add(new UtteranceSegment(text.Trim(), now, isFinal));
             }
         }
