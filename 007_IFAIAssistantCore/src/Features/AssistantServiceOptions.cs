@@ -46,7 +46,7 @@ public class AssistantServiceOptions
     /// <summary>
     /// Substrings that escalate dispatch to <see cref="CloudBrainEndpoint"/>.
     /// </summary>
-    public List<string> FallbackTriggers { get; set; }
+    public List<string> FallbackTriggers { get; set; } = new();
 
     /// <summary>
     /// Maximum number of conversation history messages to keep.
