@@ -147,10 +147,10 @@ namespace IF.AI.Assistant.Core.Localization
                     // Must stay inside the workspace; must be an allowed text extension.
                     if (!TextExtensions.Contains(Path.GetExtension(resolved)))
                         continue;
-                    // The lexical check against the given root runs first, and the real-path check
+                    // The lexical check against the real root runs first, and the real-path check
                     // follows, so a link that escapes through "..", and one that escapes through a
                     // symlink, are both refused.
-                    if (!CanonicalPath.IsContainedWithin(resolved, workspaceRoot))
+                    if (!CanonicalPath.IsContainedWithin(resolved, workspaceRealRoot))
                         continue; // outside the workspace — refused
 
                     string followedReal = CanonicalPath.ResolveRealPath(resolved);
