@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using IF.AI.Assistant.Abstractions.Consent;
@@ -197,7 +198,7 @@ namespace IF.AI.Assistant.Core.Localization
                 {
                     Timestamp = DateTimeOffset.UtcNow,
                     ToolName = CapabilityId,
-                    FullParameters = "{\"scope\":\"" + scopeKey + "\",\"contentHash\":\"" + t.ContentHash + "\",\"followed\":\"" + followedSummary + "\"}",
+                    FullParameters = "{\"scope\":" + JsonSerializer.Serialize(scopeKey) + ",\"contentHash\":" + JsonSerializer.Serialize(t.ContentHash) + ",\"followed\":" + JsonSerializer.Serialize(followedSummary) + "}",
                     Origin = InvocationOrigin.UserTurn,
                     Decision = AuditDecision.Approved,
                     ApproverIdentity = scopeKey,
