@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -57,8 +58,8 @@ public sealed class WorkspaceMemoryStore
 
         var key = NormalizeKey(path);
         // ExecutionAndPublication runs the factory once even under concurrent callers; if it
-        // throws, Lazy caches that exception and rethrows it on every later call for the same key.
-        return _memories.GetOrAdd(
+        // throws, the entry is removed so that a later call for the same key builds it again.
+        var lazy = _memories.GetOrAdd(
                 key,
                 _ => new Lazy<LocalWorkspaceMemory>(
                     () =>
@@ -69,8 +70,16 @@ public sealed class WorkspaceMemoryStore
                         memory.RefreshContext();
                         return memory;
                     },
-                    LazyThreadSafetyMode.ExecutionAndPublication))
-            .Value;
+                    LazyThreadSafetyMode.ExecutionAndPublication));
+        try
+        {
+            return lazy.Value;
+        }
+        catch
+        {
+            _memories.TryRemove(new KeyValuePair<string, Lazy<LocalWorkspaceMemory>>(key, lazy));
+            throw;
+        }
     }
 
     /// <summary>
