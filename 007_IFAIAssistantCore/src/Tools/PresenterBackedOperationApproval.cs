@@ -21,8 +21,8 @@ public sealed class PresenterBackedOperationApproval : IOperationApproval
     private readonly IApprovalPresenter _presenter;
 
     // Concurrent tool calls can reach RequestApprovalAsync within microseconds of each other, so the
-    // pending outcome has to be visible before this method returns. GetOrAdd therefore registers the
-    // request that has actually started.
+    // pending outcome has to be visible before this method returns. GetOrAdd therefore registers a
+    // not-yet-started request, and only the caller whose entry was stored starts it.
     private readonly ConcurrentDictionary<string, Task<ApprovalOutcome>> _inFlight =
         new(StringComparer.Ordinal);
 
@@ -46,7 +46,11 @@ public sealed class PresenterBackedOperationApproval : IOperationApproval
         var flightKey = ComputeFlightKey(request.ToolName, request.FullParameters ?? request.ParameterSummary, request.AgentContext);
         // A later identical caller joins the first caller's task and its cancellation token; its
         // own token is checked only above.
-        var flight = _inFlight.GetOrAdd(flightKey, _ => StartApprovalAsync(request, cancellationToken));
+        var pending = new Task<Task<ApprovalOutcome>>(() => StartApprovalAsync(request, cancellationToken));
+        var candidate = pending.Unwrap();
+        var flight = _inFlight.GetOrAdd(flightKey, candidate);
+        if (ReferenceEquals(flight, candidate))
+            pending.RunSynchronously(TaskScheduler.Default);
         // A task that finished synchronously is dropped at once, so the next identical request
         // prompts again instead of reusing an old answer.
         if (!flight.IsCompleted)
