@@ -147,9 +147,8 @@ public sealed class ReadTool : ToolBase<ReadParams>, IToolWithActionSummary, IUn
             var offset = Math.Max(0, (parameters.Offset ?? 1) - 1); // Convert to 0-based
             var limit = parameters.Limit ?? MaxLinesDefault;
 
-            // An empty file has zero lines, so every read of it fails here, even with the default
-            // offset.
-            if (offset >= totalLines)
+            // An empty file has zero lines, so only a read starting past the first line fails here.
+            if (offset > 0 && offset >= totalLines)
             {
                 return ToolResult.Failure(
                     $"Offset {parameters.Offset} exceeds file length ({totalLines} lines).");
