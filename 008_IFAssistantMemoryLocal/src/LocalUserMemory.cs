@@ -141,9 +141,11 @@ public sealed class LocalUserMemory : IUserMemory
         string sourceWorkspace,
         CancellationToken ct = default)
     {
-        // Only the combined "key: value" string is validated. The stored Content is the raw value,
-        // and the key goes into its own field.
-        var combined = $"{key}: {value}";
+        // Only the combined "key: value" string is validated. The stored Content is the sanitized
+        // value, and the sanitized key goes into its own field.
+        var sanitizedKey = ContentValidator.Sanitize(key);
+        var sanitizedValue = ContentValidator.Sanitize(value);
+        var combined = $"{sanitizedKey}: {sanitizedValue}";
         var sanitized = ContentValidator.Sanitize(combined);
         var validation = ContentValidator.Validate(sanitized);
         if (validation != null)
@@ -171,7 +173,7 @@ public sealed class LocalUserMemory : IUserMemory
         // ordinal and case-sensitive, unlike Recall and Forget.
         foreach (var existing in _store.Facts)
         {
-            if (existing.Key == key && !existing.SupersededAt.HasValue)
+            if (existing.Key == sanitizedKey && !existing.SupersededAt.HasValue)
             {
                 // Superseded facts stay in the list and the file as history. They are only hidden
                 // from reads and limit counts.
@@ -182,8 +184,8 @@ public sealed class LocalUserMemory : IUserMemory
 
         var userFact = new UserFact
         {
-            Content = value,
-            Key = key,
+            Content = sanitizedValue,
+            Key = sanitizedKey,
             Category = category,
             LearnedAt = DateTimeOffset.UtcNow,
             Source = sourceWorkspace
