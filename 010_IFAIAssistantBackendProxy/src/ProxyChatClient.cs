@@ -824,6 +824,8 @@ public sealed class ProxyChatClient : IDisposable
         var response = await StreamWithRetryAsync(
             prompt, history, tools, contentParts, conversationId,
             forbidToolCalls ? ToolChoiceNone : null, cancellationToken).ConfigureAwait(false);
+        if (response?.Forbidden is { } forbidden)
+            return forbidden;
         // An empty or null stream result reports no answer. Carried energy state is then not
         // raised, and nothing is returned.
         if (response is not null && !string.IsNullOrEmpty(response.Content))
@@ -931,7 +933,7 @@ public sealed class ProxyChatClient : IDisposable
             var classified = ClassifyForbiddenResponse(httpEx);
             // The exhausted-energy message is returned as content, so it counts as a non-empty
             // answer and is not retried.
-            return new StreamedResponse { Content = classified.Content, EnergyState = classified.EnergyState, EnergyResetsAt = classified.EnergyResetsAt };
+            return new StreamedResponse { Content = classified.Content, EnergyState = classified.EnergyState, EnergyResetsAt = classified.EnergyResetsAt, Forbidden = classified };
         }
 
         var (energyStateHeader, energyResetsAtHeader) = ExtractEnergyHeaders(streamResponse);
@@ -943,7 +945,8 @@ public sealed class ProxyChatClient : IDisposable
             return new StreamedResponse {
                 Content = classified!.Content,
                 EnergyState = classified.EnergyState,
-                EnergyResetsAt = classified.EnergyResetsAt
+                EnergyResetsAt = classified.EnergyResetsAt,
+                Forbidden = classified
             };
         }
 
@@ -1079,6 +1082,7 @@ public sealed class ProxyChatClient : IDisposable
         public string? Content { get; set; }
         public string? EnergyState { get; set; }
         public DateTimeOffset? EnergyResetsAt { get; set; }
+        public ProxyChatResponse? Forbidden { get; set; }
     }
 
     private async Task<StreamedResponse?> NonStreamingFallbackAsync(
@@ -1101,7 +1105,8 @@ public sealed class ProxyChatClient : IDisposable
         if (response.Forbidden is { } forbidden)
             return new StreamedResponse { Content = forbidden.Content,
                 EnergyState = forbidden.EnergyState,
-                EnergyResetsAt = forbidden.EnergyResetsAt };
+                EnergyResetsAt = forbidden.EnergyResetsAt,
+                Forbidden = forbidden };
 
         var json = response.Json;
         var energyStateHeader = response.EnergyState;
