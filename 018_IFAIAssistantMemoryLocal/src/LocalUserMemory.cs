@@ -38,6 +38,7 @@ public sealed class LocalUserMemory : IUserMemory
     private int _sessionRememberCount;
     private volatile bool _loaded;
     private readonly SemaphoreSlim _loadLock = new(1, 1);
+    private readonly object _stateLock = new();
 
     public LocalUserMemory(LocalUserMemoryOptions options, ILogger logger)
     {
@@ -123,8 +124,11 @@ public sealed class LocalUserMemory : IUserMemory
 
         // The session counter rises only after every check passes, so rejected calls do not use up
         // the per-session limit.
-        _store.Facts.Add(userFact);
-        _sessionRememberCount++;
+        lock (_stateLock)
+        {
+            _store.Facts.Add(userFact);
+            _sessionRememberCount++;
+        }
 
         await SaveAsync(ct);
         await _auditLogger.LogAsync("remember", sourceWorkspace, category.ToString(), sanitized, "ok", ct);
@@ -178,14 +182,17 @@ public sealed class LocalUserMemory : IUserMemory
 
         // Supersede existing facts with the same key
         UserFact? replaced = null;
-        foreach (var existing in _store.Facts)
+        lock (_stateLock)
         {
-            // Every active fact with this key is superseded, so duplicates left by earlier writes
-            // collapse into one; replaced ends up holding the last match.
-            if (existing.Key == sanitizedKey && !existing.SupersededAt.HasValue)
+            foreach (var existing in _store.Facts)
             {
-                existing.SupersededAt = DateTimeOffset.UtcNow;
-                replaced = existing;
+                // Every active fact with this key is superseded, so duplicates left by earlier writes
+                // collapse into one; replaced ends up holding the last match.
+                if (existing.Key == sanitizedKey && !existing.SupersededAt.HasValue)
+                {
+                    existing.SupersededAt = DateTimeOffset.UtcNow;
+                    replaced = existing;
+                }
             }
         }
 
@@ -198,8 +205,11 @@ public sealed class LocalUserMemory : IUserMemory
             Source = sourceWorkspace
         };
 
-        _store.Facts.Add(userFact);
-        _sessionRememberCount++;
+        lock (_stateLock)
+        {
+            _store.Facts.Add(userFact);
+            _sessionRememberCount++;
+        }
 
         await SaveAsync(ct);
         await _auditLogger.LogAsync("remember_by_key", sourceWorkspace, category.ToString(), sanitized, "ok", ct);
@@ -242,25 +252,28 @@ public sealed class LocalUserMemory : IUserMemory
 
         // The literal topic "all" (any case) supersedes every active fact rather than matching the
         // substring "all".
-        if (topic.Equals("all", StringComparison.OrdinalIgnoreCase))
+        lock (_stateLock)
         {
-            foreach (var f in _store.Facts.Where(f => !f.SupersededAt.HasValue))
+            if (topic.Equals("all", StringComparison.OrdinalIgnoreCase))
             {
-                // Forgetting marks facts as superseded instead of removing them, so they stay in
-                // facts.json and in exports, but no longer count toward capacity.
-                f.SupersededAt = now;
-                count++;
+                foreach (var f in _store.Facts.Where(f => !f.SupersededAt.HasValue))
+                {
+                    // Forgetting marks facts as superseded instead of removing them, so they stay in
+                    // facts.json and in exports, but no longer count toward capacity.
+                    f.SupersededAt = now;
+                    count++;
+                }
             }
-        }
-        else
-        {
-            var lower = topic.ToLowerInvariant();
-            foreach (var f in _store.Facts.Where(f => !f.SupersededAt.HasValue &&
-                (f.Content.AsSpan().Contains(lower.AsSpan(), StringComparison.OrdinalIgnoreCase) ||
-                 (f.Key is not null && f.Key.AsSpan().Contains(lower.AsSpan(), StringComparison.OrdinalIgnoreCase)))))
+            else
             {
-                f.SupersededAt = now;
-                count++;
+                var lower = topic.ToLowerInvariant();
+                foreach (var f in _store.Facts.Where(f => !f.SupersededAt.HasValue &&
+                    (f.Content.AsSpan().Contains(lower.AsSpan(), StringComparison.OrdinalIgnoreCase) ||
+                     (f.Key is not null && f.Key.AsSpan().Contains(lower.AsSpan(), StringComparison.OrdinalIgnoreCase)))))
+                {
+                    f.SupersededAt = now;
+                    count++;
+                }
             }
         }
 
@@ -377,10 +390,12 @@ public sealed class LocalUserMemory : IUserMemory
     // Export / Import
     // ──────────────────────────────────────────────
 
-    public Task<MemorySnapshot> ExportAsync(CancellationToken ct = default)
+    public async Task<MemorySnapshot> ExportAsync(CancellationToken ct = default)
     {
-        // Profile and facts are the live cached objects, not copies. Facts written before the
-        // first load are absent here because this does not load.
+        await EnsureLoadedAsync(ct);
+
+        // Profile and facts are the live cached objects, not copies. The store is loaded from
+        // disk first if it has not been loaded yet.
         var snapshot = new MemorySnapshot
         {
             ExportedAt = DateTimeOffset.UtcNow,
@@ -392,7 +407,7 @@ public sealed class LocalUserMemory : IUserMemory
             AuditTrail = _auditLogger.GetAuditTrail(1000)
         };
 
-        return Task.FromResult(snapshot);
+        return snapshot;
     }
 
     // ──────────────────────────────────────────────
@@ -493,7 +508,11 @@ public sealed class LocalUserMemory : IUserMemory
         var lockHandle = await _securityGuard.AcquireLockAsync(_storagePath, ct);
         try
         {
-            var json = JsonSerializer.Serialize(_store, JsonOptions);
+            string json;
+            lock (_stateLock)
+            {
+                json = JsonSerializer.Serialize(_store, JsonOptions);
+            }
             var jsonBytes = System.Text.Encoding.UTF8.GetBytes(json);
 
             // The size limit only logs a warning; oversized data is still written.
