@@ -128,11 +128,15 @@ public sealed class WorkflowGraphExecutor
                         routerNodes.Add(node);
                         break;
                     case NodeType.Agent:
-                        // An agent node without an AgentSpec goes into no list here, so it is not
-                        // added to completedNodes in this wave.
+                        // An agent node without an AgentSpec goes into no list here and is marked
+                        // completed directly, so it is not returned as ready again.
                         if (node.AgentSpec is not null)
                         {
                             agentNodes.Add(node);
+                        }
+                        else
+                        {
+                            completedNodes.Add(node.Id);
                         }
                         break;
                     case NodeType.Aggregator:
