@@ -46,6 +46,9 @@ public sealed class AssistantBuilder : IAssistantBuilder
     private IPersonalityProvider _personalityProvider = new DefaultPersonalityProvider();
     private Abstractions.Roles.IHatRack? _hatRack;
     private Abstractions.IModelTierProvider? _energyStateProvider;
+    private object? _synthesizedLadder;
+    private string? _promptBeforeTools;
+    private string? _promptWithTools;
 
     /// <summary>
     /// Shared builder state that requires explicit backend installation to mutate.
@@ -631,6 +634,8 @@ public sealed class AssistantBuilder : IAssistantBuilder
     {
         // Resolve backend configuration
         var modelLadder = _state.ModelLadder;
+        if (modelLadder is not null && ReferenceEquals(modelLadder, _synthesizedLadder))
+            modelLadder = null;
         // A ladder already stored in State takes precedence over WithBackend. If the ladder yields
         // a Standard-tier backend, it replaces _backend. If it does not, whatever _backend held
         // stays.
@@ -644,10 +649,11 @@ public sealed class AssistantBuilder : IAssistantBuilder
         else if (_backend is not null)
         {
             // With no ladder, the single backend fills all three slots, so every later consumer
-            // receives a non-null ladder. It is written back to State, so a later build sees it as
-            // an existing ladder.
+            // receives a non-null ladder. It is written back to State, and a later build
+            // synthesizes it again from the current backend.
             var synthesized = new ModelLadder(_backend, _backend, _backend);
             modelLadder = synthesized;
+            _synthesizedLadder = synthesized;
             _state.ModelLadder = synthesized;
         }
         // This check comes after ladder resolution because a ladder alone can supply the backend
@@ -700,6 +706,8 @@ public sealed class AssistantBuilder : IAssistantBuilder
 
         // Default system prompt if none provided
         _options.SystemPrompt ??= "You are a helpful assistant.";
+        if (_promptWithTools is not null && _options.SystemPrompt == _promptWithTools)
+            _options.SystemPrompt = _promptBeforeTools;
 
         // Generate tool instructions if any tools are registered
         if (_tools.Count > 0)
@@ -707,7 +715,9 @@ public sealed class AssistantBuilder : IAssistantBuilder
             var toolInstructions = GenerateToolInstructions();
             // The blank-line separator keeps the tool heading apart from the last line of the
             // prompt.
+            _promptBeforeTools = _options.SystemPrompt;
             _options.SystemPrompt += "\n\n" + toolInstructions;
+            _promptWithTools = _options.SystemPrompt;
         }
 
         // Create cloud brain client if endpoint is configured
