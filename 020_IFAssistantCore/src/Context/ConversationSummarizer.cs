@@ -269,7 +269,7 @@ internal static class RuleBasedSummarizer
             if (msg.Role != ChatRole.User && msg.Role != ChatRole.Assistant)
                 continue;
 
-            var content = msg.Content;
+            var content = ConversationSummarizer.ScrubSecrets(msg.Content);
             if (string.IsNullOrWhiteSpace(content))
                 continue;
 
@@ -298,9 +298,10 @@ internal static class RuleBasedSummarizer
             {
                 // The topic is cut to 100 characters plus "..." so a long first message does not
                 // bloat the narrative.
-                var topic = firstUser.Content.Length > 100
-                    ? firstUser.Content[..100] + "..."
-                    : firstUser.Content;
+                var firstContent = ConversationSummarizer.ScrubSecrets(firstUser.Content) ?? string.Empty;
+                var topic = firstContent.Length > 100
+                    ? firstContent[..100] + "..."
+                    : firstContent;
                 narrative = $"The conversation continued with topics including: {topic}";
             }
         }
