@@ -154,9 +154,9 @@ public static class LocalizationTraversal
                 // to its real location. The real path is also the cycle key, so two spellings of
                 // one file are read only once.
                 string real = CanonicalPath.ResolveRealPath(candidate);
-                if (real is null || !visited.Add(real))
+                if (real is null || !CanonicalPath.IsContainedWithin(real, root) || !visited.Add(real))
                 {
-                    continue; // doesn't exist, or already in the set (cycle guard)
+                    continue; // doesn't exist, resolves outside the root, or already in the set (cycle guard)
                 }
 
                 byte[] targetBytes;
