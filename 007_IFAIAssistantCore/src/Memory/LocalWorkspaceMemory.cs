@@ -574,7 +574,7 @@ public class LocalWorkspaceMemory : IWorkspaceMemory
                         // lower-cased, with trailing asterisks stripped. For example, "**Status:**
                         // done" gives key "status" and value "done".
                         var key = trimmed.Substring(2, colonIdx - 2).ToLowerInvariant().TrimEnd('*');
-                        var value = trimmed[(colonIdx + 1)..].Trim();
+                        var value = trimmed[(colonIdx + 1)..].TrimStart('*').Trim();
                         
                         switch (key)
                         {
