@@ -38,13 +38,16 @@ internal static class PathPolyfills
         // "/a/b" against base "/a/" yields "b".
         var targetUri = new Uri(path);
 
-        // If the schemes differ (e.g., different drives on Windows), we can't compute relative path
+        // If the schemes differ, we can't compute relative path
         if (baseUri.Scheme != targetUri.Scheme)
             return path;
 
         // MakeRelativeUri escapes characters such as spaces; unescaping restores them, e.g.
         // "my%20file.txt" becomes "my file.txt".
         var relativeUri = baseUri.MakeRelativeUri(targetUri);
+        // An absolute result (e.g., different drives on Windows) means no relative path exists
+        if (relativeUri.IsAbsoluteUri)
+            return path;
         var relativePath = Uri.UnescapeDataString(relativeUri.ToString());
 
         // Convert forward slashes back to platform-appropriate separator
