@@ -93,7 +93,9 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
     /// </summary>
     private async Task SpeakStreamingWithBufferAsync(IAsyncEnumerable<string> textStream, CancellationToken cancellationToken)
     {
-        _stopCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        var stopCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        var stopToken = stopCts.Token;
+        _stopCts = stopCts;
         _isSpeaking = true;
 
         var prefetchQueue = new ConcurrentQueue<Task<byte[]>>(); // Prefetched synthesis tasks (chunker → synthesizer)
@@ -127,7 +129,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
             {
                 // Loop ends when stop is requested, or when the text stream is done and no
                 // synthesis task is left to await.
-                while (!_stopCts.Token.IsCancellationRequested)
+                while (!stopToken.IsCancellationRequested)
                 {
                     if (prefetchQueue.TryDequeue(out var synthesizeTask))
                     {
@@ -156,7 +158,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
                     {
                         // Polling delay while text is still arriving. It takes the stop token, so
                         // a stop throws here and ends the drain task as cancelled.
-                        await Task.Delay(10, _stopCts.Token);
+                        await Task.Delay(10, stopToken);
                     }
                     else
                     {
@@ -166,14 +168,14 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
                     }
                 }
                 _logger.LogDebug("[Speech] Drain task complete, {Count} audio chunks enqueued", audioChunkIndex);
-            }, _stopCts.Token);
+            }, stopToken);
 
             // Collect text chunks and start synthesis immediately (prefetch)
             var fullTextBuffer = _options.Mode == ChunkingMode.None
                 ? new System.Text.StringBuilder()
                 : null;
 
-            await foreach (var chunk in textStream.WithCancellation(_stopCts.Token))
+            await foreach (var chunk in textStream.WithCancellation(stopToken))
             {
                 if (_options.Mode == ChunkingMode.None)
                 {
@@ -196,7 +198,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
                         ChunkStarting?.Invoke(this, new SpeechChunkEventArgs(textChunk, chunkIndex));
 
                         // Start synthesis immediately (fire and forget)
-                        var synthesizeTask = _tts.SynthesizeToAudioAsync(textChunk, _stopCts.Token);
+                        var synthesizeTask = _tts.SynthesizeToAudioAsync(textChunk, stopToken);
 
                         // Queue for playback (will be played in order)
                         prefetchQueue.Enqueue(synthesizeTask);
@@ -229,7 +231,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
                 var preview = remainingText.Length > 50 ? remainingText.Substring(0, 50) : remainingText;
                 _logger.LogDebug("[Speech] Final chunk {Index} ({Length} chars): \"{Preview}...\"", chunkIndex, remainingText.Length, preview);
                 ChunkStarting?.Invoke(this, new SpeechChunkEventArgs(remainingText, chunkIndex, true));
-                var finalTask = _tts.SynthesizeToAudioAsync(remainingText, _stopCts.Token);
+                var finalTask = _tts.SynthesizeToAudioAsync(remainingText, stopToken);
                 prefetchQueue.Enqueue(finalTask);
                 _logger.LogDebug("[Speech] Final chunk {Index} queued for synthesis", chunkIndex);
                 ChunkCompleted?.Invoke(this, new SpeechChunkEventArgs(remainingText, chunkIndex, true));
@@ -250,7 +252,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
 
             // Signal completion of all chunks and wait for playback to finish
             _streamingPlayer.CompleteStreaming();
-            await _streamingPlayer.WaitForCompletionAsync(_stopCts.Token);
+            await _streamingPlayer.WaitForCompletionAsync(stopToken);
 
             _logger.LogDebug("[Speech] Playback complete");
 
@@ -268,8 +270,9 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
             // Whatever ends the run, the flag and the linked token source are reset, so a later
             // StopAsync finds no source to cancel.
             _isSpeaking = false;
-            _stopCts?.Dispose();
-            _stopCts = null;
+            Interlocked.CompareExchange(ref _stopCts, null, stopCts);
+            stopCts.Cancel();
+            stopCts.Dispose();
         }
     }
 
