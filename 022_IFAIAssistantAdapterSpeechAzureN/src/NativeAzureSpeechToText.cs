@@ -85,15 +85,22 @@ namespace IF.AI.Assistant.Adapter.Speech.Azure.Native
 
             var tcs = new TaskCompletionSource<SpeechRecognitionResult>();
 
-            // Completing this source does not stop the SDK call, because the method returns the
-            // awaited SDK result, not this task; cancellation shows no effect until recognition
-            // ends on its own.
+            // Completing this source ends the wait early, so the method returns a cancelled
+            // result without waiting for the SDK call to finish.
             using (cancellationToken.Register(() => tcs.TrySetResult(
                 SpeechRecognitionResult.Cancelled("Recognition was cancelled"))))
             {
                 try
                 {
-                    var result = await recognizer.RecognizeOnceAsync().ConfigureAwait(false);
+                    var recognizeTask = recognizer.RecognizeOnceAsync();
+                    var completed = await Task.WhenAny(recognizeTask, tcs.Task).ConfigureAwait(false);
+                    if (completed == tcs.Task)
+                    {
+                        _ = recognizeTask.ContinueWith(t => _ = t.Exception, TaskContinuationOptions.OnlyOnFaulted);
+                        return await tcs.Task.ConfigureAwait(false);
+                    }
+
+                    var result = await recognizeTask.ConfigureAwait(false);
 
                     switch (result.Reason)
                     {
