@@ -35,11 +35,12 @@ public static class ConsoleShellFeatureExtensions
         // configuration keep those defaults.
         configuration.Bind(options);
 
-        // WorkspacePath is not copied across, so a configured path is ignored here and the first
-        // registered workspace's path is filled in later.
+        // WorkspacePath is copied across; when it is empty, the first registered workspace's
+        // path is filled in later.
         return services.AddConsoleShell(a =>
         {
             a.Title = options.Title;
+            a.WorkspacePath = options.WorkspacePath;
             a.HelpText = options.HelpText;
             a.Prompt = options.Prompt;
             a.GoodbyeMessage = options.GoodbyeMessage;
@@ -96,7 +97,7 @@ public static class ConsoleShellFeatureExtensions
             var hatRack = sp.GetService<IHatRack>(); // Optional
             var sessionManager = sp.GetService<ISessionManager>(); // Optional
 
-            // Spawn a train rooted at the first registered workspace.
+            // Spawn a train rooted at the workspace matching the configured path, else the first registered one.
             var workspaceManager = sp.GetService<IUnifiedWorkspaceManager>()
                 ?? throw new InvalidOperationException(
                     "ConsoleShell requires an IUnifiedWorkspaceManager. Register one via AddWorkspace() before AddConsoleShell().");
@@ -121,7 +122,10 @@ public static class ConsoleShellFeatureExtensions
                     + "hook instead of the DI factory.");
             }
             // Empty workspace list is a configuration error, not a silent fallback.
-            var ws = workspaces.FirstOrDefault()
+            var ws = (string.IsNullOrEmpty(opts.WorkspacePath)
+                    ? null
+                    : workspaces.FirstOrDefault(w => string.Equals(w.Path, opts.WorkspacePath, StringComparison.Ordinal)))
+                ?? workspaces.FirstOrDefault()
                 ?? throw new InvalidOperationException(
                     "ConsoleShell requires at least one registered workspace. " +
                     "Configure AutoRegister in workspaces config or call RegisterExternalAsync.");
