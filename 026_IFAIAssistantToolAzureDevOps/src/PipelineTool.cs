@@ -293,9 +293,13 @@ public sealed class PipelineTool : BaseTool<PipelineParameters>
     {
         try
         {
-            // Reads "state", not "status", from the run response; an error object gives Run ID 0
-            // and an empty state.
-            var id = result.RootElement.TryGetProperty("id", out var idP) ? idP.GetInt32() : 0;
+            // Reads "state", not "status", from the run response; a reply without an "id" is
+            // reported as a failure.
+            if (!result.RootElement.TryGetProperty("id", out var idP))
+            {
+                return ToolResult.Failure("Pipeline run was not accepted: " + result.RootElement.GetRawText());
+            }
+            var id = idP.GetInt32();
             var statusStr = result.RootElement.TryGetProperty("state", out var stateP) ? stateP.GetString() : "";
 
             return ToolResult.Success($"Pipeline run started. Run ID: {id}, State: {statusStr}");
@@ -303,7 +307,7 @@ public sealed class PipelineTool : BaseTool<PipelineParameters>
         catch
         {
             // Reached only when parsing fails, so this text does not prove the run was accepted.
-            return ToolResult.Success("Pipeline run triggered.");
+            return ToolResult.Failure("Pipeline run result could not be read.");
         }
     }
 }
