@@ -277,7 +277,7 @@ public class VoiceFeature : AssistantFeatureBase
         var userMemory = services.GetService<IUserMemory>();
         // The profile may be null here, in which case the mapping decides the locale from a null
         // language.
-        var speechLocale = VoiceTool.MapLanguageToSpeechLocale(userMemory?.Profile.PreferredLanguage);
+        var speechLocale = VoiceTool.MapLanguageToSpeechLocale(userMemory?.Profile?.PreferredLanguage);
 
         try
         {
