@@ -54,13 +54,12 @@ public static class AzureDevOpsServiceExtensions
 
         services.AddSingleton(config);
         services.AddSingleton<AzureDevOpsToolsFactory>();
-        // Registered as IEnumerable<ITool>, while the resolver below asks for
-        // IReadOnlyList<ITool>.
+        // Registered as IEnumerable<ITool>, which the resolver below asks for.
         services.AddSingleton<IEnumerable<ITool>>(sp =>
             sp.GetRequiredService<AzureDevOpsToolsFactory>().CreateTools());
         // Resolves to only the first tool, and to null when the list is empty.
         services.AddSingleton<ITool>(sp =>
-            sp.GetRequiredService<IReadOnlyList<ITool>>().FirstOrDefault()!);
+            sp.GetRequiredService<IEnumerable<ITool>>().FirstOrDefault()!);
 
         return services;
     }
