@@ -261,9 +261,11 @@ public sealed class PipelineTool : BaseTool<PipelineParameters>
     {
         try
         {
-            // An error wrapper has no id or state, so a failed call still reads "Run ID: 0" under
-            // a success result.
-            var id = result.RootElement.TryGetProperty("id", out var iid) ? iid.GetInt32() : 0;
+            // An error wrapper has no id or state, so a reply without an id is reported as a
+            // failure with the raw response.
+            if (!result.RootElement.TryGetProperty("id", out var iid))
+                return ToolResult.Failure($"Pipeline run failed: {result.RootElement.GetRawText()}");
+            var id = iid.GetInt32();
             var state = result.RootElement.TryGetProperty("state", out var s) ? s.GetString() : "";
             return ToolResult.Success($"Pipeline run started. Run ID: {id}, State: {state}");
         }
