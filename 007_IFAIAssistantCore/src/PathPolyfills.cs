@@ -34,8 +34,10 @@ internal static class PathPolyfills
 		var baseUri = new Uri(relativeTo);
 		var pathUri = new Uri(path);
 
-		// Paths of different schemes have no relative form, so the absolute target is returned.
-		if (baseUri.Scheme != pathUri.Scheme) return path;
+		// Paths of different schemes or roots (drives on Windows) have no relative form, so the
+		// absolute target is returned.
+		if (baseUri.Scheme != pathUri.Scheme ||
+			!string.Equals(Path.GetPathRoot(relativeTo), Path.GetPathRoot(path), StringComparison.OrdinalIgnoreCase)) return path;
 
 		var relativeUri = baseUri.MakeRelativeUri(pathUri);
 		// Uri escapes characters such as spaces, so the result is unescaped back to a file path.
