@@ -29,6 +29,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     private readonly AssistantOptions _options = new();
     private string? _promptBeforeTools;
     private string? _promptWithTools;
+    private IModelLadder? _synthesizedLadder;
     private IPersonalityProvider _personalityProvider = new DefaultPersonalityProvider();
     private readonly AssistantBuilderState _state = new();
     private IAssistantBackend? _backend;
@@ -495,6 +496,8 @@ public sealed class AssistantBuilder : IAssistantBuilder
         // single-backend ladder wraps _backend so downstream stages route uniformly through
         // the ladder.
         var modelLadder = _state.ModelLadder;
+        if (ReferenceEquals(modelLadder, _synthesizedLadder))
+            modelLadder = null;
         if (modelLadder is not null)
         {
             // When a ladder was selected through the provider sub-builder, its Local-tier backend
@@ -508,9 +511,10 @@ public sealed class AssistantBuilder : IAssistantBuilder
         else if (_backend is not null)
         {
             // The same backend fills all three ladder slots, so every tier routes to it. The
-            // synthesized ladder is written back into the shared state, so any later PrepareBuild
-            // on this builder takes the ladder branch above.
+            // synthesized ladder is written back into the shared state, and a later PrepareBuild
+            // on this builder synthesizes it again from the current backend.
             var synth = new ModelLadder(_backend, _backend, _backend);
+            _synthesizedLadder = synth;
             _state.ModelLadder = synth;
             modelLadder = synth;
         }
