@@ -52,7 +52,7 @@ internal static class RuleBasedSummarizer
             // recorded as a speaker's decision.
             if (msg.Role != ChatRole.User && msg.Role != ChatRole.Assistant) continue;
 
-            var content = msg.Content;
+            var content = ConversationSummarizer.ScrubSecrets(msg.Content);
             if (string.IsNullOrWhiteSpace(content)) continue;
 
             // Attribute to speaker
@@ -88,9 +88,10 @@ internal static class RuleBasedSummarizer
             var lastUserMsg = messages.FirstOrDefault(m => m.Role == ChatRole.User);
             if (lastUserMsg is not null)
             {
-                var topicSnippet = lastUserMsg.Content.Length > 100
-                    ? lastUserMsg.Content.Substring(0, 100) + "..."
-                    : lastUserMsg.Content;
+                var userContent = ConversationSummarizer.ScrubSecrets(lastUserMsg.Content) ?? string.Empty;
+                var topicSnippet = userContent.Length > 100
+                    ? userContent.Substring(0, 100) + "..."
+                    : userContent;
                 // The narrative is replaced, not appended, whenever a user message exists, so an
                 // earlier narrative survives only when the batch has none.
                 narrative = $"The conversation continued with topics including: {topicSnippet}";
