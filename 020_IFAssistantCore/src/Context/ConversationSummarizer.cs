@@ -184,7 +184,7 @@ public sealed class ConversationSummarizer : IConversationSummarizer
         @"|(?:eyJ[A-Za-z0-9_-]{10,}\.eyJ[A-Za-z0-9_-]{10,}\.?[A-Za-z0-9_-]*)" +  // JWTs (with optional signature)
         @"|(?:sk-[a-zA-Z0-9]{20,})" +                  // OpenAI API keys
         @"|(?:ghp_[a-zA-Z0-9]{36})" +                   // GitHub PATs
-        @"|(?:(?:password|secret|token|api_key|apikey)\s*[:=]\s*[""']?\S{8,})",  // key=value secrets
+        @"|(?i:(?:password|secret|token|api_key|apikey)\s*[:=]\s*[""']?\S{8,})",  // key=value secrets
         RegexOptions.Compiled);
 
     /// <summary>
