@@ -281,7 +281,9 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
     /// </summary>
     private async Task SpeakStreamingSequentialAsync(IAsyncEnumerable<string> textStream, CancellationToken cancellationToken)
     {
-        _stopCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        var stopCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        var stopToken = stopCts.Token;
+        _stopCts = stopCts;
         _isSpeaking = true;
 
         var chunkQueue = new BlockingCollection<(string text, int index, bool isFinal)>(new ConcurrentQueue<(string, int, bool)>());
@@ -297,7 +299,7 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
             {
                 try
                 {
-                    await CollectAndChunkAsync(textStream, chunkQueue, _stopCts.Token);
+                    await CollectAndChunkAsync(textStream, chunkQueue, stopToken);
                 }
                 catch (OperationCanceledException)
                 {
@@ -315,14 +317,14 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
                     // end even when chunking failed or was cancelled.
                     chunkQueue.CompleteAdding();
                 }
-            }, _stopCts.Token);
+            }, stopToken);
 
             // Start synthesizer task - converts text to audio
             var synthesizerTask = Task.Run(async () =>
             {
                 try
                 {
-                    await SynthesizeChunksAsync(chunkQueue, audioQueue, _stopCts.Token);
+                    await SynthesizeChunksAsync(chunkQueue, audioQueue, stopToken);
                 }
                 catch (OperationCanceledException)
                 {
@@ -338,10 +340,10 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
                     // queue drains.
                     synthesizerComplete = true;
                 }
-            }, _stopCts.Token);
+            }, stopToken);
 
             // Playback on main task
-            await PlayAudioQueueAsync(audioQueue, () => synthesizerComplete, _stopCts.Token);
+            await PlayAudioQueueAsync(audioQueue, () => synthesizerComplete, stopToken);
 
             await Task.WhenAll(chunkerTask, synthesizerTask);
 
@@ -362,8 +364,9 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
         {
             _isSpeaking = false;
             chunkQueue.Dispose();
-            _stopCts?.Dispose();
-            _stopCts = null;
+            Interlocked.CompareExchange(ref _stopCts, null, stopCts);
+            stopCts.Cancel();
+            stopCts.Dispose();
         }
     }
 
