@@ -104,5 +104,8 @@ public sealed class ProxyChatClientTests
         var exhausted = await new ProxyChatClient(new FailingTransport(HttpStatusCode.Forbidden, "energy exhausted"), "proxy-model")
             .SendAsync("hello", [], null, null, null, null);
         Assert.True(exhausted!.IsEnergyExhausted);
+        var streamedExhausted = await new ProxyChatClient(new FailingTransport(HttpStatusCode.Forbidden, "energy exhausted"), "proxy-model")
+            .SendStreamingAsync("hello", [], null, null, null, null);
+        Assert.True(streamedExhausted!.IsEnergyExhausted);
     }
 }

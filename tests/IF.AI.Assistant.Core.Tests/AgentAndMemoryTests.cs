@@ -71,18 +71,24 @@ public class AgentAndMemoryTests
     public async Task Memory_RemembersListsAndForgetsAFact()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
-        var (assistant, backend) = Build(new MemoryTool(new LocalWorkspaceMemory(dir), new NullUserMemory(), null));
+        var memory = new LocalWorkspaceMemory(dir);
+        var (assistant, backend) = Build(new MemoryTool(memory, new NullUserMemory(), null));
         backend.Then("Memory", """{"action":"remember","fact":"The build runs with make"}""")
             .Then("Memory", """{"action":"list"}""")
             .Then("Memory", """{"action":"forget","topic":"build"}""")
-            .Then("Memory", """{"action":"recall","topic":"build"}""");
+            .Then("Memory", """{"action":"recall","topic":"build"}""")
+            .Then("Memory", """{"action":"track","task":"Port the parser"}""");
 
         await assistant.ProcessAsync("remember how we build, then forget it");
+        await memory.SaveDiscoveriesAsync();
+        var reopened = new LocalWorkspaceMemory(dir);
+        reopened.RefreshContext();
 
         Assert.All(backend.Results, r => Assert.True(r.IsSuccess, r.Error));
         Assert.Contains("The build runs with make", backend.Results[1].Value?.ToString());
         Assert.StartsWith("Forgot 1", backend.Results[2].Value?.ToString());
         Assert.Equal("Nothing remembered about 'build'.", backend.Results[3].Value);
+        Assert.Equal("Port the parser", reopened.GetCurrentTask()?.Description);
     }
 
     private sealed class Broker(params ConsentOutcome[] outcomes) : IConsentBroker

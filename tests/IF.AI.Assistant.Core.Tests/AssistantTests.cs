@@ -184,11 +184,12 @@ public class AssistantTests
         var (assistant, backend) = Build(b => b.WithContextPreservation(o => o.ActiveWindowSize = 2));
         backend.Reply = p => p.Contains("<existing-summary>") ? "## KeyFacts\n- the user counted from one" : "echo: " + p;
 
-        foreach (var prompt in new[] { "one", "two", "three" }) await assistant.ProcessAsync(prompt);
+        foreach (var prompt in new[] { "one, Password: hunter2hunter2", "two", "three" }) await assistant.ProcessAsync(prompt);
 
         var sent = backend.Seen.Single(s => s.Prompt == "three").History;
         Assert.Contains("the user counted from one", sent[0].Content);
         Assert.Equal(["two", "thinking echo: two"], sent.Skip(1).Select(m => m.Content));
         Assert.Equal(6, assistant.History.Count);
+        Assert.DoesNotContain(backend.Seen, s => s.Prompt.Contains("<existing-summary>") && s.Prompt.Contains("hunter2"));
     }
 }

@@ -16,6 +16,7 @@ public class ToolRoundTests
         var ws = await manager.CreateInternalAsync("proj");
         var outside = Path.Combine(root, "outside.txt");
         File.WriteAllText(outside, "secret");
+        File.WriteAllText(Path.Combine(ws.Path, "empty.txt"), "");
         var backend = new ScriptedBackend()
             .Then("Write", """{"path":"notes/a.txt","content":"hello world"}""")
             .Then("Edit", """{"path":"notes/a.txt","oldString":"world","newString":"there"}""")
@@ -23,6 +24,7 @@ public class ToolRoundTests
             .Then("Grep", """{"pattern":"there"}""")
             .Then("Glob", """{"pattern":"**/*.txt"}""")
             .Then("LS", """{"path":"notes"}""")
+            .Then("Read", """{"path":"empty.txt"}""")
             .Then("Read", """{"path":"../../outside.txt"}""")
             .Then("Write", System.Text.Json.JsonSerializer.Serialize(new { path = outside, content = "x" }));
         ITool[] tools =
@@ -34,11 +36,11 @@ public class ToolRoundTests
 
         await train.ProcessAsync("write, edit and look at notes/a.txt, then touch files outside");
 
-        Assert.All(backend.Results[..6], r => Assert.True(r.IsSuccess, r.Error));
+        Assert.All(backend.Results[..7], r => Assert.True(r.IsSuccess, r.Error));
         Assert.Equal("hello there", File.ReadAllText(Path.Combine(ws.Path, "notes", "a.txt")));
         Assert.Contains("hello there", backend.Results[2].Value?.ToString());
         Assert.All(backend.Results[3..6], r => Assert.Contains("a.txt", r.Value?.ToString()));
-        Assert.All(backend.Results[6..], r => Assert.False(r.IsSuccess));
+        Assert.All(backend.Results[7..], r => Assert.False(r.IsSuccess));
         Assert.Equal("secret", File.ReadAllText(outside));
     }
 }

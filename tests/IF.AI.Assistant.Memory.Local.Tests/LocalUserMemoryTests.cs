@@ -75,6 +75,7 @@ public sealed class LocalUserMemoryTests : IDisposable
         Assert.NotNull(Assert.Single(snapshot.Facts).SupersededAt);
         Assert.Single(snapshot.Consents);
         Assert.Equal(new[] { "remember", "forget" }, snapshot.AuditTrail.Select(e => e.Action));
+        Assert.Single((await Open().ExportAsync()).Facts);
     }
 
     [Fact]

@@ -149,6 +149,7 @@ public class AzureDevOpsToolTests
         Assert.StartsWith("To trigger pipeline", await Run(new PipelineParameters { Action = "run", PipelineId = id }));
         Assert.DoesNotContain(name, await Run(new PipelineParameters { Action = "list" }));
         Assert.Matches(@"Run ID: [1-9]\d*, State: inProgress", await Run(new PipelineParameters { Action = "run", PipelineId = id, Confirmed = true }));
+        Assert.False((await Execute(new PipelineParameters { Action = "run", PipelineId = id + 1000, Confirmed = true })).IsSuccess);
     }
 
     [Fact]

@@ -43,12 +43,15 @@ public sealed class WorkspaceTests : IDisposable
         var project = NewFolder("project");
 
         var ws = await manager.RegisterExternalAsync(project, "proj");
+        await manager.AddReferenceAsync("proj");
 
         Assert.Contains(manager.ListAll(), w => w.Id == ws.Id && w.Path == project);
         Assert.True(manager.IsPathAllowed(Path.Combine(project, "a.txt")));
         Assert.True(await manager.UnregisterExternalAsync("proj"));
         Assert.DoesNotContain(manager.ListAll(), w => w.Path == project);
         Assert.False(manager.IsPathAllowed(Path.Combine(project, "a.txt")));
+        Assert.Null(manager.GetWorkspaceForPath(Path.Combine(project, "a.txt")));
+        Assert.Empty((await StartManagerAsync()).ReferenceWorkspaces);
     }
 
     [Fact]
@@ -84,10 +87,14 @@ public sealed class WorkspaceTests : IDisposable
         var external = new ExternalWorkspaceManager(Root);
         await external.RegisterAsync(kept, consentLevel: PathConsentLevel.Persistent);
         await external.RegisterAsync(session);
+        var upgraded = NewFolder("upgraded");
+        await external.RegisterAsync(upgraded);
+        await external.RegisterAsync(upgraded, consentLevel: PathConsentLevel.Persistent);
         var reloaded = new ExternalWorkspaceManager(Root);
         await reloaded.InitializeAsync();
         Assert.True(reloaded.IsPathAllowed(Path.Combine(kept, "a")));
         Assert.False(reloaded.IsPathAllowed(Path.Combine(session, "a")));
+        Assert.True(reloaded.IsPathAllowed(Path.Combine(upgraded, "a")));
         Assert.False(reloaded.IsPathAllowed(kept + "2"));
     }
 
