@@ -1,7 +1,7 @@
 namespace IF.AI.Assistant.Abstractions;
 
 /// <summary>
-/// The operating state of an assistant (SP-050, SO-1).
+/// The operating state of an assistant.
 /// Operator-controllable surface consumed by TUI, Launcher, API, Platform App.
 /// </summary>
 public enum AssistantState

@@ -69,7 +69,7 @@ public interface IAssistant
 	void ClearHistory();
 
 	/// <summary>
-	/// SP-059 T-059-022. Replace the in-memory <see cref="ChatMessage"/>
+	/// Replace the in-memory <see cref="ChatMessage"/>
 	/// buffer with the supplied list and stamp <see cref="ConversationId"/>
 	/// with <paramref name="conversationId"/>. Used by the TUI restore
 	/// prompt at session open to populate the in-memory buffer from the
@@ -78,7 +78,7 @@ public interface IAssistant
 	/// rows into <see cref="ChatMessage"/> instances.
 	/// </summary>
 	/// <param name="messages">Ordered messages to install (oldest first).</param>
-	/// <param name="conversationId">SP-059 conversation id this snapshot belongs to.</param>
+	/// <param name="conversationId">Conversation id this snapshot belongs to.</param>
 	void RestoreHistory(IEnumerable<ChatMessage> messages, string conversationId);
 
 	/// <summary>
@@ -88,7 +88,7 @@ public interface IAssistant
 	bool UndoLast();
 
 	/// <summary>
-	/// The Gestalt's current conversation id (SP-059). Stamped on every
+	/// The Gestalt's current conversation id. Stamped on every
 	/// signal-side telemetry event upstream so the API consumer can correlate
 	/// turns into a single conversation. Null when the Gestalt has not yet
 	/// been assigned a conversation id (e.g. immediately after
@@ -111,8 +111,8 @@ public interface IAssistant
 
 	/// <summary>
 	/// Creates a scoped execution context using a named provider with runtime context-in-prompt.
-	/// Combines both systems: the provider's context is included in the system prompt (SP-015),
-	/// AND ambient runtime context is merged at the boundary via XmlContextProvider (SP-043).
+	/// Combines both systems: the provider's context is included in the system prompt,
+	/// AND ambient runtime context is merged at the boundary via XmlContextProvider.
 	/// </summary>
 	/// <param name="key">Context provider key to register for this scope.</param>
 	/// <param name="context">Runtime context to pass through to AmbientContext.</param>
@@ -147,43 +147,41 @@ public interface IAssistant
 	#region SP-050: Assistant Accessible Commands
 
 	/// <summary>
-	/// Current operating state (SP-050).
+	/// Current operating state.
 	/// </summary>
 	AssistantState State { get; }
 
 	/// <summary>
-	/// Queued inputs waiting to run. Empty when idle and nothing queued
-	/// (SP-050).
+	/// Queued inputs waiting to run. Empty when idle and nothing queued.
 	/// </summary>
 	IReadOnlyList<ChatMessage> QueuedInputs { get; }
 
 	/// <summary>
 	/// Fires whenever the assistant's state transitions or the queue
-	/// changes (SP-050).
+	/// changes.
 	/// </summary>
 	event EventHandler<QueueStateChangedEventArgs>? QueueStateChanged;
 
 	/// <summary>
 	/// Enqueue user input. Returns immediately; the queued prompt runs when
-	/// the current operation completes (SP-050). Messages are re-evaluated at
+	/// the current operation completes. Messages are re-evaluated at
 	/// dequeue against the live assistant state.
 	/// </summary>
 	Task<string> EnqueueInputAsync(ChatMessage message, CancellationToken cancellationToken = default);
 
 	/// <summary>
-	/// Interrupt the current operation with a reason (SP-050). Does not flush
+	/// Interrupt the current operation with a reason. Does not flush
 	/// the queue.
 	/// </summary>
 	void Interrupt(InterruptReason reason, string? detail = null);
 
 	/// <summary>
-	/// Interrupt and flush the queue (SP-050).
+	/// Interrupt and flush the queue.
 	/// </summary>
 	void InterruptAndFlush(InterruptReason reason, string? detail = null);
 
 	/// <summary>
-	/// Async variant of <see cref="InterruptAndFlush(InterruptReason, string)"/>
-	/// (SP-050).
+	/// Async variant of <see cref="InterruptAndFlush(InterruptReason, string)"/>.
 	/// </summary>
 	Task InterruptAndFlushAsync(InterruptReason reason, string? detail = null);
 

@@ -34,7 +34,7 @@ public interface IAssistantBackend
 	/// <remarks>
 	/// Required by the contract so the streaming-frames path can detect
 	/// multimodal requests and route them through the multimodal stream
-	/// rather than stringifying the parts (SP-040 §Sub-task 1).
+	/// rather than stringifying the parts.
 	/// Implementations that do not have a native multimodal streaming path
 	/// should fall back to a per-boundary non-streaming call and yield the
 	/// assembled text as a single token, so the frames path stays

@@ -3,7 +3,7 @@ using IF.AI.Assistant.Abstractions.FileSystem;
 namespace IF.AI.Assistant.Abstractions;
 
 /// <summary>
-/// Mind: user-scoped panel of trains (SP-050).
+/// Mind: user-scoped panel of trains.
 /// Lifetime: per-application-session.
 /// One instance per (user, application session).
 /// </summary>
@@ -51,7 +51,7 @@ public interface IAssistantMind : IDisposable
 	#region Catalog snapshot
 
 	/// <summary>
-	/// Snapshot of the catalog grouped by category — BGGs (build tools / libraries), compilers / languages, active trains, conceptual workspace conventions (SP-050).
+	/// Snapshot of the catalog grouped by category — BGGs (build tools / libraries), compilers / languages, active trains, conceptual workspace conventions.
 	/// Refresh on demand via a Mind-level 'catalog' tool.
 	/// </summary>
 	IReadOnlyList<TrainCatalogEntry> Catalog { get; }

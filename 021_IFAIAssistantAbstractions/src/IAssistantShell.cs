@@ -5,7 +5,7 @@ namespace IF.AI.Assistant.Abstractions;
 /// <summary>
 /// The public contract that shells (console, native-GUI, Zone WebView, lone mic) depend on.
 /// Each shell holds an <c>IAssistantShell</c>; switching backends (Echo / Ollama /
-/// LlamaSharp / cloud) genuinely affects the shell (SP-018 T-018-008.480).
+/// LlamaSharp / cloud) genuinely affects the shell.
 /// </summary>
 public interface IAssistantShell : IDisposable
 {
@@ -46,7 +46,7 @@ public interface IAssistantShell : IDisposable
 	/// conversation. Honest non-streaming path; the desktop
 	/// "Start a New Conversation" intent calls this rather than
 	/// <see cref="ClearHistory"/> (which leaves the Gestalt resuming the
-	/// old conversation id). SP-063 REQ-SP063-024.
+	/// old conversation id).
 	/// </summary>
 	Task NewSessionAsync(CancellationToken ct = default);
 
@@ -57,7 +57,7 @@ public interface IAssistantShell : IDisposable
 	bool UndoLast();
 
 	/// <summary>
-	/// SP-059 T-059-022. On session open resolve our own workspace fingerprint
+	/// On session open resolve our own workspace fingerprint
 	/// (via <see cref="IF.AI.Assistant.Abstractions.FileSystem.IUnifiedWorkspaceManager.ListAllAsync"/>),
 	/// ask <see cref="ISessionRestoreCoordinator.FindRestorableAsync"/> for the
 	/// most-recent live conversation in that workspace, and if found fire
@@ -68,7 +68,7 @@ public interface IAssistantShell : IDisposable
 	/// fresh workspace, or the soft-split guard fired).
 	///
 	/// <para>
-	/// <b>Wire only, do not start PSIA.</b> Per SP-059 §3: this method does
+	/// <b>Wire only, do not start PSIA.</b> This method does
 	/// not eagerly start PSIA. The PSIA is started lazily on the first real
 	/// prompt, inside <see cref="ProcessStreamingAsync"/> /
 	/// <see cref="ProcessAsync"/>.

@@ -10,8 +10,6 @@ namespace IF.AI.Assistant.Abstractions;
 /// (<c>AssistantBridge.UpdateBackendAsync</c>) can opt in to this single
 /// setter without disturbing the adapter's generic option surface, which is
 /// otherwise an empty <c>IReadOnlyList&lt;ConfigurationOption&gt;</c> for v1.
-///
-/// SP-048 REQ-SP048-006.
 /// </summary>
 public interface IConfigurableHistoryBackend
 {

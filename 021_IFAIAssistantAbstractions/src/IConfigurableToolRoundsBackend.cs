@@ -2,7 +2,7 @@ namespace IF.AI.Assistant.Abstractions;
 
 /// <summary>
 /// Contract for backends that accept a per-task tool-invocation round cap from
-/// the host (SP-046 REQ-006..REQ-012). Both adapters (SK and AF) implement
+/// the host. Both adapters (SK and AF) implement
 /// this; the bridge wires it via <c>ApplyPerTaskPolicy</c>.
 ///
 /// Adapters do not consult a budget — <see cref="MaxToolRounds"/> is set
@@ -16,7 +16,7 @@ public interface IConfigurableToolRoundsBackend
 	/// Maximum number of model→tool→model round-trips the adapter will allow
 	/// for one <c>ProcessAsync</c> / <c>ProcessStreamingAsync</c> call.
 	///
-	/// <para>Defaults to <c>10</c> (matches the pre-SP-046 hardcoded behaviour
+	/// <para>Defaults to <c>10</c> (matches the earlier hardcoded behaviour
 	/// in the SK adapter and the AF adapter's default). Each adapter's
 	/// invocation path reads this on demand; in practice the bridge sets it
 	/// before each call.</para>

@@ -52,13 +52,13 @@ public interface IModelLadder
 
 	/// <summary>
 	/// Returns the backend that would actually serve a ProcessImageAsync
-	/// call at the requested tier, resolved through SP-031's downward
+	/// call at the requested tier, resolved through the downward
 	/// fallback chain (cheap-model delegation).
 	///
 	/// The two chains fail independently: a medium slot that doesn't
 	/// support vision still resolves for text routing, but
 	/// <c>ProcessImageAsync</c> consults a parallel
-	/// vision-only chain so the placement gate, the SP-058
+	/// vision-only chain so the placement gate, the
 	/// leading-vision-anchor rule, and the static image prompt all check
 	/// against (and target) the actually-substitutable backend.
 	///

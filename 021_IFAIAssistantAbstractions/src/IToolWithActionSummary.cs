@@ -5,7 +5,6 @@ namespace IF.AI.Assistant.Abstractions;
 /// <summary>
 /// Opt-in capability: tools that implement this can return an AssistantAction
 /// for the activity feed without needing to reconstruct from ToolResult.Data.
-/// SP-031 REQ-SP031-028.
 /// </summary>
 public interface IToolWithActionSummary : ITool
 {

@@ -2,7 +2,7 @@ namespace IF.AI.Assistant.Abstractions;
 
 /// <summary>
 /// A tool whose <see cref="ParameterSchema"/> surfaces
-/// the schema the model was handed on <c>tools/list</c>. SP-040 §Sub-task 2.
+/// the schema the model was handed on <c>tools/list</c>.
 /// </summary>
 public interface IToolWithSchema : ITool
 {

@@ -6,11 +6,9 @@ namespace IF.AI.Assistant.Abstractions;
 /// Distinguished from <see cref="IAssistantBackend"/> so subsystems can probe
 /// at the type level rather than relying on non-obvious string checks inside
 /// the per-turn cleaner. Implemented by the SK adapter. The ModelLadder's
-/// downward fallback (SP-031) queries this marker to find a vision-capable
+/// downward fallback queries this marker to find a vision-capable
 /// underlying backend when the requested tier (e.g. Heavy → text-only
 /// OpenAIChatCompletionService) cannot honor an image part.
-///
-/// SP-040 REQ-SP040-066.
 /// </summary>
 public interface IVisionCapableBackend
 {

@@ -1,12 +1,12 @@
 namespace IF.AI.Assistant.Abstractions;
 
 /// <summary>
-/// Why an assistant's current operation was cut short (SP-050).
+/// Why an assistant's current operation was cut short.
 /// </summary>
 public enum InterruptReason
 {
 	/// <summary>
-	/// Wake-phrase detection (SP-051) detected the wake phrase during a response.
+	/// Wake-phrase detection detected the wake phrase during a response.
 	/// </summary>
 	WakePhrase,
 

@@ -20,7 +20,7 @@ public enum ResponseSource
 
 	/// <summary>
 	/// Legacy value retained on the enum but no longer produced by the
-	/// request pipeline since the response cache was removed (SP-069).
+	/// request pipeline since the response cache was removed.
 	/// Marked Obsolete so callers that pattern-match on it get a
 	/// compile-time signal that the value is dead; the enum keeps the
 	/// slot reserved so any persisted records (audit logs, hourglass
