@@ -40,7 +40,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     private Persona? _persona;
     private PersonalityContext? _personalityContext;
 
-    // Issue #244: cheap-first / expensive-escalate cascade hat rack
+    // Cheap-first / expensive-escalate cascade hat rack
     private IF.AI.Assistant.Abstractions.Roles.IHatRack? _hatRack;
 
     /// <summary>
@@ -60,7 +60,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     }
 
     /// <summary>
-    /// Selects a backend from the <see cref="BackendRegistry"/> (issue #263)
+    /// Selects a backend from the <see cref="BackendRegistry"/>
     /// and returns a provider-aware sub-builder that wraps this parent. Disabled
     /// backends, backends filtered by <see cref="BackendFilter"/>, and unknown
     /// selectors throw at resolve time.
@@ -99,7 +99,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     }
 
     /// <summary>
-    /// Configures the sink for tool-execution summaries (issue #214).
+    /// Configures the sink for tool-execution summaries.
     /// The core owns tool execution and is type-erased — the concrete
     /// audit path (e.g. CognitiveMesh preloop.jsonl) is supplied here.
     /// </summary>
@@ -267,7 +267,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     /// <summary>
     /// Injects the "quality-control" localization (QC) document from the workspace
     /// .context/ folder into WorkspaceRules, pinning the judgement language's SSOT as
-    /// first-class reference text (issues #257, #258, #261). No-op when the workspace has
+    /// first-class reference text. No-op when the workspace has
     /// no QC document or WorkspaceRules were already supplied explicitly (manual
     /// <see cref="WithWorkspaceRules"/> takes precedence).
     /// </summary>
@@ -378,7 +378,6 @@ public sealed class AssistantBuilder : IAssistantBuilder
     /// Enables the thinking channel for this assistant.
     /// When enabled, personality prompts will include instructions for the "thinking:"
     /// output channel, and the assistant will surface internal reasoning in responses.
-    /// Issue #127.
     /// </summary>
     /// <param name="enabled">Whether to enable the thinking channel (default: true).</param>
     /// <returns>The builder for chaining.</returns>
@@ -391,7 +390,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     /// <summary>
     /// Enables response channel parsing for this assistant.
     /// When enabled, model responses are parsed for optional [thinking]/[response]/[voice]/[memory]
-    /// channel markers (issue #126). Channels are purely additive — the API still receives
+    /// channel markers. Channels are purely additive — the API still receives
     /// the original unparsed output on the Response property.
     /// </summary>
     /// <param name="enabled">Whether to enable channel parsing (default: true).</param>
@@ -421,7 +420,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     }
 
     /// <summary>
-    /// Builds a per-agent cognitive mind (issue #134) that wraps this builder's backend
+    /// Builds a per-agent cognitive mind that wraps this builder's backend
     /// and composition dependencies. Every multi-agent host needs its own cognitive state —
     /// this is the per-agent unit. The returned AssistantMind owns an independent memory
     /// subsystem (when this builder was configured with context preservation).
@@ -430,7 +429,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     /// directory (<c>{MemoryBaseDir}/{userId}</c>).</param>
     /// <param name="mindOptions">Optional per-agent cognition settings (memory dir, idle
     /// budget, pruning horizon). Defaults are used when null.</param>
-    /// <param name="approvalManager">Optional approval manager for tool execution (issue #152).</param>
+    /// <param name="approvalManager">Optional approval manager for tool execution.</param>
     public IAssistantMind BuildMind(string userId = "default",
         AssistantMindOptions? mindOptions = null,
         ToolApprovalManager? approvalManager = null)
@@ -491,7 +490,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     /// </summary>
     private PreparedBuild PrepareBuild()
     {
-        // Resolve the provider-selected ladder (#263). When a ladder was supplied, the
+        // Resolve the provider-selected ladder. When a ladder was supplied, the
         // Local-tier backend becomes the backward-compat default; otherwise a bare
         // single-backend ladder wraps _backend so downstream stages route uniformly through
         // the ladder.
@@ -529,7 +528,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
         var logger = _loggerFactory.CreateLogger<Assistant>();
 
         // Apply behavioural provider customisations from `.WithTextToSpeech(...)` /
-        // `.WithReasoningEffort(...)` (issue #380).
+        // `.WithReasoningEffort(...)`.
         var voiceEnabledFromVoice = _state.TextToSpeech is not null;
         var thinkingEnabledFromEffort = _state.ThinkingChannelEnabled;
         // The thinking and voice flags are copied into a rebuilt personality context so the
@@ -600,7 +599,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
 
         // Prepare a per-workspace factory for the context preservation manager.
         // Each workspace gets an independently scoped manager so conversation
-        // summaries never blend across unrelated projects. Issue #134.
+        // summaries never blend across unrelated projects.
         Func<UnifiedWorkspace, ContextPreservationManager>? contextPreservationFactory = null;
         // A null ContextPreservation and one with Enabled false both leave the factory null, so no
         // preservation manager is created.
@@ -634,7 +633,7 @@ public sealed class AssistantBuilder : IAssistantBuilder
     }
 
     /// <summary>
-    /// Issue #291: generates tool-use instructions from an ordered set of tools for injection into the system prompt.
+    /// Generates tool-use instructions from an ordered set of tools for injection into the system prompt.
     /// Seeded sequence: (1) list available tools, (2) describe invocation shape.
     /// Model selects appropriate tool based on intent and required arguments.
     /// </summary>
@@ -682,7 +681,7 @@ public sealed class AssistantOptions
     /// </summary>
     public int MaxHistoryMessages { get; set; } = 20;
 
-    // ===== Issue #66: Ephemeral Context Persistence =====
+    // ===== Ephemeral Context Persistence =====
     /// <summary>
     /// Context persistence options. Configures automatic context capture,
     /// dormancy detection, and workspace context preservation.
@@ -716,25 +715,25 @@ public sealed class AssistantOptions
     public string? CloudBrainApiKey { get; set; }
 
     /// <summary>
-    /// Maximum output tokens per iteration. Issue #82.
+    /// Maximum output tokens per iteration.
     /// </summary>
     public int MaxOutputTokens { get; set; } = 16384;
 
     /// <summary>
     /// When true, the assistant publishes workspace context to AgentContext.EphemeralContexts.
     /// Enables downstream agents to see and respond to workspace structure, corrections, and patterns.
-    /// Issue #63: Personality & Workspace Awareness Chain.
+    /// Personality & Workspace Awareness Chain.
     /// </summary>
     public bool PublishWorkspaceContext { get; set; } = true;
 
     /// <summary>
     /// Workspace context publishing options (delta publishing, extended properties, etc.).
-    /// Issue #128: Workspace Context Publishing — RTF Source of Truth.
+    /// Workspace Context Publishing — RTF Source of Truth.
     /// </summary>
     public IF.AI.Assistant.Core.Context.WorkspaceContextOptions? WorkspaceContext { get; set; }
 
     /// <summary>
-    /// Whether to parse model responses for optional channel markers (issue #126).
+    /// Whether to parse model responses for optional channel markers.
     /// Channels are purely additive — disabling returns all raw output unchanged.
     /// </summary>
     public bool ChannelParsingEnabled { get; set; } = false;
@@ -749,7 +748,7 @@ public sealed class AssistantOptions
     /// <summary>
     /// Warning threshold for WarnOnHighInputSize diagnostics.
     /// Triggers when input_size / max_token_limit > threshold (default: 0.50).
-    /// Issue #381: Per-request model escalation diagnostics.
+    /// Per-request model escalation diagnostics.
     /// </summary>
     public double InputSizeEstimateWarningThresholdRatio { get; set; } = 0.5;
 

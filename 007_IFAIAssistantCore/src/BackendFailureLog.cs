@@ -13,7 +13,7 @@ namespace IF.AI.Assistant.Core;
 /// Builds a backend failure-log entry: the failed call's status, error code, and
 /// transient flag, paired with neighborhood evidence (attempt, backend, model,
 /// tier, latency) so a 400 tells an operator what the request actually looked
-/// like. See #2708.
+/// like.
 /// </summary>
 /// <remarks>
 /// The entry is split on purpose. The triage fields ride as structured message
@@ -26,7 +26,7 @@ namespace IF.AI.Assistant.Core;
 /// The type that separates a deliberate gate from a real error is often the inner
 /// one.</description></item>
 /// <item><description><c>ProviderRequestId</c> — lifted defensively off the
-/// exception and its chain (#2710): read by name (<c>RequestId</c>) and through
+/// exception and its chain: read by name (<c>RequestId</c>) and through
 /// <c>GetRawResponse().Headers</c>, never typed against a provider SDK, which this
 /// assembly does not reference. <c>none</c> when nothing surfaces one.</description></item>
 /// <item><description><c>Backend</c> — the runtime type name of the backend.</description></item>
@@ -231,8 +231,7 @@ internal static class BackendFailureLog
     }
 
     /// <summary>
-    /// The provider request id the call surfaced, or <c>null</c> when nothing does
-    /// (#2710).
+    /// The provider request id the call surfaced, or <c>null</c> when nothing does.
     /// </summary>
     /// <remarks>
     /// Read defensively, for the reason the status is: the backend names SDK types

@@ -72,7 +72,7 @@ internal sealed class BackendRawCompletion : IRawCompletion
             throw new InvalidOperationException("No active backend available for raw completion (all model tiers exhausted).");
         }
 
-        // #2620: the one path that reaches here without a built IPrompt — Roslyn's
+        // The one path that reaches here without a built IPrompt — Roslyn's
         // fast-tier grammar sends RawPrompt = prompt through the host, which builds no
         // IPrompt at all (a grammar-formatted string, not a user question). This is
         // the only point where that string is exactly what will be sent, so this is

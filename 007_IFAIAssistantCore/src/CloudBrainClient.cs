@@ -36,10 +36,10 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
     private readonly CircuitBreaker _circuitBreaker;
     private bool _disposed;
 
-    // 10 MB response cap (codex issue #11)
+    // 10 MB response cap
     private const int MaxResponseBodyBytes = 10 * 1024 * 1024;
 
-    // 1 MB per-line cap on the SSE stream (AST fix F-003, issue #14). A
+    // 1 MB per-line cap on the SSE stream. A
     // malformed or hostile `\n`-free stream must not buffer unboundedly.
     private const int MaxStreamLineChars = 1 * 1024 * 1024;
 
@@ -48,7 +48,7 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
 
     /// <summary>
     /// Primary constructor that accepts a caller-owned <see cref="HttpMessageHandler"/>.
-    /// Used by the DI factory to inject the shared audited handler chain (#2588).
+    /// Used by the DI factory to inject the shared audited handler chain.
     /// </summary>
     internal CloudBrainClient(
         string endpoint,
@@ -74,13 +74,13 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
         }
 
         _httpClient = new HttpClient(handler ?? throw new ArgumentNullException(nameof(handler)));
-        // #2702: Cloud Brain declares itself streaming-only (text/event-stream,
+        // Cloud Brain declares itself streaming-only (text/event-stream,
         // tool_call frames under progress). Declare it explicitly so content
         // negotiation can't ever silently select a non-streaming representation
         // for this endpoint.
         _httpClient.DefaultRequestHeaders.Accept.Add(
             new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("text/event-stream"));
-        // API key set once at construction; not mutated post-construction (AST fix F-012).
+        // API key set once at construction; not mutated post-construction.
         if (!string.IsNullOrEmpty(apiKey))
         {
             // An empty or null key sends no Authorization header at all rather than an empty
@@ -121,7 +121,7 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
             // count toward opening the breaker.
             response.EnsureSuccessStatusCode();
 
-            // Enforce 10 MB response cap before reading (codex issue #11)
+            // Enforce 10 MB response cap before reading
             var responseJson = await ReadResponseWithLimitAsync(response, cancellationToken);
 
             _circuitBreaker.RecordSuccess();
@@ -140,7 +140,7 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
 
     /// <inheritdoc />
     /// <remarks>
-    /// #2702: preserve the codex backend's streaming wire format end to end.
+    /// Preserve the codex backend's streaming wire format end to end.
     /// The production endpoint emits progress <c>tool_call</c> frames and the
     /// final <c>output_text</c> together in <c>text/event-stream</c>. This
     /// consumes the codex-compatible stream with the shared
@@ -231,7 +231,7 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
         {
             Content = new StringContent(json, Encoding.UTF8, "application/json"),
         };
-        // #2702: ask explicitly for the event stream.
+        // Ask explicitly for the event stream.
         httpRequest.Headers.Accept.Add(
             new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("text/event-stream"));
 
@@ -257,7 +257,6 @@ public sealed class CloudBrainClient : ICloudBrainClient, IDisposable
     /// Reads response content with a 10 MB limit, checking both Content-Length header
     /// and incrementally counting bytes read during streaming.
     /// </summary>
-    /// <remarks>(codex issue #11)</remarks>
     private static async System.Threading.Tasks.Task<string> ReadResponseWithLimitAsync(
         HttpResponseMessage response,
         CancellationToken cancellationToken)

@@ -100,7 +100,7 @@ namespace IF.AI.Assistant.Core.Agents
             // Get backend for model tier
             var backend = GetBackendForTier(spec.ModelTier);
 
-            // Phase 17-07 / T01.12 — ambient-aware sub-agent tool scoping.
+            // Ambient-aware sub-agent tool scoping.
             //
             // When the AsyncLocal AmbientWorkspaceContext is set and a
             // UnifiedWorkspaceManager is wired, swap the process-wide file/shell
@@ -157,7 +157,7 @@ namespace IF.AI.Assistant.Core.Agents
                 })
                 .ToList();
 
-            // Phase 17-07 / T01.12 — redact cross-subtree absolute paths from the
+            // Redact cross-subtree absolute paths from the
             // final tool error strings for write-mode sub-agents so the LLM never
             // sees a sibling workspace's path. Read sub-agents keep their paths.
             var resolvedTools = PathRedactingTool.WrapAll(

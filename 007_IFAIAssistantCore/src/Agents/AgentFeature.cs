@@ -279,7 +279,7 @@ namespace IF.AI.Assistant.Core.Agents
                 LazyTools = new Lazy<IReadOnlyList<ITool>>(() =>
                     _toolsFactory?.Invoke(sp) ?? sp.GetServices<ITool>().Where(t => t.Name != "Task").ToList()),
 
-                // T01.12 — wire workspace registry + path-redactor options +
+                // Wire workspace registry + path-redactor options +
                 // logger factory through so sub-agent file/shell tools can be
                 // re-bound to a per-ambient workspace at spawn time.
                 WorkspaceManager = sp.GetService<IUnifiedWorkspaceManager>(),

@@ -12,7 +12,7 @@ namespace IF.AI.Assistant.Core.Context;
 /// <see cref="IAssistantBackend.ProcessAsync"/> call. It provides slot-level awareness
 /// to all downstream pipeline steps (prompt assembly, eviction, summarization gating).</para>
 ///
-/// <para><b>Priority order (ADR-Y-001):</b></para>
+/// <para><b>Priority order:</b></para>
 /// <list type="number">
 /// <item>System prompt + tools + context stack (fixed, cannot be reduced)</item>
 /// <item>Reserve tokens (safety margin for response generation)</item>

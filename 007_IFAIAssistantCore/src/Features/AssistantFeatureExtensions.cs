@@ -162,7 +162,7 @@ public static class AssistantFeatureExtensions
         // Capture the singleton skill router so each spawned train can use it.
         var skillRouter = sp.GetService<ISkillRouter>();
 
-        // #9/#105: capture the optional SkillExecutorFunc so each spawned train can wire it
+        // Capture the optional SkillExecutorFunc so each spawned train can wire it
         var skillExecutor = sp.GetService<SkillExecutorFunc>();
 
         CloudBrainClient? cloudBrainClient = null;
@@ -194,15 +194,15 @@ public static class AssistantFeatureExtensions
             ModelLadder = modelLadder,
             SkillRouter = skillRouter,
             SkillExecutor = skillExecutor,
-            // #132: an approval manager is required only when a host intends one.
-            // #150/#151: optional tool result audit sink and shell directive from the container.
+            // An approval manager is required only when a host intends one.
+            // Optional tool result audit sink and shell directive from the container.
             ApprovalManager = ToolApprovalRegistration.RequireApprovalManagerIfIntended(sp),
             RedactToolOutputPaths = sp.GetService<WorkspaceContextOptions>()?.RedactPaths ?? true,
             ToolResultAuditSink = sp.GetService<IToolResultAuditSink>(),
             ShellDirective = sp.GetService<IShellDirective>(),
             // Forward the workspace plane so each train can be bound to its workspace.
             WorkspaceManager = sp.GetService<IUnifiedWorkspaceManager>(),
-            // #172: the service-level ContextPreservationManager is shared by every train;
+            // The service-level ContextPreservationManager is shared by every train;
             // null when none is registered.
             ContextPreservationFactory = contextPreservation is not null
                 ? _ => contextPreservation
@@ -231,9 +231,9 @@ public static class AssistantFeatureExtensions
             FallbackTriggers = serviceOptions.FallbackTriggers ?? [],
             ContextOptions = serviceOptions.ContextOptions,
             ChannelParsingEnabled = serviceOptions.ThinkingChannelEnabled | voiceEnabled,
-            // #168: per-workspace opt-in invalidation announcement (default on)
+            // Per-workspace opt-in invalidation announcement (default on)
             PublishWorkspaceContext = serviceOptions.PublishWorkspaceContext,
-            // #169: announcement style
+            // Announcement style
             WorkspaceContext = serviceOptions.WorkspaceContext
         };
     }
@@ -317,7 +317,7 @@ public static class AssistantFeatureExtensions
 
             // Grounding guard: when the Workspace tool is registered, tell the model to call
             // tools rather than invent workspace metadata/content. Only added while workspace
-            // context is published (#168).
+            // context is published.
             if (serviceOptions.PublishWorkspaceContext
                 && tools.Any(t => t.Name == "Workspace"))
             {
@@ -335,7 +335,7 @@ public static class AssistantFeatureExtensions
     /// publishes the resolved culture as the prompt registry's locale override.
     /// </summary>
     /// <remarks>
-    /// The locale override is written under a per-registry ordering guard (#253): each call takes
+    /// The locale override is written under a per-registry ordering guard: each call takes
     /// an increasing token, and only a call whose token is newer than the last applied one writes
     /// the override. A stored value that does not resolve clears the override and is logged once
     /// per process.
@@ -345,7 +345,7 @@ public static class AssistantFeatureExtensions
         var userMemory = sp.GetService<IUserMemory>();
         var promptRegistry = sp.GetService<IPromptRegistry>();
 
-        // #253: take the intent token before reading the stored language, so only the
+        // Take the intent token before reading the stored language, so only the
         // latest applier writes the locale override.
         ApplyState? applyState = null;
         long intentToken = 0L;

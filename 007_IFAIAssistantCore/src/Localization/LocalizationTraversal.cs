@@ -11,7 +11,7 @@ using Microsoft.Extensions.Logging;
 namespace IF.AI.Assistant.Core.Localization
 {
     /// <summary>
-    /// SP-066 AM-006: bounded, transitive referenced-file resolution.
+    /// Bounded, transitive referenced-file resolution.
     /// Starting from a workspace's entry file, extract the relative-file references it
     /// contains and inline them breadth-first, capped at a fixed depth, a fixed file count,
     /// a per-file byte cap, a total-byte budget and a work-time budget.
@@ -21,7 +21,7 @@ namespace IF.AI.Assistant.Core.Localization
     /// Deterministic for the same inputs, and it does NOT sanitize contents.
     /// </para>
     /// <para>
-    /// SP-066 S-4: <see cref="Resolve"/> takes the already-loaded <paramref name="entryPath"/> /
+    /// <see cref="Resolve"/> takes the already-loaded <paramref name="entryPath"/> /
     /// <paramref name="entryBytes"/> as a snapshot (the entry is never re-opened) and bounds
     /// total work-time with <see cref="Stopwatch"/>. Every followed file must stay under the
     /// workspace root.
@@ -99,7 +99,7 @@ namespace IF.AI.Assistant.Core.Localization
 
             while (queue.Count > 0)
             {
-                // SP-066 S-4: cap total work-time, not just file count.
+                // Cap total work-time, not just file count.
                 if (budget.Elapsed > options.WorkTimeBudget)
                 {
                     // Files already read are kept; the budget only stops further expansion, and
@@ -163,7 +163,7 @@ namespace IF.AI.Assistant.Core.Localization
                     if (!visited.Add(followedReal))
                         continue; // cycle / already inlined
 
-                    // SP-066 S-3: check the file length BEFORE reading the bytes, so an
+                    // Check the file length BEFORE reading the bytes, so an
                     // oversized file is never materialized.
                     byte[] knownBytes;
                     try

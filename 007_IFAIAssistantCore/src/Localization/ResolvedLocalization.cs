@@ -4,11 +4,11 @@ namespace IF.AI.Assistant.Core.Localization;
 
 /// <summary>
 /// The outcome of resolving a workspace's localization, for
-/// <see cref="IF.AI.Assistant.Abstractions.Workspace.WorkspaceContext.Localization"/> (SP-066).
+/// <see cref="IF.AI.Assistant.Abstractions.Workspace.WorkspaceContext.Localization"/>.
 /// </summary>
 /// <remarks>
-/// <para><see cref="TrustedRules"/> is <strong>instruction authority granted by the human</strong>
-/// (Article 13 §13.6.2 #3; Article 28 §28.4), not context — the developer chooses to open the
+/// <para><see cref="TrustedRules"/> is <strong>instruction authority granted by the human</strong>,
+/// not context — the developer chooses to open the
 /// folder, but the rules are attacker-influenceable, so they are hashed for provenance and only
 /// followed after consent.</para>
 /// </remarks>
@@ -22,7 +22,7 @@ public sealed class ResolvedLocalization
 
     /// <summary>
     /// SHA-256 over the entry doc plus all followed files: the consent cache's invalidation
-    /// key and a stable provenance identity (Article 3 §3.3 #5). Works-offline: derived from
+    /// key and a stable provenance identity. Works-offline: derived from
     /// local files the user already has.
     /// </summary>
     public string ContentHash { get; init; } = "";

@@ -13,7 +13,7 @@ using Microsoft.Extensions.Logging;
 namespace IF.AI.Assistant.Core.Localization
 {
     /// <summary>
-    /// SP-066 AM-006: resolve the workspace's referenced files into a trusted rules block,
+    /// Resolve the workspace's referenced files into a trusted rules block,
     /// behind a consent gate keyed to the canonical workspace root + content hash.
     /// </summary>
     /// <remarks>
@@ -25,7 +25,7 @@ namespace IF.AI.Assistant.Core.Localization
     /// changes the hash and therefore requires fresh consent.
     /// </para>
     /// <para>
-    /// SP-066 S-5: approvals are also recorded as audit events.
+    /// Approvals are also recorded as audit events.
     /// </para>
     /// </remarks>
     public sealed class WorkspaceLocalizationResolver
@@ -45,7 +45,7 @@ namespace IF.AI.Assistant.Core.Localization
         /// <param name="store">Optional content-hash consent grant store.</param>
         /// <param name="options">Traversal caps; defaults applied if null.</param>
         /// <param name="logger">Optional diagnostics.</param>
-        /// <param name="audit">SP-066 S-5: optional audit sink; each approval emits an <see cref="AuditEvent"/>.</param>
+        /// <param name="audit">Optional audit sink; each approval emits an <see cref="AuditEvent"/>.</param>
         public WorkspaceLocalizationResolver(
             IConsentBroker broker,
             AuthenticatedConsentStore store = null,
@@ -182,7 +182,7 @@ namespace IF.AI.Assistant.Core.Localization
         private static TimeSpan DurationOf(ConsentTtl hint) => hint.IsSession ? TimeSpan.Zero : hint.Duration;
 
         /// <summary>
-        /// SP-066 S-5: emit an <see cref="AuditEvent"/> per approval.
+        /// Emit an <see cref="AuditEvent"/> per approval.
         /// Never throws (audit is never a gate).
         /// </summary>
         private async Task EmitAuditAsync(string scopeKey, TraversalResult t, CancellationToken ct)

@@ -11,7 +11,7 @@ using Microsoft.Extensions.Logging;
 namespace IF.AI.Assistant.Core.Localization;
 
 /// <summary>
-/// DI surface for hosts (SP-066): <see cref="WorkspaceLocalizationResolver"/>
+/// DI surface for hosts: <see cref="WorkspaceLocalizationResolver"/>
 /// behind the broker/audit seams.
 /// </summary>
 public static class WorkspaceLocalizationServiceExtensions
@@ -20,10 +20,10 @@ public static class WorkspaceLocalizationServiceExtensions
     /// Registers a singleton resolver backed by an <see cref="AuthenticatedConsentStore"/>.
     /// <paramref name="consentStorageDirectory"/> is the per-profile data directory the host
     /// already owns; the consent key is created there when the store is first resolved —
-    /// "consent belongs to the user's own data directory" (Article 13 §13.6.2 #4). Injectable dependencies, all optional:
+    /// "consent belongs to the user's own data directory". Injectable dependencies, all optional:
     /// <see cref="IConsentBroker"/> (a deny-everything <see cref="NullConsentBroker"/> when
     /// the host never wires one), <see cref="IAuditSink"/>, and
-    /// <see cref="TraversalOptions"/> (Article 20 budgets).
+    /// <see cref="TraversalOptions"/> (budgets).
     /// </summary>
     public static IServiceCollection AddWorkspaceLocalization(
         this IServiceCollection services,

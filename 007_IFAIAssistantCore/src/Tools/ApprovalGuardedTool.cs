@@ -29,7 +29,7 @@ internal class ApprovalGuardedTool : ITool
 {
     /// <summary>
     /// Sentinel an approver signals to stop the train loop instead of just
-    /// denying this one call (The App (SP-046) "Deny &amp; Stop" in the
+    /// denying this one call (The App "Deny &amp; Stop" in the
     /// autonomous confirm modal). Emitted in the failure produced for a
     /// denied call when the caller requested a stop.
     /// `AgentTrainOrchestrator` keys on this marker (NOT on the denial phrase)
@@ -45,7 +45,7 @@ internal class ApprovalGuardedTool : ITool
     protected readonly ITool _inner;
     private readonly ToolApprovalManager _approvalManager;
 
-    // SP-039 D4 / FT-2693: the producing mind's identity (or null for a standalone
+    // The producing mind's identity (or null for a standalone
     // loop), keying the in-memory session approval.
     private readonly string? _agentContext;
 
@@ -79,11 +79,11 @@ internal class ApprovalGuardedTool : ITool
         _agentContext = agentContext;
     }
 
-    /// <summary>SP-041: manager that resolves and records approvals for this tool;
+    /// <summary>Manager that resolves and records approvals for this tool;
     /// the evolve-workflow proposal view binds it to surface and record an approval.</summary>
     internal ToolApprovalManager ApprovalManager => _approvalManager;
 
-    /// <summary>SP-041: run-scoping context used to key the session approval record.</summary>
+    /// <summary>Run-scoping context used to key the session approval record.</summary>
     internal string? AgentContext => _agentContext;
 
     public string Name => _inner.Name;

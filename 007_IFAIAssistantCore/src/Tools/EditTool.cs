@@ -11,7 +11,7 @@ namespace IF.AI.Assistant.Core.Tools;
 
 /// <summary>
 /// Tool for editing files by replacing text (only if it fits in one edit).
-/// FT-036: Now seamless - accepts any file path regardless of current workspace.
+/// Now seamless - accepts any file path regardless of current workspace.
 /// </summary>
 [LocalOnly]
 public sealed class EditTool : ToolBase<EditParams>, IToolWithActionSummary
@@ -26,7 +26,7 @@ public sealed class EditTool : ToolBase<EditParams>, IToolWithActionSummary
     /// <param name="workspaceManager">The grant gateway; <c>null</c> = direct
     /// host-filesystem access (tests only).</param>
     /// <param name="scopedWorkspace">The single run-scoped context provider's
-    /// narrowed execution workspace (SP-047 FT-2305, architecture note A3).
+    /// narrowed execution workspace.
     /// Production registrations always pass it; a tool built with only the
     /// manager fails closed rather than resolving against the live manager.</param>
     public EditTool(
@@ -99,8 +99,8 @@ public sealed class EditTool : ToolBase<EditParams>, IToolWithActionSummary
             }
 
             // Resolve path against the turn's EXECUTION workspace. The context
-            // strategy fixed it for >= 2 granted roots as one provider scope (SP-047
-            // FT-2305, architecture note A3); with no grant event yet (single
+            // strategy fixed it for >= 2 granted roots as one provider scope;
+            // with no grant event yet (single
             // workspace / tests) the live-resolved path below is equivalent and lazy.
             var resolvedPath = ResolvePath(parameters.Path);
 
@@ -153,7 +153,7 @@ public sealed class EditTool : ToolBase<EditParams>, IToolWithActionSummary
 
             var replacementCount = parameters.ReplaceAll ? occurrences : 1;
 
-            // SP-043 FT-2581: surface the per-call diff as a structured field so the
+            // Surface the per-call diff as a structured field so the
             // result-state audit can attribute the change reliably.
             var changes = new List<Abstractions.ToolChange>
             {
@@ -187,10 +187,10 @@ public sealed class EditTool : ToolBase<EditParams>, IToolWithActionSummary
     /// Resolves the requested path against the bound agent's EXECUTION workspace
     /// (<see cref="_scopedWorkspace"/>), never the shared context manager's live
     /// state. Absent a manager (tests), falls back to <see cref="Path.GetFullPath"/>
-    /// so name + record-key + on-disk stay aligned (D3). A tool built with a manager
+    /// so name + record-key + on-disk stay aligned. A tool built with a manager
     /// but WITHOUT a scoped workspace fails closed: resolving against the live
     /// manager would reopen exactly the profile/execution drift this parameter
-    /// closes (architecture note A3).
+    /// closes.
     /// </summary>
     private string ResolvePath(string path)
     {

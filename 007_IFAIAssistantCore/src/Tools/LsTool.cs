@@ -16,7 +16,7 @@ namespace IF.AI.Assistant.Core.Tools;
 
 /// <summary>
 /// Tool for listing directory contents.
-/// FT-2305 (SP-047) — workspace-scoped: target path is resolved against the mind's data layer.
+/// Workspace-scoped: target path is resolved against the mind's data layer.
 /// With a scopedWorkspace the listing is confined to that workspace root.
 /// Falls back to process-cwd semantics for legacy constructions.
 /// </summary>

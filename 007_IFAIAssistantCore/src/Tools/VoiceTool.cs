@@ -19,7 +19,7 @@ namespace IF.AI.Assistant.Core.Tools
 {
     /// <summary>
     /// Voice tool for listing, previewing, and changing TTS voices.
-    /// HUE2/P3 #240: Supports auto-detection of user's preferred voice based on language/region.
+    /// Supports auto-detection of user's preferred voice based on language/region.
     /// </summary>
     /// <remarks>
     /// Voice selection (listing, previewing and changing the voice) is a client feature, so it is
@@ -300,7 +300,7 @@ namespace IF.AI.Assistant.Core.Tools
                     }
                 }
 
-                // HUE2/P3 #240: If no locale was specified explicitly, filter to the locale of the
+                // If no locale was specified explicitly, filter to the locale of the
                 // user's preferred language.
                 if (string.IsNullOrEmpty(locale))
                 {
@@ -571,7 +571,7 @@ namespace IF.AI.Assistant.Core.Tools
         }
 
         /// <summary>
-        /// HUE2/P3 #240: Maps user's preferred language (ISO 639-1) to Azure Speech locale.
+        /// Maps user's preferred language (ISO 639-1) to Azure Speech locale.
         /// </summary>
         /// <remarks>
         /// When <paramref name="language"/> already looks like an IETF locale tag (e.g. <c>fil-PH</c>,
@@ -608,7 +608,7 @@ namespace IF.AI.Assistant.Core.Tools
             // "EN-us" therefore becomes "en-us", matches, and comes back as "en-US".
             var lang = language.Trim().ToLowerInvariant();
 
-            // HUE2/P3 #240: A stored preferred language can already be a full IETF locale tag
+            // A stored preferred language can already be a full IETF locale tag
             // (e.g. `en-US` / `fil-PH`). Pass it through rather than treating it as a two-letter
             // code that falls through to the English default. The two-letter `"en"` input still
             // routes to `en-US` below.

@@ -8,7 +8,7 @@ namespace IF.AI.Assistant.Core.Workspace
 {
     /// <summary>
     /// Loads the workspace context for the Train system prompt.
-    /// SP-046 FT-023 replaces FT-005 inline merge with a manifest-based
+    /// Replaces the inline merge with a manifest-based
     /// design: list every file under <c>.context/</c> that the agent
     /// should fetch on demand via the file-read tool, rather than
     /// merging and truncating all of them into every prompt.
@@ -37,7 +37,7 @@ namespace IF.AI.Assistant.Core.Workspace
         /// recursively and returns a small markdown manifest listing every
         /// text file (.md/.txt/.json/.yaml/.yml/.toml/.ini/.cfg) discovered.
         /// Skips archive/ and tmp/ subdirs, plus any dot-named subdirs.
-        /// Returns null when no files are catalogued (matching the FT-004
+        /// Returns null when no files are catalogued (matching the
         /// .md-first-but-no-match -> skip behaviour).
         /// </summary>
         public static string Load(string workspacePath, out int filesCount)
@@ -86,8 +86,8 @@ namespace IF.AI.Assistant.Core.Workspace
         }
 
         /// <summary>
-        /// Resolve the localization entry for the persisted context view
-        /// (SP-046 FT-008). Walks the same candidate order as
+        /// Resolve the localization entry for the persisted context view.
+        /// Walks the same candidate order as
         /// <see cref="LoadLocalizationDocument"/> (root AGENTS.md, then
         /// .context/AGENTS.md) but returns the raw file bytes instead of
         /// capped text.
@@ -95,7 +95,7 @@ namespace IF.AI.Assistant.Core.Workspace
         /// Returns true and populates <paramref name="entryFullPath"/> and
         /// <paramref name="entryBytes"/> when a canonical location holds the
         /// file. Returns false when no candidate exists (the UI then renders
-        /// "no entry in this repo" per FR-001-4 instead of throwing).
+        /// "no entry in this repo" instead of throwing).
         /// </summary>
         public static bool TryDiscoverLocalizationEntry(
             string workspacePath,
@@ -131,7 +131,7 @@ namespace IF.AI.Assistant.Core.Workspace
                         continue;
                     }
 
-                    // SP-039 D5 / FT-2695: hand the resolved, canonical full path
+                    // Hand the resolved, canonical full path
                     // across the provider→UI trust boundary (the persisted file view +
                     // its copy-path action), matching AgentMemoryLoader.TryResolve.
                     // Canonicalize symlinks/junctions + platform case so a symlinked
@@ -197,7 +197,7 @@ namespace IF.AI.Assistant.Core.Workspace
         /// discovered, with relative path + human-readable size. Skips
         /// archive/ and tmp/ subdirs, plus any dot-named subdirs.
         ///
-        /// Returns null when no files are catalogued (matching the FT-004
+        /// Returns null when no files are catalogued (matching the
         /// .md-first-but-no-match -> skip behaviour).
         /// </summary>
         public static string LoadManifest(string workspacePath, out int filesCatalogedCount)
@@ -230,7 +230,7 @@ namespace IF.AI.Assistant.Core.Workspace
                     try { size = new FileInfo(file).Length; }
                     catch { continue; }
 
-                    // SP-039 D5 / FT-2695: normalize to forward-slash so the
+                    // Normalize to forward-slash so the
                     // BuildSystemPrompt-forged "Read <this path>" cue is platform-
                     // consistent (a Windows backslash splits downstream cue
                     // recognition vs the ForgeDispatchRecord backslash->slash copy).

@@ -4,7 +4,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous;
 
 /// <summary>
 /// One structured entry appended to the per-invocation sink for a coding-agent tool call.
-/// Consent / execute / result events (per G5 REQ-011): the full (unredacted) parameters, the
+/// Consent / execute / result events: the full (unredacted) parameters, the
 /// originating <see cref="InvocationOrigin"/>, and the consent decision are preserved verbatim —
 /// redaction happens only at the approval prompt, never here.
 /// </summary>

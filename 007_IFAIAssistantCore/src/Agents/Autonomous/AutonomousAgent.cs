@@ -30,7 +30,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
     public sealed class AutonomousAgent : IAgent
     {
         /// <summary>
-        /// The name of a tool the autonomous tool list cannot contain (CC-004).
+        /// The name of a tool the autonomous tool list cannot contain.
         /// </summary>
         public const string ProhibitedToolName = "Task";
 

@@ -1,7 +1,7 @@
 namespace IF.AI.Assistant.Core.Agents.Autonomous;
 
 /// <summary>
-/// The user's answer to an <see cref="AutonomousQuestion"/> (REQ-004/015), classified by
+/// The user's answer to an <see cref="AutonomousQuestion"/>, classified by
 /// its <see cref="AutonomousAnswerKind"/>; <see cref="OptionIndex"/> holds the chosen option
 /// when one was picked.
 /// </summary>

@@ -1,7 +1,7 @@
 namespace IF.AI.Assistant.Core.Agents.Autonomous;
 
 /// <summary>
-/// Per-run context for the autonomous loop. The round-zero decomposition pass (REQ-014)
+/// Per-run context for the autonomous loop. The round-zero decomposition pass
 /// runs only when <see cref="WantsPlan"/> is set by the caller.
 /// <see cref="Default"/> is the safe setting: no extra pass.
 /// </summary>

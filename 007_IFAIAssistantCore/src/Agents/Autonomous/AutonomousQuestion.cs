@@ -4,7 +4,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous;
 
 /// <summary>
 /// The structured question the loop asks the user when a task is underdetermined
-/// (REQ-004/015) — a question plus suggested options, always paired with
+/// — a question plus suggested options, always paired with
 /// free-text — <see cref="FreeTextAllowed"/> is always true. Question text is model-derived
 /// and carries its <see cref="ContentProvenance"/>.
 /// </summary>
@@ -18,7 +18,7 @@ public sealed record AutonomousQuestion(
     ContentProvenance Provenance)
 {
     /// <summary>
-    /// Free-text is always paired with the options (REQ-015).
+    /// Free-text is always paired with the options.
     /// </summary>
     public bool FreeTextAllowed => true;
 }

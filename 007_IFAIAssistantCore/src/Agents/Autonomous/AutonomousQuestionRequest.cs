@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace IF.AI.Assistant.Core.Agents.Autonomous;
 
 /// <summary>
-/// What the planner asks the user when the task is underdetermined (REQ-004/015): a
+/// What the planner asks the user when the task is underdetermined: a
 /// question text plus the suggested options.
 /// </summary>
 public sealed record AutonomousQuestionRequest(

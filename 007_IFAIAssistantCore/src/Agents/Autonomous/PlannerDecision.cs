@@ -34,7 +34,7 @@ public sealed record PlannerDecision
     /// <summary>Run status text.</summary>
     public string? Status { get; init; }
 
-    /// <summary>Extracted plan steps on the REQ-014 round-zero pass; null otherwise.</summary>
+    /// <summary>Extracted plan steps on the round-zero pass; null otherwise.</summary>
     public IReadOnlyList<AutonomousPlanStep>? Plan { get; init; }
 
     /// <summary>Factory: an action decision.</summary>

@@ -9,7 +9,7 @@ namespace IF.AI.Assistant.Core.Agents.Workflow;
 /// for agent nodes, evaluating router predicates, and managing state transitions.
 /// </summary>
 /// <remarks>
-/// Execution model per #508:
+/// Execution model:
 /// 1. Find nodes with no incoming edges (or all predecessors completed)
 /// 2. Execute agent/router nodes using orchestrator
 /// 3. Evaluate routers to determine next edges
@@ -71,7 +71,7 @@ public sealed class WorkflowGraphExecutor
         var completedNodes = new HashSet<string>();
         // Pruned set starts empty on every call and is not rebuilt from the checkpoint; only
         // routers executed in this call add to it.
-        var prunedNodes = new HashSet<string>(); // #662: Track pruned router branches
+        var prunedNodes = new HashSet<string>(); // Track pruned router branches
 
         // If resuming from checkpoint, mark already-completed nodes
         foreach (var output in state.History)
@@ -148,7 +148,7 @@ public sealed class WorkflowGraphExecutor
                 }
             }
 
-            // Execute routers first (they determine which branches to take) (#662)
+            // Execute routers first (they determine which branches to take)
             foreach (var router in routerNodes)
             {
                 // Routers run before everything else in the wave so their pruning is in
@@ -160,14 +160,14 @@ public sealed class WorkflowGraphExecutor
                 await CheckpointAsync(state, cancellationToken);
             }
 
-            // Execute approval gates sequentially (#510)
+            // Execute approval gates sequentially
             foreach (var gate in gateNodes)
             {
                 // Gates run one at a time; each sees the state left by the previous gate,
                 // including any ModifyAndApprove change.
                 state = await ExecuteGateAsync(gate, state, cancellationToken);
 
-                // Gate rejection or timeout-cancel stops the workflow (#979)
+                // Gate rejection or timeout-cancel stops the workflow
                 if (state.Status is WorkflowStatus.Failed or WorkflowStatus.Cancelled)
                 {
                     // Returns the Failed or Cancelled state without checkpointing it; the last
@@ -260,7 +260,7 @@ public sealed class WorkflowGraphExecutor
     }
 
     /// <summary>
-    /// Execute a human approval gate (#510).
+    /// Execute a human approval gate.
     /// </summary>
     private async Task<WorkflowState> ExecuteGateAsync(
         WorkflowNode gate,
@@ -273,7 +273,7 @@ public sealed class WorkflowGraphExecutor
 
         _logger.LogDebug("Gate '{GateId}': requesting approval — {Description}", gate.Id, config.Description);
 
-        // Link the gate's timeout with the caller's CancellationToken (#979)
+        // Link the gate's timeout with the caller's CancellationToken
         // so the caller's cancellation is not silently swallowed.
         using var gateCts = new CancellationTokenSource(config.Timeout);
 
@@ -302,7 +302,7 @@ public sealed class WorkflowGraphExecutor
                 }
                 else
                 {
-                    // On Cancel timeout, mark workflow as Cancelled (#979)
+                    // On Cancel timeout, mark workflow as Cancelled
                     state = state
                         .WithShared($"gate_{gate.Id}_decision", "timeout_cancelled")
                         .WithNodeOutput(new NodeOutput { NodeId = gate.Id })
@@ -366,7 +366,7 @@ public sealed class WorkflowGraphExecutor
     /// Executes a router node to determine the next branch.
     /// </summary>
     /// <remarks>
-    /// Updated for #662 to track pruned branches. When a router chooses one branch,
+    /// Updated to track pruned branches. When a router chooses one branch,
     /// all sibling subgraphs are marked for pruning and will be skipped.
     /// </remarks>
     private WorkflowState ExecuteRouter(
@@ -421,7 +421,7 @@ public sealed class WorkflowGraphExecutor
     }
 
     /// <summary>
-    /// Prunes a subgraph starting from a node (#662).
+    /// Prunes a subgraph starting from a node.
     /// 
     /// Marks the node and its downstream path as pruned UNLESS they have incoming edges
     /// from non-pruned sources (convergence/join points that can still execute via another path).
@@ -530,7 +530,7 @@ public sealed class WorkflowGraphExecutor
 
     /// <summary>
     /// Finds non-entry nodes that are ready to execute (all predecessors completed or pruned).
-    /// Updated for #662 to skip pruned branches.
+    /// Updated to skip pruned branches.
     /// </summary>
     private static List<string> FindReadyNodes(
         WorkflowGraph graph,
