@@ -29,7 +29,7 @@ public sealed class ProxyChatClient : IDisposable
     /// <para>
     /// 40 seconds gives a cold start room to finish before the client lets go.
     /// The number is a measurement, not an opinion: re-cut it, with the reason,
-    /// whenever the proxy's cold start is re-measured. ADR-0024 6.11.
+    /// whenever the proxy's cold start is re-measured.
     /// </para>
     /// </summary>
     public static readonly TimeSpan ColdStartBudget = TimeSpan.FromSeconds(40);
@@ -43,7 +43,7 @@ public sealed class ProxyChatClient : IDisposable
     private readonly string _deploymentName;
     private readonly ILogger _logger;
 
-    // Four retries for a transient backend failure (ADR-0024 6.7).
+    // Four retries for a transient backend failure.
     internal const int TransientRetryAttempts = 4;
 
     // The doubling delay behind those four attempts: 3, 6, 12, 20 seconds.
@@ -62,7 +62,7 @@ public sealed class ProxyChatClient : IDisposable
 
     /// <summary>
     /// The delay behind transient retries. Override in tests, so fault tests do
-    /// not wait out the real delays (ADR-0024 6.7).
+    /// not wait out the real delays.
     /// </summary>
     internal Func<int, TimeSpan> RetryDelay
     {
@@ -81,14 +81,14 @@ public sealed class ProxyChatClient : IDisposable
 
     /// <summary>
     /// Fires just before a transient failure is retried, so a caller can say what
-    /// is happening rather than leaving the user on a spinner ADR-0026 retires.
+    /// is happening rather than leaving the user on a spinner.
     /// </summary>
-    // Every retry names the cause and the delay. ADR-0024 6.7: a silent retry
+    // Every retry names the cause and the delay. A silent retry
     // is how "the request timed out at 31 seconds" reads as "the app forgot".
     // Invoked before each retry with (attempt number, delay).
     public event Action<int, TimeSpan>? Retrying;
 
-    // Energy and tool observability (ADR-0032).
+    // Energy and tool observability.
     public event Action<string, string?>? EnergyStateReceived;
     public event Action<DateTimeOffset?>? EnergyReplenishingAt;
     public event Action<string, string>? ToolInvoking;
@@ -102,7 +102,7 @@ public sealed class ProxyChatClient : IDisposable
         set => _maxToolRounds = ToolRoundLimit.Validate(value, nameof(value));
     }
 
-    // ADR-0030: how many requests the wait pipeline made, and for how long.
+    // How many requests the wait pipeline made, and for how long.
     private sealed class Attempts
     {
         public int Count { get; set; }
@@ -115,7 +115,7 @@ public sealed class ProxyChatClient : IDisposable
         private readonly Stopwatch _clock = Stopwatch.StartNew();
     }
 
-    // The failure a user reads, with what it cost to find out. ADR-0030.
+    // The failure a user reads, with what it cost to find out.
     private AssistantException Failure(
         HttpStatusCode status,
         Attempts? attempts,
@@ -135,7 +135,7 @@ public sealed class ProxyChatClient : IDisposable
     }
 
     /// <summary>
-    /// What a user sees when the client has given up (ADR-0026).
+    /// What a user sees when the client has given up.
     ///
     /// <para>
     /// Naming the reason tells an unavailable service apart from a refused
@@ -147,7 +147,7 @@ public sealed class ProxyChatClient : IDisposable
         => reason switch
         {
             // A run the pipeline waited through names how often and how long
-            // it tried (ADR-0030).
+            // it tried.
             BackendFailureReason.Unavailable when waited is { } w =>
                 $"The assistant service did not answer. It was tried {attempts} times over about {w.TotalSeconds:0} " +
                 $"seconds and last replied {status}. It may still be starting, or it may be down. Try again in a minute.",
@@ -164,8 +164,7 @@ public sealed class ProxyChatClient : IDisposable
             _ => $"The assistant service rejected the request (it replied {status}).",
         };
 
-    // Sends a chat through the wait pipeline, retrying transient statuses
-    // (ADR-0024 6.7).
+    // Sends a chat through the wait pipeline, retrying transient statuses.
     private async Task<HttpResponseMessage> SendChatWaitingAsync(
         ProxyChatRequest request,
         string label,
@@ -198,7 +197,7 @@ public sealed class ProxyChatClient : IDisposable
 
                 // Only a transient status takes another turn at the top. A real
                 // 4xx ends the run right here, so a wrong key surfaced in seconds
-                // instead of after a minute of waiting (ADR-0024 6.7).
+                // instead of after a minute of waiting.
                 if (IsTransient(status))
                 {
                     _logger.LogWarning(
@@ -212,7 +211,7 @@ public sealed class ProxyChatClient : IDisposable
                     throw new TransientBackendException(status, body, retryAfter);
                 }
 
-                // A failure this turn cannot retry ends the run here (ADR-0030).
+                // A failure this turn cannot retry ends the run here.
                 _logger.LogError(
                     "{Label} request returned {StatusCode} from model {Model}, body {Length} chars",
                     label, (int)status, _deploymentName, body?.Length ?? 0);
@@ -223,7 +222,7 @@ public sealed class ProxyChatClient : IDisposable
         catch (TransientBackendException ex)
         {
             // End of the budget: the reason the UI states, with what it cost to
-            // find out (ADR-0030).
+            // find out.
             throw Failure(ex.Status, attempts, ex);
         }
     }
@@ -237,10 +236,10 @@ public sealed class ProxyChatClient : IDisposable
            status == (HttpStatusCode)429;
 
     /// <summary>
-    /// A bounded snippet of a response body (ADR-0026).
+    /// A bounded snippet of a response body.
     ///
     /// <para>
-    /// Bounded because ADR-0024 6.5 showed what received response bodies can
+    /// Bounded because of what received response bodies can
     /// cost, and because a 200 characters is enough to name the problem while
     /// showing a whole dependency-failure page is not.
     /// </para>
@@ -261,14 +260,13 @@ public sealed class ProxyChatClient : IDisposable
     ///
     /// <para>
     /// Names and sizes live at the levels an agent-run log shows; the body is
-    /// the raw material of incident 6.5, which is why it stays below them
-    /// (ADR-0030).
+    /// the raw material of an incident, which is why it stays below them.
     /// </para>
     /// </summary>
     private void LogBodyAtDebug(string context, string? body)
         => _logger.LogDebug("{Context} body: {Body}", context, Snippet(body));
 
-    // How long the service said to wait before it could serve (ADR-0015). The
+    // How long the service said to wait before it could serve. The
     // seconds are the delta-seconds form and the instant is the HTTP-date form;
     // the seconds win when both are present.
     private static TimeSpan? RetryAfterOf(HttpResponseMessage response)
@@ -295,7 +293,7 @@ public sealed class ProxyChatClient : IDisposable
     private readonly ResiliencePipeline _waitPipeline;
 
     /// <summary>
-    /// Waits out a cold start with one bounded pipeline (ADR-0024 6.7).
+    /// Waits out a cold start with one bounded pipeline.
     /// </summary>
     private ResiliencePipeline BuildWaitPipeline()
     {
@@ -310,8 +308,7 @@ public sealed class ProxyChatClient : IDisposable
             DelayGenerator = args => new ValueTask<TimeSpan?>(
                 DelayBefore(args.Outcome.Exception, args.AttemptNumber)),
 
-            // Every retry is announced, so a caller can tell the user
-            // (ADR-0024 6.7).
+            // Every retry is announced, so a caller can tell the user.
             OnRetry = args => AnnounceRetry(args.AttemptNumber, args.RetryDelay)
         });
 
@@ -395,7 +392,7 @@ public sealed class ProxyChatClient : IDisposable
     ///
     /// <para>
     /// Thrown inside the pipeline so one retry policy sees the statuses
-    /// ADR-0024 6.7 names and every other failure passes straight through.
+    /// that are transient and every other failure passes straight through.
     /// </para>
     /// </summary>
     private sealed class TransientBackendException : Exception
@@ -434,7 +431,7 @@ public sealed class ProxyChatClient : IDisposable
         "PromptExecutionSettings.ExtensionData or ChatOptions.AdditionalProperties.";
 
     /// <summary>
-    /// Obsolete: this overload sends no conversation ID (ADR-0037 16.1). Use the
+    /// Obsolete: this overload sends no conversation ID. Use the
     /// overload that takes <c>conversationId</c> and pass
     /// <c>AssistantSession.ConversationId</c> for a conversational call, or
     /// <c>null</c> deliberately for a non-conversational one (roster, greeting).
@@ -523,7 +520,7 @@ public sealed class ProxyChatClient : IDisposable
             return BuildResponse(result, energyStateHeader, energyResetsAtHeader);
         }
 
-        // The loop ran out of rounds without an answer text (ADR-0032 7.10).
+        // The loop ran out of rounds without an answer text.
         // Asking once more, with tool calls forbidden, is the same move the
         // streaming path makes and it costs one round.
         //
@@ -543,7 +540,7 @@ public sealed class ProxyChatClient : IDisposable
 
     /// <summary>
     /// One more chat with tool calls forbidden, for an answer the loop ran out
-    /// of rounds without giving (ADR-0032 7.10).
+    /// of rounds without giving.
     /// </summary>
     private async Task<ProxyChatResponse?> FinalAnswerAsync(
         string prompt,
@@ -628,7 +625,7 @@ public sealed class ProxyChatClient : IDisposable
 
     /// <summary>
     /// Parses a response body that must be JSON, logging at the caller's site
-    /// when it is not (ADR-0032 7.7). Every chat path ends in the same parse, so
+    /// when it is not. Every chat path ends in the same parse, so
     /// one method answers all of them and names the one that failed.
     /// </summary>
     private bool TryParseChatResponse(string json, string label, out ParsedChatResponse? result)
@@ -709,8 +706,8 @@ public sealed class ProxyChatClient : IDisposable
     }
 
     /// <summary>
-    /// Prompt-only streaming form, obsolete: sends no conversation ID (ADR-0037
-    /// 16.1). See the obsolete marker on the other <c>SendStreamingAsync</c>
+    /// Prompt-only streaming form, obsolete: sends no conversation ID.
+    /// See the obsolete marker on the other <c>SendStreamingAsync</c>
     /// overload.
     /// </summary>
     [Obsolete(MissingConversationIdMessage, error: true)]
@@ -724,8 +721,8 @@ public sealed class ProxyChatClient : IDisposable
         => SendStreamingAsync(prompt, history, tools, invokeToolAsync, contentParts, null, cancellationToken);
 
     /// <summary>
-    /// Full entry point, carrying the conversation ID the history hangs off
-    /// (ADR-0037 16). Every conversational overload funnels here.
+    /// Full entry point, carrying the conversation ID the history hangs off.
+    /// Every conversational overload funnels here.
     /// </summary>
     public async Task<ProxyChatResponse?> SendStreamingAsync(
         string prompt,
@@ -736,11 +733,11 @@ public sealed class ProxyChatClient : IDisposable
         string? conversationId,
         CancellationToken cancellationToken = default)
     {
-        // ADR-0032 7.6: the loop mirrors [SendAsync]'s: takes one round's answer
+        // The loop mirrors [SendAsync]'s: takes one round's answer
         // text when the model answers directly, runs tool calls, and forbids
         // calls after the budget like the non-streaming path.
         // Energy from an earlier hop in the tool loop, so the final response
-        // still carries it when the last hop's headers are absent (ADR-0032 7.8).
+        // still carries it when the last hop's headers are absent.
         string? carriedEnergyState = null;
         // Carried forward hop by hop, so a hop without energy headers does not erase state
         // reported by an earlier one.
@@ -812,7 +809,7 @@ public sealed class ProxyChatClient : IDisposable
 
             // The budget was spent. The tool results are in [history], so one
             // more hop, with tool calls forbidden, lets the model answer from
-            // them (ADR-0032 7.6).
+            // them.
             forbidToolCalls = true;
             // Reached both after a duplicate break and after the last round; the stream below then
             // carries "none".
@@ -850,7 +847,7 @@ public sealed class ProxyChatClient : IDisposable
 
     /// <summary>
     /// Streams the answer, retrying once when the stream opens and delivers
-    /// nothing (ADR-0024 6.9), then falling back to the non-streaming endpoint
+    /// nothing, then falling back to the non-streaming endpoint
     /// when the stream stays empty or a transient failure outlasts the pipeline.
     /// </summary>
     private async Task<StreamedResponse?> StreamWithRetryAsync(
@@ -919,7 +916,7 @@ public sealed class ProxyChatClient : IDisposable
         Attempts attempts,
         CancellationToken cancellationToken)
     {
-        // Tools travel as request objects (ADR-0018 1.6, ADR-0032 7.6, ADR-0033).
+        // Tools travel as request objects.
         var request = BuildRequest(prompt, history, tools, contentParts, conversationId, toolChoice);
         LogRequestEstimate(prompt, history, "Stream");
 
@@ -974,7 +971,7 @@ public sealed class ProxyChatClient : IDisposable
                 throw new TransientBackendException(status, body, retryAfter);
             }
 
-            // A failure this turn cannot retry ends the run here (ADR-0030):
+            // A failure this turn cannot retry ends the run here:
             // quieter, shorter, and naming a cause the user can act on.
             _logger.LogError(
                 "Stream returned {StatusCode} from model {Model}, body {Length} chars",
@@ -1113,7 +1110,7 @@ public sealed class ProxyChatClient : IDisposable
         var energyResetsAtHeader = response.EnergyResetsAt;
 
         // Throws rather than collapsing to null, so [attempts] survives to the
-        // message the user reads (ADR-0030).
+        // message the user reads.
         if (!IsSuccess(response.Status))
         {
             var status = response.Status;
@@ -1201,7 +1198,7 @@ public sealed class ProxyChatClient : IDisposable
 
     /// <summary>
     /// Records the assistant turn that requested the tools, so the next request
-    /// can carry the tool results the backend expects after it (ADR-0018 1.5).
+    /// can carry the tool results the backend expects after it.
     /// </summary>
     private static void AppendToolCallsToHistory(List<ProxyChatMessage> history, ParsedChatResponse result)
     {
@@ -1256,7 +1253,7 @@ public sealed class ProxyChatClient : IDisposable
             ClientTools = tools,
             SessionId = ConversationIds.IsValid(conversationId) ? conversationId : null,
             // The wire name is still `runId`, by design: the conversation ID
-            // outgrew it but the field did not (ADR-0033, ADR-0037).
+            // outgrew it but the field did not.
             RunId = RunContext.IsValid(RunContext.CurrentRunId) ? RunContext.CurrentRunId : null,
             ToolChoice = toolChoice
         };
@@ -1415,7 +1412,7 @@ public sealed class ProxyChatClient : IDisposable
         {
             // String path, for transports that throw instead of returning the
             // response; the HTTP path reads energyState from the response
-            // instead (ADR-0032 7.8).
+            // instead.
             EnergyStateReceived?.Invoke("Exhausted", "0");
 
             return new ProxyChatResponse
