@@ -127,7 +127,7 @@ public interface IAssistant
 
 	#endregion
 
-	#region SP-050: Multi-Train GUI addressability
+	#region Multi-Train GUI addressability
 
 	/// <summary>
 	/// User-visible name for this train. Defaults to the workspace name
@@ -144,7 +144,7 @@ public interface IAssistant
 
 	#endregion
 
-	#region SP-050: Assistant Accessible Commands
+	#region Assistant Accessible Commands
 
 	/// <summary>
 	/// Current operating state.
