@@ -34,7 +34,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
         /// </summary>
         public const string ProhibitedToolName = "Task";
 
-        private static readonly string[] ProhibitedToolNames = { "Task", "StartAutonomousRun" };
+        private static readonly string[] ProhibitedToolNames = { ProhibitedToolName, "StartAutonomousRun" };
 
         private readonly AutonomousRunOptions _options;
         private readonly string _goal;
@@ -299,7 +299,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
         private async Task<AgentResult> RunLoopAsync(CancellationTokenSource internalCts, CancellationToken callerToken)
         {
             var clock = new RunClock();
-            var user = new LoopState();
+            var loop = new LoopState();
 
             // A revived run reuses the saved run id, so it keeps the session the original run was built on.
             var sessionId = _resume?.State.RunId ?? Guid.NewGuid().ToString("N");
@@ -315,20 +315,20 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                     {
                         // Picking the numbers back up rather than starting them again: counters, loop detector
                         // state, budgets and the exchanges so far.
-                        user.Restore(resume.State);
+                        loop.Restore(resume.State);
                         // The restored offsets carry the budgets on from where the run suspended.
                         // Active and total time keep counting across a suspension instead of
                         // restarting at zero.
                         clock.ActiveOffset = resume.State.ActiveTime;
                         clock.TotalOffset = resume.State.TotalTime;
-                        // QuestionsAsked mirrors LoopState.Used here and after every question, so
+                        // QuestionsAsked mirrors LoopState.QuestionsUsed here and after every question, so
                         // it reports the same count a suspended run saved.
-                        QuestionsAsked = user.Used;
+                        QuestionsAsked = loop.QuestionsUsed;
 
-                        await EmitAuditAsync("(loop)", $"revived at step {user.Iteration}", AuditDecision.Revived, Guid.NewGuid(), callerToken);
+                        await EmitAuditAsync("(loop)", $"revived at step {loop.Iteration}", AuditDecision.Revived, Guid.NewGuid(), callerToken);
 
                         var (resumedResult, answerObservation) = await ApplyAnswerAsync(
-                            resume.State.PendingQuestion, resume.Answer, user, clock, sessionId, internalCts, callerToken);
+                            resume.State.PendingQuestion, resume.Answer, loop, clock, sessionId, internalCts, callerToken);
                         // A non-null result means the answer ended the run (Stop, a mismatched
                         // question id, or an out-of-range option), and the loop never starts.
                         if (resumedResult is not null)
@@ -344,7 +344,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                         // The counter is incremented before any limit is checked. A revived run
                         // therefore continues from the saved step plus one, and the answer
                         // observation carries the saved step's number.
-                        var iteration = ++user.Iteration;
+                        var iteration = ++loop.Iteration;
 
                         if (callerToken.IsCancellationRequested)
                         {
@@ -378,23 +378,23 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
 
                         // The distinct-action limit counts unique tool-plus-parameter
                         // fingerprints, not calls. Repeating one call never grows it.
-                        if (user.DistinctActions.Count > _options.MaxDistinctActions)
+                        if (loop.DistinctActions.Count > _options.MaxDistinctActions)
                         {
                             return await HaltAsync(
-                                $"Max distinct actions reached ({user.DistinctActions.Count} >= {_options.MaxDistinctActions}).",
+                                $"Max distinct actions reached ({loop.DistinctActions.Count} >= {_options.MaxDistinctActions}).",
                                 AuditDecision.HaltedByLoop,
                                 callerToken);
                         }
 
-                        if (await TakeMessagesAsync(user, callerToken))
+                        if (await TakeMessagesAsync(loop, callerToken))
                         {
                             // Drained messages are attached to whatever observation is already
                             // pending (a tool result or an answer). A synthetic message
                             // observation is used only when there is none. The full message
                             // history is sent each time, not just the new messages.
-                            observation = (observation ?? MessageObservation(user, iteration, clock.Active, sessionId)) with
+                            observation = (observation ?? MessageObservation(loop, iteration, clock.Active, sessionId)) with
                             {
-                                UserMessages = user.Messages.ToArray(),
+                                UserMessages = loop.Messages.ToArray(),
                             };
                         }
 
@@ -402,7 +402,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                         // planner can skip drafting a plan nobody receives.
                         var decision = await _planner.PlanNextAsync(
                             _goal, _tools, observation, new AutonomousPlanningContext(_planHook != null), internalCts.Token);
-                        ReportPlan(decision, user, iteration, sessionId);
+                        ReportPlan(decision, loop, iteration, sessionId);
 
                         if (decision.Kind == PlannerAction.Finish)
                         {
@@ -415,8 +415,8 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                             // The progress report goes out before the question-limit and cleanup
                             // checks in AskUserAsync, so a question that is then refused is still
                             // reported as "asking user".
-                            ReportStatus(AutonomousStep.AskingUser, null, null, decision.Status, user, iteration, sessionId);
-                            var (askResult, askObservation) = await AskUserAsync(decision, user, iteration, clock, sessionId, internalCts, callerToken);
+                            ReportStatus(AutonomousStep.AskingUser, null, null, decision.Status, loop, iteration, sessionId);
+                            var (askResult, askObservation) = await AskUserAsync(decision, loop, iteration, clock, sessionId, internalCts, callerToken);
                             if (askResult is not null)
                             {
                                 return askResult;
@@ -449,7 +449,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                         // check runs before the new call is queued, so a call identical to the
                         // previous three is refused: the fourth identical call in a row halts, and
                         // the first three run.
-                        if (user.RecentActions.Count == 3 && user.RecentActions.All(f => f == fingerprint))
+                        if (loop.RecentActions.Count == 3 && loop.RecentActions.All(f => f == fingerprint))
                         {
                             return await HaltAsync(
                                 $"Loop detector: tool '{decision.ToolName}' invoked 3 times in a row with the same fingerprint.",
@@ -459,10 +459,10 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
 
                         // Only a call that would add a new fingerprint is refused at the limit;
                         // the planner may still finish or repeat an earlier call.
-                        if (!user.DistinctActions.Contains(fingerprint) && user.DistinctActions.Count >= _options.MaxDistinctActions)
+                        if (!loop.DistinctActions.Contains(fingerprint) && loop.DistinctActions.Count >= _options.MaxDistinctActions)
                         {
                             return await HaltAsync(
-                                $"Max distinct actions reached ({user.DistinctActions.Count} >= {_options.MaxDistinctActions}).",
+                                $"Max distinct actions reached ({loop.DistinctActions.Count} >= {_options.MaxDistinctActions}).",
                                 AuditDecision.HaltedByLoop,
                                 callerToken);
                         }
@@ -470,16 +470,16 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                         // Every tool call counts against MaxApprovalPrompts, whether or not the
                         // tool actually prompts for approval. The check comes before the
                         // increment, so exactly MaxApprovalPrompts calls may run.
-                        if (user.ToolCalls >= _options.MaxApprovalPrompts)
+                        if (loop.ToolCalls >= _options.MaxApprovalPrompts)
                         {
                             return await HaltAsync($"Approval prompt limit reached ({_options.MaxApprovalPrompts}).", AuditDecision.HaltedByLoop, callerToken);
                         }
 
-                        user.ToolCalls++;
+                        loop.ToolCalls++;
                         // The fingerprint is recorded before the tool runs, so a call that fails
                         // still counts as a distinct action.
-                        user.DistinctActions.Add(fingerprint);
-                        ReportStatus(AutonomousStep.RunningTool, decision.ToolName, null, decision.Status, user, iteration, sessionId);
+                        loop.DistinctActions.Add(fingerprint);
+                        ReportStatus(AutonomousStep.RunningTool, decision.ToolName, null, decision.Status, loop, iteration, sessionId);
 
                         var correlationId = Guid.NewGuid();
                         ToolResult result;
@@ -504,7 +504,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                             return AgentResult.Failed(Id, Spec, $"Autonomous run halted by user (DenyAndStop) on '{decision.ToolName}'.");
                         }
 
-                        ReportStatus(AutonomousStep.ToolFinished, decision.ToolName, result.IsSuccess, null, user, iteration, sessionId);
+                        ReportStatus(AutonomousStep.ToolFinished, decision.ToolName, result.IsSuccess, null, loop, iteration, sessionId);
                         await EmitAuditAsync(
                             decision.ToolName,
                             SerializeParameters(decision.ToolParameters),
@@ -518,22 +518,22 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                         // answers after a tool step.
                         observation = ProjectObservation(decision.ToolName, decision.ToolParameters, result, iteration, clock.Active, sessionId, fingerprint, tool) with
                         {
-                            UserExchanges = user.Exchanges.ToArray(),
-                            UserMessages = user.Messages.ToArray(),
-                            RemainingQuestions = Math.Max(0, _options.MaxQuestions - user.Used),
+                            UserExchanges = loop.Exchanges.ToArray(),
+                            UserMessages = loop.Messages.ToArray(),
+                            RemainingQuestions = Math.Max(0, _options.MaxQuestions - loop.QuestionsUsed),
                         };
                         // From here on, questions, statuses and plans are marked as authored after
                         // external content.
-                        user.SawToolOutput = true;
+                        loop.SawToolOutput = true;
 
                         // The queue is kept at three entries, the window the loop detector
                         // compares against.
-                        if (user.RecentActions.Count == 3)
+                        if (loop.RecentActions.Count == 3)
                         {
-                            user.RecentActions.Dequeue();
+                            loop.RecentActions.Dequeue();
                         }
 
-                        user.RecentActions.Enqueue(fingerprint);
+                        loop.RecentActions.Enqueue(fingerprint);
                     }
                 }
                 catch (OperationCanceledException) when (callerToken.IsCancellationRequested)
@@ -546,7 +546,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
 
         private async Task<(AgentResult?, AgentObservation?)> AskUserAsync(
             PlannerDecision decision,
-            LoopState ask,
+            LoopState loop,
             int iteration,
             RunClock clock,
             string sessionId,
@@ -555,19 +555,19 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
         {
             // The limit is checked before the count is incremented. A question then rejected by
             // TryClean has still used up one of the allowed questions.
-            if (ask.Used >= _options.MaxQuestions)
+            if (loop.QuestionsUsed >= _options.MaxQuestions)
             {
                 return (await HaltAsync($"Question limit reached ({_options.MaxQuestions}).", AuditDecision.HaltedByLoop, callerToken), null);
             }
 
-            ask.Used++;
-            QuestionsAsked = ask.Used;
+            loop.QuestionsUsed++;
+            QuestionsAsked = loop.QuestionsUsed;
 
             if (!AutonomousQuestionText.TryClean(decision.Question, out var text, out var options, out var reason))
             {
                 return (null, AskObservation(
                     "Question not asked: " + reason + " Ask again within the rules, or continue without asking.",
-                    ask,
+                    loop,
                     iteration,
                     clock.Active,
                     sessionId));
@@ -576,23 +576,23 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             var normalized = AutonomousQuestionText.Normalize(text);
             // The comparison uses the normalized text, so a question that differs only in ways
             // Normalize removes counts as a repeat and halts the run.
-            if (ask.Asked.Contains(normalized, StringComparer.Ordinal))
+            if (loop.Asked.Contains(normalized, StringComparer.Ordinal))
             {
                 return (await HaltAsync("Repeated question: the planner asked a question it had already asked.", AuditDecision.HaltedByLoop, callerToken), null);
             }
 
-            ask.Asked.Add(normalized);
+            loop.Asked.Add(normalized);
 
             // The question id is random and unique to this question. Resume and ApplyAnswerAsync
             // both refuse an answer whose id does not match.
-            var question = new AutonomousQuestion(sessionId, NewQuestionId(), ask.Used, _options.MaxQuestions, text, options, Provenance(ask));
+            var question = new AutonomousQuestion(sessionId, NewQuestionId(), loop.QuestionsUsed, _options.MaxQuestions, text, options, Provenance(loop));
             await EmitAuditAsync(AskUserObservationName, $"question {question.Number}: {text}", AuditDecision.AskedUser, Guid.NewGuid(), callerToken);
 
             if (_observer is null)
             {
                 // With no observer, the run suspends at once instead of waiting; the audit records
                 // it as having no answer channel.
-                return (await SuspendAsync(question, true, ask, clock, callerToken), null);
+                return (await SuspendAsync(question, true, loop, clock, callerToken), null);
             }
 
             // Waiting on the user does not spend the active budget.
@@ -637,7 +637,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                             return (AgentResult.Cancelled(Id, Spec), null);
                         }
 
-                        return (await SuspendAsync(question, false, ask, clock, callerToken), null);
+                        return (await SuspendAsync(question, false, loop, clock, callerToken), null);
                     }
 
                     answer = await askTask.ConfigureAwait(false);
@@ -662,13 +662,13 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                 clock.Resume();
             }
 
-            return await ApplyAnswerAsync(question, answer, ask, clock, sessionId, internalCts, callerToken);
+            return await ApplyAnswerAsync(question, answer, loop, clock, sessionId, internalCts, callerToken);
         }
 
         private async Task<(AgentResult?, AgentObservation?)> ApplyAnswerAsync(
             AutonomousQuestion question,
             AutonomousAnswer? answer,
-            LoopState ask,
+            LoopState loop,
             RunClock clock,
             string sessionId,
             CancellationTokenSource internalCts,
@@ -676,7 +676,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
         {
             var options = question.Options;
             var questionText = question.Text;
-            var iteration = ask.Iteration;
+            var iteration = loop.Iteration;
 
             // A null answer is treated the same as an answer to another question.
             if (answer is null || !string.Equals(answer.QuestionId, question.QuestionId, StringComparison.Ordinal))
@@ -718,7 +718,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             // An answer counts as declined when it has neither an option nor text after cleaning.
             // This covers a non-Answered kind as well as an answer that cleans to nothing.
             var declined = chosenOption is null && answerText is null;
-            ask.Exchanges.Add(new AutonomousUserExchange(question.Number, questionText, chosenOption, answerText, declined));
+            loop.Exchanges.Add(new AutonomousUserExchange(question.Number, questionText, chosenOption, answerText, declined));
 
             // The audit records the shape of the answer, not its words.
             var auditText = declined
@@ -730,10 +730,10 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             var message = declined
                 ? $"The user declined to answer question {question.Number}."
                 : $"The user answered question {question.Number}.";
-            return (null, AskObservation(message, ask, iteration, clock.Active, sessionId));
+            return (null, AskObservation(message, loop, iteration, clock.Active, sessionId));
         }
 
-        private async Task<AgentResult> SuspendAsync(AutonomousQuestion question, bool couldNotAsk, LoopState user, RunClock clock, CancellationToken callerToken)
+        private async Task<AgentResult> SuspendAsync(AutonomousQuestion question, bool couldNotAsk, LoopState loop, RunClock clock, CancellationToken callerToken)
         {
             await EmitAuditAsync(
                 AskUserObservationName,
@@ -768,16 +768,16 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                 Goal = _goal,
                 PendingAction = PlannerAction.AskUser,
                 PendingQuestion = question,
-                Iteration = user.Iteration,
-                ToolCalls = user.ToolCalls,
-                QuestionsUsed = user.Used,
+                Iteration = loop.Iteration,
+                ToolCalls = loop.ToolCalls,
+                QuestionsUsed = loop.QuestionsUsed,
                 ActiveTime = clock.Active,
                 TotalTime = clock.Total,
-                DistinctActions = user.DistinctActions.ToArray(),
-                RecentActions = user.RecentActions.ToArray(),
-                AskedQuestions = user.Asked.ToArray(),
-                Exchanges = user.Exchanges.ToArray(),
-                Messages = user.Messages.ToArray(),
+                DistinctActions = loop.DistinctActions.ToArray(),
+                RecentActions = loop.RecentActions.ToArray(),
+                AskedQuestions = loop.Asked.ToArray(),
+                Exchanges = loop.Exchanges.ToArray(),
+                Messages = loop.Messages.ToArray(),
                 SavedAt = DateTimeOffset.UtcNow,
             };
 
@@ -785,7 +785,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             return AgentResult.Suspended(Id, Spec, text.ToString(), (long)clock.Active.TotalMilliseconds);
         }
 
-        private AgentObservation AskObservation(string message, LoopState ask, int iteration, TimeSpan elapsed, string sessionId)
+        private AgentObservation AskObservation(string message, LoopState loop, int iteration, TimeSpan elapsed, string sessionId)
         {
             return new AgentObservation
             {
@@ -799,15 +799,15 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                 SessionId = sessionId,
                 ActionDescription = NonceWrappedString.Wrap(AskUserObservationName, message),
                 ActionFingerprint = "ask:" + iteration.ToString(CultureInfo.InvariantCulture),
-                UserExchanges = ask.Exchanges.ToArray(),
-                UserMessages = ask.Messages.ToArray(),
-                RemainingQuestions = Math.Max(0, _options.MaxQuestions - ask.Used),
+                UserExchanges = loop.Exchanges.ToArray(),
+                UserMessages = loop.Messages.ToArray(),
+                RemainingQuestions = Math.Max(0, _options.MaxQuestions - loop.QuestionsUsed),
             };
         }
 
-        private AgentObservation MessageObservation(LoopState user, int iteration, TimeSpan elapsed, string sessionId)
+        private AgentObservation MessageObservation(LoopState loop, int iteration, TimeSpan elapsed, string sessionId)
         {
-            return AskObservation("The user sent a message.", user, iteration, elapsed, sessionId) with
+            return AskObservation("The user sent a message.", loop, iteration, elapsed, sessionId) with
             {
                 ToolName = UserMessageObservationName,
                 ActionDescription = NonceWrappedString.Wrap(UserMessageObservationName, "The user sent a message."),
@@ -815,7 +815,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             };
         }
 
-        private async Task<bool> TakeMessagesAsync(LoopState user, CancellationToken callerToken)
+        private async Task<bool> TakeMessagesAsync(LoopState loop, CancellationToken callerToken)
         {
             // Volatile.Read pairs with the CompareExchange in OpenInput, so input opened from
             // another thread is seen here.
@@ -828,8 +828,8 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             var drained = input.Drain();
             foreach (var (text, source) in drained)
             {
-                var message = new AutonomousUserMessage(user.Messages.Count + 1, text, source);
-                user.Messages.Add(message);
+                var message = new AutonomousUserMessage(loop.Messages.Count + 1, text, source);
+                loop.Messages.Add(message);
                 await EmitAuditAsync(
                     UserMessageObservationName,
                     $"message {message.Number}: source {source}, text length {text.Length}, sha256 {Sha256Hex(text)}",
@@ -843,14 +843,14 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             return drained.Count > 0;
         }
 
-        private static ContentProvenance Provenance(LoopState user)
+        private static ContentProvenance Provenance(LoopState loop)
         {
-            return user.SawToolOutput
+            return loop.SawToolOutput
                 ? ContentProvenance.ModelAuthoredAfterExternalContent
                 : ContentProvenance.ModelAuthored;
         }
 
-        private void ReportStatus(AutonomousStep step, string? toolName, bool? toolSucceeded, string? modelText, LoopState user, int iteration, string sessionId)
+        private void ReportStatus(AutonomousStep step, string? toolName, bool? toolSucceeded, string? modelText, LoopState loop, int iteration, string sessionId)
         {
             if (_statusHook is null)
             {
@@ -865,7 +865,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                 toolName,
                 toolSucceeded,
                 AutonomousQuestionText.CleanProgress(modelText, 200),
-                Provenance(user));
+                Provenance(loop));
             try
             {
                 _statusHook.OnStatus(status);
@@ -876,7 +876,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             }
         }
 
-        private void ReportPlan(PlannerDecision decision, LoopState user, int iteration, string sessionId)
+        private void ReportPlan(PlannerDecision decision, LoopState loop, int iteration, string sessionId)
         {
             if (_planHook is null || decision.Plan is null)
             {
@@ -914,17 +914,17 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
             }
 
             // Only a changed plan is reported.
-            if (user.LastPlan is not null && user.LastPlan.SequenceEqual(steps))
+            if (loop.LastPlan is not null && loop.LastPlan.SequenceEqual(steps))
             {
                 return;
             }
 
             // The plan is stored before the hook is called, so a hook that throws is not called
             // again with the same plan.
-            user.LastPlan = steps;
+            loop.LastPlan = steps;
             try
             {
-                _planHook.OnPlan(new AutonomousPlan(sessionId, iteration, steps, Provenance(user)));
+                _planHook.OnPlan(new AutonomousPlan(sessionId, iteration, steps, Provenance(loop)));
             }
             catch (Exception ex)
             {
@@ -1127,7 +1127,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
 
             public IReadOnlyList<AutonomousPlanStep>? LastPlan { get; set; }
 
-            public int Used { get; set; }
+            public int QuestionsUsed { get; set; }
 
             public bool SawToolOutput { get; set; }
 
@@ -1170,7 +1170,7 @@ namespace IF.AI.Assistant.Core.Agents.Autonomous
                     }
                 }
 
-                Used = state.QuestionsUsed;
+                QuestionsUsed = state.QuestionsUsed;
                 // The saved state does not record whether tool output was seen, so a restored run
                 // always marks its content as authored after external content.
                 SawToolOutput = true;
