@@ -127,16 +127,16 @@ public static class AzureManagedAnthropicExtensions
 
     private static IAssistantBackend CreateBackendFromOptions(ILLMOptions options)
     {
-        if (options is not AzureManagedAnthropicOptions aoptions)
+        if (options is not AzureManagedAnthropicOptions anthropicOptions)
         {
             throw new InvalidOperationException(
                 $"Expected AzureManagedAnthropicOptions but got {options.GetType().Name}");
         }
 
         // This provider has no backend selector and always builds an Agent Framework backend.
-        var agentOptions = new AzureManagedAnthropicChatClient(aoptions);
+        var chatClient = new AzureManagedAnthropicChatClient(anthropicOptions);
         return new AgentFrameworkBackendBuilder()
-            .WithChatClient(agentOptions)
+            .WithChatClient(chatClient)
             .Build();
     }
 }
