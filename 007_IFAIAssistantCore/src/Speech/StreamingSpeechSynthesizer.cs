@@ -660,10 +660,10 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
             ct.ThrowIfCancellationRequested();
 
             _logger.LogDebug("[Speech] Synthesizing chunk {Index}...", chunk.index);
-            var auduioData = await _tts.SynthesizeToAudioAsync(chunk.text, ct);
-            _logger.LogDebug("[Speech] Chunk {Index} synthesized ({Bytes} bytes)", chunk.index, auduioData.Length);
+            var audioData = await _tts.SynthesizeToAudioAsync(chunk.text, ct);
+            _logger.LogDebug("[Speech] Chunk {Index} synthesized ({Bytes} bytes)", chunk.index, audioData.Length);
 
-            audioQueue.Enqueue((chunk.text, auduioData, chunk.index, chunk.isFinal));
+            audioQueue.Enqueue((chunk.text, audioData, chunk.index, chunk.isFinal));
         }
     }
 
@@ -737,13 +737,13 @@ public class StreamingSpeechSynthesizer : IStreamingSpeechSynthesizer
         {
             // Offset 28 of a standard WAV header holds the byte rate, not the sample rate, which
             // is what the division below needs.
-            var sampleRate = BitConverter.ToInt32(wavData, 28); // Byte rate (sampleRate * channels * bytesPerSample)
+            var byteRate = BitConverter.ToInt32(wavData, 28); // Byte rate (sampleRate * channels * bytesPerSample)
             var dataChunkSize = wavData.Length - 44;
-            if (sampleRate <= 0)
+            if (byteRate <= 0)
                 return 100; // Minimum delay
 
             // Duration = data size / byte rate
-            return (int)((dataChunkSize / (double)sampleRate) * 1000);
+            return (int)((dataChunkSize / (double)byteRate) * 1000);
         }
         catch
         {
