@@ -173,16 +173,16 @@ public sealed class AssistantMind : IAssistantMind, IDisposable
         }
 
         // Tools resolution.
-        IReadOnlyList<ITool> trainZeroTools;
+        IReadOnlyList<ITool> trainTools;
         var hostTools = _composition.ToolsFactory?.Invoke(workspace) ?? _composition.DefaultTools;
         var roster = new List<ITool>(hostTools);
         // MindLevelTools takes the lock, so this line must stay outside any lock held on _lock.
         roster.AddRange(MindLevelTools); // each train sees the full mind-level tool set including spawn/close.
 
         // Gate writes/side-effects behind the mind's approval manager (none = ungated).
-        trainZeroTools = ApplyToolWrapping(roster, _composition.ApprovalManager, _composition.ToolResultAuditSink);
+        trainTools = ApplyToolWrapping(roster, _composition.ApprovalManager, _composition.ToolResultAuditSink);
         // Per-call workspace-path redaction (scoped to THIS train's workspace; opt-in).
-        trainZeroTools = PathRedactingTool.WrapAll(trainZeroTools, workspace, _composition.RedactToolOutputPaths);
+        trainTools = PathRedactingTool.WrapAll(trainTools, workspace, _composition.RedactToolOutputPaths);
 
         // Resolve options. Precedence: explicit per-call override > per-train factory > shared default.
         // The async factory already ran in SpawnTrainAsync.
@@ -200,7 +200,7 @@ public sealed class AssistantMind : IAssistantMind, IDisposable
             backend: trainBackend,
             logger: trainLogger,
             options: trainOptions,
-            tools: trainZeroTools,
+            tools: trainTools,
             cloudBrainClient: _composition.CloudBrainClient,
             hatRack: _composition.HatRack,
             modelLadder: _composition.ModelLadder,
