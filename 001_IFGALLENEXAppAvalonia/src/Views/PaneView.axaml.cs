@@ -155,15 +155,15 @@ public partial class PaneView : UserControl
             return;
         }
 
-        if (tabButton?.Tag is ChatTabViewModel clickedTab2)
+        if (tabButton?.Tag is ChatTabViewModel pressedTab)
         {
             if (e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
             {
                 _dragStart = e.GetPosition(this);
-                _dragTab = clickedTab2;
+                _dragTab = pressedTab;
                 _isDragging = false;
-                if (DataContext is PaneViewModel p2)
-                    p2.ActiveTab = clickedTab2;
+                if (DataContext is PaneViewModel ownerPane)
+                    ownerPane.ActiveTab = pressedTab;
             }
         }
     }
