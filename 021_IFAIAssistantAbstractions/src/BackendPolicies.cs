@@ -22,8 +22,8 @@ public static class HistoryImagePolicy
 			var message = history[i];
 			if (message.ContentParts?.Any(p => p is ImageContent) == true && kept++ >= retained)
 			{
-				var text = message.ContentParts.Where(p => p is not ImageContent).ToList();
-				message = message with { ContentParts = text.Count > 0 ? text : null };
+				var nonImageParts = message.ContentParts.Where(p => p is not ImageContent).ToList();
+				message = message with { ContentParts = nonImageParts.Count > 0 ? nonImageParts : null };
 			}
 			result.Add(message);
 		}
