@@ -1391,9 +1391,9 @@ public sealed class ProxyChatClient : IDisposable
         {
             // Missing counters default to 0, and a non-integer value throws from GetInt32. With no
             // usage object the tokens keep the ParsedChatResponse defaults.
-            result.PromptTokens = usageProp.TryGetProperty("promptTokens", out var pt) ? pt.GetInt32() : 0;
-            result.CompletionTokens = usageProp.TryGetProperty("completionTokens", out var ct) ? ct.GetInt32() : 0;
-            result.TotalTokens = usageProp.TryGetProperty("totalTokens", out var tt) ? tt.GetInt32() : 0;
+            result.PromptTokens = usageProp.TryGetProperty("promptTokens", out var promptTokens) ? promptTokens.GetInt32() : 0;
+            result.CompletionTokens = usageProp.TryGetProperty("completionTokens", out var completionTokens) ? completionTokens.GetInt32() : 0;
+            result.TotalTokens = usageProp.TryGetProperty("totalTokens", out var totalTokens) ? totalTokens.GetInt32() : 0;
         }
 
         return result;

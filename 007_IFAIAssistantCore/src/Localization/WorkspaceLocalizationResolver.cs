@@ -155,25 +155,25 @@ namespace IF.AI.Assistant.Core.Localization
             return EntryOnly(entryBytes, traversal, consentPrompted: true);
         }
 
-        private static ResolvedLocalization EntryOnly(byte[] entryBytes, TraversalResult t, bool consentPrompted)
+        private static ResolvedLocalization EntryOnly(byte[] entryBytes, TraversalResult traversal, bool consentPrompted)
         {
             return new ResolvedLocalization
             {
                 TrustedRules = Encoding.UTF8.GetString(entryBytes).TrimEnd(),
-                ContentHash = t.ContentHash,
+                ContentHash = traversal.ContentHash,
                 FollowedFiles = System.Array.Empty<FollowedFile>(),
                 ConsentPrompted = consentPrompted,
                 ConsentGranted = false,
             };
         }
 
-        private static ResolvedLocalization Followed(TraversalResult t, bool consentPrompted, bool consentGranted)
+        private static ResolvedLocalization Followed(TraversalResult traversal, bool consentPrompted, bool consentGranted)
         {
             return new ResolvedLocalization
             {
-                TrustedRules = t.InlinedContent,
-                ContentHash = t.ContentHash,
-                FollowedFiles = t.FollowedFiles,
+                TrustedRules = traversal.InlinedContent,
+                ContentHash = traversal.ContentHash,
+                FollowedFiles = traversal.FollowedFiles,
                 ConsentPrompted = consentPrompted,
                 ConsentGranted = consentGranted,
             };
@@ -185,20 +185,20 @@ namespace IF.AI.Assistant.Core.Localization
         /// Emit an <see cref="AuditEvent"/> per approval.
         /// Never throws (audit is never a gate).
         /// </summary>
-        private async Task EmitAuditAsync(string scopeKey, TraversalResult t, CancellationToken ct)
+        private async Task EmitAuditAsync(string scopeKey, TraversalResult traversal, CancellationToken ct)
         {
             if (_audit == null)
                 return;
             try
             {
                 string followedSummary = string.Join(", ",
-                    t.FollowedFiles.Select(f => $"{f.RelativePath} ({f.ByteLength}B)"));
+                    traversal.FollowedFiles.Select(f => $"{f.RelativePath} ({f.ByteLength}B)"));
 
                 await _audit.EmitAsync(new AuditEvent
                 {
                     Timestamp = DateTimeOffset.UtcNow,
                     ToolName = CapabilityId,
-                    FullParameters = "{\"scope\":" + JsonSerializer.Serialize(scopeKey) + ",\"contentHash\":" + JsonSerializer.Serialize(t.ContentHash) + ",\"followed\":" + JsonSerializer.Serialize(followedSummary) + "}",
+                    FullParameters = "{\"scope\":" + JsonSerializer.Serialize(scopeKey) + ",\"contentHash\":" + JsonSerializer.Serialize(traversal.ContentHash) + ",\"followed\":" + JsonSerializer.Serialize(followedSummary) + "}",
                     Origin = InvocationOrigin.UserTurn,
                     Decision = AuditDecision.Approved,
                     ApproverIdentity = scopeKey,
@@ -213,16 +213,16 @@ namespace IF.AI.Assistant.Core.Localization
             }
         }
 
-        private static string BuildPreview(TraversalResult t)
+        private static string BuildPreview(TraversalResult traversal)
         {
             var sb = new StringBuilder();
             sb.AppendLine("Files to read as instructions:");
-            foreach (var f in t.FollowedFiles)
+            foreach (var f in traversal.FollowedFiles)
                 sb.AppendLine($"  - {f.RelativePath} ({f.ByteLength} bytes)");
-            sb.Append("content-hash: ").Append(t.ContentHash);
+            sb.Append("content-hash: ").Append(traversal.ContentHash);
             // Truncation is shown to the user because the approved set may differ from what the
             // document references.
-            if (t.Truncated)
+            if (traversal.Truncated)
                 sb.Append(" (truncated: some references were capped)");
             return sb.ToString();
         }

@@ -280,8 +280,8 @@ public sealed class ToolApprovalManager
         // Explicit deny: a caller can pin a policy to AutoDeny for a specific tool and the manager
         // honours it from every origin. The lookup is case-insensitive, so an override for "bash"
         // also denies "Bash".
-        if (_policies.TryGetValue(toolName, out var override_) &&
-            override_ == ToolApprovalPolicy.AutoDeny)
+        if (_policies.TryGetValue(toolName, out var pinnedPolicy) &&
+            pinnedPolicy == ToolApprovalPolicy.AutoDeny)
         {
             return ToolApprovalPolicy.AutoDeny;
         }

@@ -301,9 +301,9 @@ public sealed class BackendBackedAutonomousPlanner : IAutonomousPlanner
             // Options are kept in order, non-string entries are skipped, and the 4-option and
             // 60-character limits in the prompt are not enforced here.
             var options = new List<string>();
-            if (root.TryGetProperty("options", out var options_array) && options_array.ValueKind == JsonValueKind.Array)
+            if (root.TryGetProperty("options", out var optionsElement) && optionsElement.ValueKind == JsonValueKind.Array)
             {
-                foreach (var el in options_array.EnumerateArray())
+                foreach (var el in optionsElement.EnumerateArray())
                 {
                     if (el.ValueKind == JsonValueKind.String)
                         options.Add(el.GetString() ?? "");
