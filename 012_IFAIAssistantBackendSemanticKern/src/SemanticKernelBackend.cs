@@ -810,9 +810,6 @@ public sealed class SemanticKernelBackend : IAssistantBackend, IVisionCapableBac
         // metadata and receives the singleton instance.
         var isEmptyParams = toolType == typeof(EmptyParameters);
 
-        // Use local variable for logger to avoid closure issues
-        var logger = _logger;
-
         // Build parameter metadata for SK
         var parameterMetadata = BuildParameterMetadata(toolType);
 
@@ -833,7 +830,7 @@ public sealed class SemanticKernelBackend : IAssistantBackend, IVisionCapableBac
         }
 
         // Create the method delegate that SK will invoke
-        var function = CreateDynamicKernelFunction(tool, toolType, isEmptyParams, parameterMetadata, logger, invocations);
+        var function = CreateDynamicKernelFunction(tool, toolType, isEmptyParams, parameterMetadata, _logger, invocations);
 
         _logger.LogDebug(
             "Created KernelFunction {FuncName} with {MetaParamCount} metadata params",

@@ -38,7 +38,7 @@ public abstract class SkillAgentBase(
             Type = AgentType.Custom,
             Personality = new AgentPersonality { SystemPromptAppend = role },
             // Both enums list ReadOnly, ReadWrite, Full in the same order.
-            Permissions = (ToolPermissions)(int)permissions,
+            Permissions = (ToolPermissions)permissions,
         });
         var result = await agent.RunAsync(cancellationToken: cancellationToken).ConfigureAwait(false);
         var metrics = new AgentExecutionMetrics

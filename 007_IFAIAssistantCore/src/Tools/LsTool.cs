@@ -139,7 +139,7 @@ public sealed class LsTool : ToolBase<LsParams>, IToolWithActionSummary
             if (entries.Count == 0)
             {
                 return Task.FromResult(
-                    ToolResult.Success((object)$"Directory '{path}' is empty."));
+                    ToolResult.Success($"Directory '{path}' is empty."));
             }
 
             var result = new StringBuilder();
@@ -171,7 +171,7 @@ public sealed class LsTool : ToolBase<LsParams>, IToolWithActionSummary
             if (truncated)
                 result.AppendLine($"(Results truncated to {maxEntries}. Use Glob for pattern matching.)");
 
-            return Task.FromResult(ToolResult.Success((object)result.ToString(), new Dictionary<string, object>
+            return Task.FromResult(ToolResult.Success(result.ToString(), new Dictionary<string, object>
             {
                 ["entries"] = entries.Select(e => (e.Name, e.IsDirectory, e.Size)).ToList(),
                 ["directoryCount"] = dirCount,
