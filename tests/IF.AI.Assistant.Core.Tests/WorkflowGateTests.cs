@@ -52,4 +52,25 @@ public class WorkflowGateTests
         Assert.Equal(2, backend.Seen.Count);
         Assert.Contains("ship on Friday", backend.Seen[1].Prompt);
     }
+
+    [Fact]
+    public async Task ResumeAfterARouter_KeepsTheBranchItDidNotSelectPruned()
+    {
+        var (backend, orchestrator) = Agents();
+        var checkpoints = new InMemoryWorkflowCheckpointer();
+        var graph = new WorkflowGraphBuilder()
+            .AddRouter("route", _ => "ship")
+            .AddGate("review", new GateConfig { Description = "ship it?" })
+            .AddAgent("build", new AgentSpec { Description = "build", Prompt = "build it" })
+            .AddAgent("docs", new AgentSpec { Description = "docs", Prompt = "write the docs" })
+            .AddEdge("route", "review", "ship").AddEdge("route", "docs", "docs").AddEdge("review", "build")
+            .SetEntry("route").Build();
+
+        var rejected = await new WorkflowGraphExecutor(orchestrator, new Reviewer(GateApprovalAction.Reject), checkpoints).ExecuteAsync(graph);
+        var resumed = await new WorkflowGraphExecutor(orchestrator, new Reviewer(GateApprovalAction.Approve), checkpoints)
+            .ResumeAsync(graph, rejected.WorkflowRunId);
+
+        Assert.Equal(WorkflowStatus.Completed, resumed.Status);
+        Assert.StartsWith("build it", Assert.Single(backend.Seen).Prompt);
+    }
 }

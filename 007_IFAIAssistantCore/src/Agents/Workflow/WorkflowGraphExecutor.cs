@@ -69,8 +69,8 @@ public sealed class WorkflowGraphExecutor
         // Rebuilt from History on every call, so any node with an output in History is never run
         // again, including gates and routers.
         var completedNodes = new HashSet<string>();
-        // Pruned set starts empty on every call and is not rebuilt from the checkpoint; only
-        // routers executed in this call add to it.
+        // On resume, the branches that routers finished before the checkpoint did not select are
+        // pruned again from the branch names they stored.
         var prunedNodes = new HashSet<string>(); // Track pruned router branches
 
         // If resuming from checkpoint, mark already-completed nodes
@@ -79,6 +79,12 @@ public sealed class WorkflowGraphExecutor
             // Gates and aggregators also append a NodeOutput, so they count as completed on resume
             // just like agents.
             completedNodes.Add(output.NodeId);
+            if (graph.Nodes.TryGetValue(output.NodeId, out var done) && done.Type == NodeType.Router)
+            {
+                state.TryGet<string>($"router_{done.Id}_branch", out var selected);
+                foreach (var edge in graph.GetOutgoingEdges(done.Id).Where(e => e.BranchName != selected))
+                    PruneSubgraph(edge.ToNodeId, graph, prunedNodes);
+            }
         }
 
         // Find entry nodes (no incoming edges)
