@@ -17,7 +17,7 @@ public sealed class ToolPermissionFilter
         "WebSearch",
         "WebFetch",
         "Memory",
-        "Time",
+        "GetCurrentTime",
         "Workspace",
     };
 

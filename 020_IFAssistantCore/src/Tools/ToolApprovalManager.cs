@@ -20,7 +20,7 @@ namespace IF.Assistant.Core.Tools
         private static readonly Dictionary<string, OperationRisk> DefaultRiskMap = new(StringComparer.OrdinalIgnoreCase)
         {
             // Safe tools — time, read-only web
-            ["Time"] = OperationRisk.Safe,
+            ["GetCurrentTime"] = OperationRisk.Safe,
             ["Glob"] = OperationRisk.Safe,
             ["Grep"] = OperationRisk.Safe,
             ["Read"] = OperationRisk.Safe,
