@@ -105,9 +105,13 @@ public sealed class ExternalWorkspaceManager : IExternalWorkspaceManager
 
             if (existing != null)
             {
+                if (!string.Equals(existing.Path, absolutePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    throw new InvalidOperationException($"Alias '{alias}' is already used by another workspace");
+                }
+
                 if (consentLevel != PathConsentLevel.Persistent ||
-                    existing.ConsentLevel == PathConsentLevel.Persistent ||
-                    !string.Equals(existing.Path, absolutePath, StringComparison.OrdinalIgnoreCase))
+                    existing.ConsentLevel == PathConsentLevel.Persistent)
                 {
                     return existing; // Already registered
                 }

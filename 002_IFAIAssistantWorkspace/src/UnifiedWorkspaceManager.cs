@@ -143,6 +143,9 @@ public sealed class UnifiedWorkspaceManager : IUnifiedWorkspaceManager
                 string.Equals(w.Path, absolutePath, StringComparison.OrdinalIgnoreCase) ||
                 (alias != null && string.Equals(w.Alias, alias, StringComparison.OrdinalIgnoreCase)));
 
+            if (existing != null && !string.Equals(existing.Path, absolutePath, StringComparison.OrdinalIgnoreCase))
+                throw new InvalidOperationException($"Alias '{alias}' is already used by another workspace");
+
             if (existing != null)
                 return existing;
 

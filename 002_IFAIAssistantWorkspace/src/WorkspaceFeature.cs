@@ -29,11 +29,19 @@ public class WorkspaceFeature : AssistantFeatureBase
         {
             foreach (var ws in options.AutoRegister)
             {
-                // Empty paths and folders that do not exist are skipped silently, so a bad entry
-                // does not stop start-up.
+                // Empty paths and folders that do not exist are skipped silently, and an alias that
+                // another folder holds is logged, so a bad entry does not stop start-up.
                 if (!string.IsNullOrEmpty(ws.Path) && Directory.Exists(ws.Path))
                 {
-                    await wsManager.RegisterExternalAsync(ws.Path, ws.Alias, PathConsentLevel.OneTime);
+                    try
+                    {
+                        await wsManager.RegisterExternalAsync(ws.Path, ws.Alias, PathConsentLevel.OneTime);
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        Log(ex.Message);
+                        continue;
+                    }
                     // Without an alias the log uses the last path segment, e.g. "/data/notes" logs
                     // "Registered notes".
                     Log($"Registered {ws.Alias ?? Path.GetFileName(ws.Path)}");

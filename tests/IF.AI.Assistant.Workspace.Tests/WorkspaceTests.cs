@@ -47,6 +47,11 @@ public sealed class WorkspaceTests : IDisposable
 
         Assert.Contains(manager.ListAll(), w => w.Id == ws.Id && w.Path == project);
         Assert.True(manager.IsPathAllowed(Path.Combine(project, "a.txt")));
+        var other = NewFolder("other");
+        await Assert.ThrowsAsync<InvalidOperationException>(() => manager.RegisterExternalAsync(other, "proj"));
+        var external = new ExternalWorkspaceManager(Root);
+        await external.RegisterAsync(project, "proj");
+        await Assert.ThrowsAsync<InvalidOperationException>(() => external.RegisterAsync(other, "proj"));
         Assert.True(await manager.UnregisterExternalAsync("proj"));
         Assert.DoesNotContain(manager.ListAll(), w => w.Path == project);
         Assert.False(manager.IsPathAllowed(Path.Combine(project, "a.txt")));
