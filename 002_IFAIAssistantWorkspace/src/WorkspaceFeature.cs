@@ -36,15 +36,14 @@ public class WorkspaceFeature : AssistantFeatureBase
                     try
                     {
                         await wsManager.RegisterExternalAsync(ws.Path, ws.Alias, PathConsentLevel.OneTime);
+                        // Without an alias the log uses the last path segment, e.g. "/data/notes" logs
+                        // "Registered notes".
+                        Log($"Registered {ws.Alias ?? Path.GetFileName(ws.Path)}");
                     }
                     catch (InvalidOperationException ex)
                     {
                         Log(ex.Message);
-                        continue;
                     }
-                    // Without an alias the log uses the last path segment, e.g. "/data/notes" logs
-                    // "Registered notes".
-                    Log($"Registered {ws.Alias ?? Path.GetFileName(ws.Path)}");
                 }
             }
         }
